@@ -1,0 +1,70 @@
+using Newtonsoft.Json;
+
+namespace RaltaTor.Models
+{
+    /// <summary>
+    /// Address fields default to "" so that Equals and PrintEnderecoCompleto do not meet null in
+    /// them; cep has no default.
+    /// </summary>
+    public class Endereco
+    {
+        public int id_endereco { get; set; }
+        public string cep { get; set; }
+        public string logradouro { get; set; } = "";
+        public string complemento { get; set; } = "";
+        public string referencia { get; set; } = "";
+        public string bairro { get; set; } = "";
+
+        /// <summary>
+        /// The JSON field localidade is mapped onto cidade.
+        /// </summary>
+        [JsonProperty("localidade")]
+        public string cidade { get; set; } = "";
+        public string uf { get; set; } = "";
+        public string ibge { get; set; } = "";
+        public string erro { get; set; } = "";
+        public string numero_lograd = "";
+        public int id_bairro;
+        public double? vr_taxa_entrega;
+
+        public bool novo_horario_valido { get; set; }
+
+        /// <summary>
+        /// Example: "Rua A, 10, ap 2 - Centro - Cidade/SP"; complemento and referencia are left out
+        /// when empty.
+        /// </summary>
+        public string PrintEnderecoCompleto()
+        {
+            return logradouro + ", " + numero_lograd + ((complemento != "") ? ", " + complemento : "") + ((referencia != "") ? ", " + referencia : "") + " - " + bairro + " - " + cidade + "/" + uf;
+        }
+
+        public override bool Equals(object obj)
+        {
+            Endereco model = obj as Endereco;
+
+            if(model == null)
+            {
+                return false;
+            }
+
+            // Compares the address fields but not ibge, erro, vr_taxa_entrega or id_endereco. It
+            // throws if cep on this object is null.
+            return cep.Equals(model.cep) &&
+                logradouro.Equals(model.logradouro) &&
+                complemento.Equals(model.complemento) &&
+                referencia.Equals(model.referencia) &&
+                bairro.Equals(model.bairro) &&
+                cidade.Equals(model.cidade) &&
+                uf.Equals(model.uf) &&
+                id_bairro.Equals(model.id_bairro) &&
+                numero_lograd.Equals(model.numero_lograd);
+        }
+
+        public override int GetHashCode()
+        {
+            // Equals is overridden but the hash code stays the base object hash, so two equal
+            // addresses can fall into different buckets of a hash set or dictionary.
+            return base.GetHashCode();
+        }
+    }
+}
