@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
-using static RaltaTor.Models.ApiResults;
 
 namespace RaltaTor.Api
 {

@@ -1,6 +1,5 @@
 using RaltaTor.Helpers;
 using Newtonsoft.Json;
-using PCLCrypto;
 using System;
 using System.Net;
 using System.Net.Http;

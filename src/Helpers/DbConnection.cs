@@ -1,7 +1,5 @@
 using SQLite;
 using System.IO;
-using SQLite.Net.Interop;
-using SQLite.Net.Platform.XamarinAndroid;
 using Environment = System.Environment;
 using RaltaTor.Models;
 using System.Linq;

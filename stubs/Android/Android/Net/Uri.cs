@@ -1,0 +1,16 @@
+// Stand-in for android.net.Uri: an address kept as text.
+namespace Android.Net
+{
+    public class Uri : Java.Lang.Object
+    {
+        readonly string value;
+
+        Uri(string value) { this.value = value; }
+
+        public static Uri Parse(string uriString) => new Uri(uriString);
+
+        public string Scheme => value.Contains(':') ? value.Substring(0, value.IndexOf(':')) : null;
+
+        public override string ToString() => value;
+    }
+}

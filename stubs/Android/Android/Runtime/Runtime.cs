@@ -1,0 +1,62 @@
+// Stand-in for Android.Runtime of Mono.Android: the binding attributes, JavaCast and the resource-id hook.
+using System;
+
+namespace Android.Runtime
+{
+    public interface IJavaObject : IDisposable
+    {
+        IntPtr Handle { get; }
+    }
+
+    public enum JniHandleOwnership
+    {
+        DoNotTransfer = 0,
+        TransferLocalRef = 1,
+        TransferGlobalRef = 2,
+    }
+
+    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
+    public sealed class GeneratedEnumAttribute : Attribute { }
+
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class RegisterAttribute : Attribute
+    {
+        public RegisterAttribute(string name) { Name = name; }
+        public RegisterAttribute(string name, string signature, string connector) { Name = name; }
+        public string Name { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Method | AttributeTargets.Constructor | AttributeTargets.Property | AttributeTargets.Field)]
+    public sealed class PreserveAttribute : Attribute
+    {
+        public bool AllMembers;
+        public bool Conditional;
+    }
+
+    /// <summary>Names the app's generated Resource class (written by the resource-id build step).</summary>
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public sealed class ResourceDesignerAttribute : Attribute
+    {
+        public ResourceDesignerAttribute(string fullName) { FullName = fullName; }
+        public string FullName { get; }
+        public bool IsApplication { get; set; }
+    }
+
+    /// <summary>
+    /// Xamarin updates library resource ids here. On this host the ids are constants of the app's own
+    /// Resource class, read by reflection (AndroidHost.Resources), so there is nothing to update.
+    /// </summary>
+    public static class ResourceIdManager
+    {
+        public static void UpdateIdValues() { }
+    }
+
+    public static class Extensions
+    {
+        /// <summary>Java's checked cast; here a .NET cast.</summary>
+        public static TResult JavaCast<TResult>(this IJavaObject instance) where TResult : class, IJavaObject
+        {
+            return (TResult)(object)instance;
+        }
+    }
+}

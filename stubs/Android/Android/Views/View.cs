@@ -1,0 +1,320 @@
+// Stand-in for android.view.View and ViewGroup. Views keep the state a screen shows (id, visibility,
+// enabled, focus) and raise the events a user's taps cause; the host prints them (AndroidHost.ScreenPrinter).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.Content;
+using Android.Graphics;
+using Android.Util;
+using AndroidHost;
+
+namespace Android.Views
+{
+    public enum ViewStates
+    {
+        Visible = 0,
+        Invisible = 4,
+        Gone = 8,
+    }
+
+    [Flags]
+    public enum GravityFlags
+    {
+        NoGravity = 0,
+        Left = 3,
+        Right = 5,
+        Top = 48,
+        Bottom = 80,
+        CenterVertical = 16,
+        CenterHorizontal = 1,
+        Center = 17,
+        Start = 8388611,
+        End = 8388613,
+    }
+
+    public interface IViewParent : Android.Runtime.IJavaObject { }
+
+    public class View : Java.Lang.Object
+    {
+        public interface IOnClickListener : Android.Runtime.IJavaObject
+        {
+            void OnClick(View v);
+        }
+
+        public class LongClickEventArgs : EventArgs
+        {
+            public LongClickEventArgs(bool handled) { Handled = handled; }
+            public bool Handled { get; set; }
+        }
+
+        public class FocusChangeEventArgs : EventArgs
+        {
+            public FocusChangeEventArgs(bool hasFocus) { HasFocus = hasFocus; }
+            public bool HasFocus { get; }
+        }
+
+        public View(Context context)
+        {
+            Context = context;
+        }
+
+        public View(Context context, IAttributeSet attrs) : this(context) { }
+
+        public Context Context { get; }
+        public int Id { get; set; } = -1;
+        public virtual ViewStates Visibility { get; set; }
+        public virtual bool Enabled { get; set; } = true;
+        public bool Clickable { get; set; }
+        public bool Focusable { get; set; }
+        public bool FocusableInTouchMode { get; set; }
+        public bool Selected { get; set; }
+        public bool Activated { get; set; }
+        public Java.Lang.Object Tag { get; set; }
+        public string ContentDescription { get; set; }
+        public float Alpha { get; set; } = 1f;
+        public float Elevation { get; set; }
+        public float TranslationX { get; set; }
+        public float TranslationY { get; set; }
+        public int Width => 720;
+        public int Height => 96;
+        public int MeasuredHeight => Height;
+        public int MeasuredWidth => Width;
+        public Android.Graphics.Drawables.Drawable Background { get; set; }
+        public ViewGroup.LayoutParams LayoutParameters { get; set; }
+        public IViewParent Parent { get; internal set; }
+        public Android.Content.Res.Resources Resources => Context.Resources;
+        public View RootView { get { View v = this; while (v.Parent is View p) v = p; return v; } }
+
+        /// <summary>The android: attributes of the layout element the view was inflated from.</summary>
+        internal Dictionary<string, string> LayoutAttributes { get; set; }
+
+        /// <summary>Takes the layout attributes this kind of view relies on (text, hint, checked ...).</summary>
+        internal virtual void OnInflate(Dictionary<string, string> attributes) { }
+
+        internal void OnFinishInflateInternal() => OnFinishInflate();
+
+        protected virtual void OnFinishInflate() { }
+
+        public event EventHandler Click;
+        public event EventHandler<LongClickEventArgs> LongClick;
+        public event EventHandler<FocusChangeEventArgs> FocusChange;
+
+        IOnClickListener clickListener;
+
+        public void SetOnClickListener(IOnClickListener listener) { clickListener = listener; Clickable = true; }
+
+        internal bool HasClickHandler => Click != null || clickListener != null;
+
+        public virtual bool PerformClick()
+        {
+            if (!HasClickHandler) return false;
+            Click?.Invoke(this, EventArgs.Empty);
+            clickListener?.OnClick(this);
+            return true;
+        }
+
+        public virtual bool PerformLongClick()
+        {
+            var args = new LongClickEventArgs(true);
+            LongClick?.Invoke(this, args);
+            return LongClick != null && args.Handled;
+        }
+
+        internal bool HasLongClickHandler => LongClick != null;
+
+        // What a user's input does to this kind of view (the host's commands).
+
+        /// <summary>Reacts to a tap; false when this view takes no taps (the tap goes on to its parent).</summary>
+        internal virtual bool HandlesTap()
+        {
+            if (!HasClickHandler) return Clickable;
+            PerformClick();
+            return true;
+        }
+
+        internal virtual void TypeText(string text) => throw new HostException(AppResources.Name(Id) + " takes no typing");
+
+        internal virtual void TapItem(int position) => throw new HostException(AppResources.Name(Id) + " is not a list");
+
+        internal virtual void ScrollToEnd() => throw new HostException(AppResources.Name(Id) + " is not a list");
+
+        /// <summary>What the screen shows of this view beside its id (its text, state ...), or null.</summary>
+        internal virtual string Describe() => null;
+
+        /// <summary>Visible on the screen: this view and all its parents are visible.</summary>
+        public bool IsShown
+        {
+            get
+            {
+                for (View v = this; v != null; v = v.Parent as View)
+                    if (v.Visibility != ViewStates.Visible) return false;
+                return true;
+            }
+        }
+
+        // Focus: one focused view per window (the root of the tree).
+        View focused;
+
+        public bool IsFocused => RootView.focused == this;
+        public bool HasFocus => RootView.focused is View f && (f == this || (this is ViewGroup g && g.Contains(f)));
+
+        public bool RequestFocus()
+        {
+            var root = RootView;
+            var old = root.focused;
+            if (old == this) return true;
+            root.focused = this;
+            old?.OnFocusChanged(false);
+            OnFocusChanged(true);
+            return true;
+        }
+
+        public void ClearFocus()
+        {
+            var root = RootView;
+            if (root.focused != this) return;
+            root.focused = null;
+            OnFocusChanged(false);
+        }
+
+        public View FindFocus() => RootView.focused;
+
+        protected virtual void OnFocusChanged(bool gainFocus) => FocusChange?.Invoke(this, new FocusChangeEventArgs(gainFocus));
+
+        public T FindViewById<T>(int id) where T : View => FindViewTraversal(id) as T;
+
+        public View FindViewById(int id) => FindViewTraversal(id);
+
+        public T FindViewWithTag<T>(Java.Lang.Object tag) where T : View => Descendants().OfType<T>().FirstOrDefault(v => Equals(v.Tag, tag));
+
+        internal virtual View FindViewTraversal(int id) => Id == id ? this : null;
+
+        /// <summary>This view and all the views under it, depth first.</summary>
+        internal IEnumerable<View> Descendants()
+        {
+            yield return this;
+            if (this is ViewGroup g)
+                foreach (var child in g.Children)
+                    foreach (var d in child.Descendants()) yield return d;
+        }
+
+        public bool Post(Action action) { UiThread.Post(action); return true; }
+        public bool Post(Java.Lang.IRunnable action) { UiThread.Post(action.Run); return true; }
+        public bool PostDelayed(Action action, long delayMillis) { UiThread.PostDelayed(action, delayMillis); return true; }
+
+        // Look and layout: nothing is drawn on this host.
+        public void SetBackgroundColor(Color color) { }
+        public void SetBackgroundResource(int resid) { }
+        public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable d) => Background = d;
+        public virtual void SetPadding(int left, int top, int right, int bottom) { }
+        public void SetMinimumHeight(int minHeight) { }
+        public void SetMinimumWidth(int minWidth) { }
+        public void Invalidate() { }
+        public void RequestLayout() { }
+        public void StartAnimation(Android.Views.Animations.Animation animation) => animation?.RunOn(this);
+        public void ClearAnimation() { }
+        public void SetX(float x) { }
+        public void SetY(float y) { }
+        public void ScrollTo(int x, int y) { }
+    }
+
+    public class ViewGroup : View, IViewParent
+    {
+        public class LayoutParams : Java.Lang.Object
+        {
+            public const int MatchParent = -1;
+            public const int FillParent = -1;
+            public const int WrapContent = -2;
+
+            public LayoutParams(int width, int height)
+            {
+                Width = width;
+                Height = height;
+            }
+
+            public int Width { get; set; }
+            public int Height { get; set; }
+        }
+
+        public class MarginLayoutParams : LayoutParams
+        {
+            public MarginLayoutParams(int width, int height) : base(width, height) { }
+            public int LeftMargin { get; set; }
+            public int TopMargin { get; set; }
+            public int RightMargin { get; set; }
+            public int BottomMargin { get; set; }
+            public void SetMargins(int left, int top, int right, int bottom)
+            {
+                LeftMargin = left; TopMargin = top; RightMargin = right; BottomMargin = bottom;
+            }
+        }
+
+        readonly List<View> children = new List<View>();
+
+        public ViewGroup(Context context) : base(context) { }
+        public ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        internal IReadOnlyList<View> Children => children;
+
+        public int ChildCount => children.Count;
+
+        public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
+
+        public void AddView(View child) => AddView(child, -1);
+
+        public virtual void AddView(View child, int index)
+        {
+            if (child.Parent != null) throw new InvalidOperationException("The specified child already has a parent. You must call removeView() on the child's parent first.");
+            child.Parent = this;
+            if (index < 0 || index > children.Count) children.Add(child);
+            else children.Insert(index, child);
+        }
+
+        public void AddView(View child, LayoutParams layoutParams)
+        {
+            child.LayoutParameters = layoutParams;
+            AddView(child, -1);
+        }
+
+        public void AddView(View child, int width, int height) => AddView(child, new LayoutParams(width, height));
+
+        public virtual void RemoveView(View child)
+        {
+            if (children.Remove(child)) child.Parent = null;
+        }
+
+        public void RemoveViewAt(int index) => RemoveView(children[index]);
+
+        public virtual void RemoveAllViews()
+        {
+            foreach (var c in children) c.Parent = null;
+            children.Clear();
+        }
+
+        public int IndexOfChild(View child) => children.IndexOf(child);
+
+        internal bool Contains(View view)
+        {
+            for (var v = view; v != null; v = v.Parent as View)
+                if (v == this) return true;
+            return false;
+        }
+
+        /// <summary>A tap on a child that took no tap itself (a list row ...); false when nothing reacts.</summary>
+        internal virtual bool TapChild(View child) => false;
+
+        /// <summary>A label the screen puts before a child (a list's row number ...), or null.</summary>
+        internal virtual string ChildLabel(View child) => null;
+
+        internal override View FindViewTraversal(int id)
+        {
+            if (Id == id) return this;
+            foreach (var child in children)
+            {
+                var found = child.FindViewTraversal(id);
+                if (found != null) return found;
+            }
+            return null;
+        }
+    }
+}
