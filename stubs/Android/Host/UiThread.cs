@@ -68,7 +68,6 @@ namespace AndroidHost
             Attach();
             var limit = Stopwatch.StartNew();
             long quietSince = -1;
-            long poolCount = ThreadPool.CompletedWorkItemCount;
             while (limit.ElapsedMilliseconds < timeoutMillis)
             {
                 Action next = null;
@@ -91,15 +90,21 @@ namespace AndroidHost
                 }
                 bool idle;
                 lock (gate) idle = queue.Count == 0;
-                long completed = ThreadPool.CompletedWorkItemCount;
-                idle = idle && Volatile.Read(ref requestsInFlight) == 0 && ThreadPool.PendingWorkItemCount == 0 && completed == poolCount;
-                poolCount = completed;
+                idle = idle && Volatile.Read(ref requestsInFlight) == 0 && ThreadPool.PendingWorkItemCount == 0 && BusyWorkers() == 0;
                 if (!idle) quietSince = -1;
                 else if (quietSince < 0) quietSince = limit.ElapsedMilliseconds;
-                else if (limit.ElapsedMilliseconds - quietSince >= 60) return true;
+                else if (limit.ElapsedMilliseconds - quietSince >= 30) return true;
                 lock (gate) Monitor.Wait(gate, (int)Math.Max(1, wait));
             }
             return false;
+        }
+
+        /// <summary>Thread-pool threads running work (the app's Task.Run bodies ...), this thread aside.</summary>
+        static int BusyWorkers()
+        {
+            ThreadPool.GetMaxThreads(out int max, out _);
+            ThreadPool.GetAvailableThreads(out int available, out _);
+            return max - available - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
         }
 
         static void Execute(Action work)
