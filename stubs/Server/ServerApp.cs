@@ -17,6 +17,9 @@ namespace Server
             var app = builder.Build();
             var data = new Data(Path.Combine(AppContext.BaseDirectory, "seed.json"));
             Stores.Map(app, data);
+            Products.Map(app, data);
+            Service.Map(app, data);
+            Orders.Map(app, data);
             return app;
         }
 
