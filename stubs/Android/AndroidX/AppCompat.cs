@@ -1,19 +1,46 @@
-// Stand-in for AndroidX AppCompat (AppCompatActivity, its AlertDialog) and the FragmentActivity it extends.
+// Stand-in for AndroidX AppCompat: AppCompatActivity with its support action bar (a Toolbar that shows
+// the title, the Up arrow as a view with id Home, and the options menu's items), and its AlertDialog.
 using System;
+using System.Collections.Generic;
 using Android.Content;
+using Android.Util;
 using Android.Views;
-
-namespace AndroidX.Fragment.App
-{
-    public class FragmentActivity : Android.App.Activity
-    {
-    }
-}
+using Android.Widget;
+using AndroidHost;
+using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 
 namespace AndroidX.AppCompat.App
 {
     public class AppCompatActivity : AndroidX.Fragment.App.FragmentActivity
     {
+        public ActionBar SupportActionBar { get; private set; }
+
+        /// <summary>The toolbar shows the activity's title unless its layout gives one, and the options menu.</summary>
+        public void SetSupportActionBar(Toolbar toolbar)
+        {
+            SupportActionBar = toolbar == null ? null : new ActionBar(toolbar);
+            if (toolbar == null) return;
+            toolbar.Title ??= Title;
+            toolbar.navigation.Click += (s, e) => OnOptionsItemSelected(new Android.Views.MenuItem(Android.Resource.Id.Home, null));
+            UiThread.Post(() => toolbar.ShowMenu(this));
+        }
+    }
+
+    public class ActionBar : Java.Lang.Object
+    {
+        readonly Toolbar toolbar;
+
+        internal ActionBar(Toolbar toolbar) { this.toolbar = toolbar; }
+
+        public string Title
+        {
+            get => toolbar.Title;
+            set => toolbar.Title = value;
+        }
+
+        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => toolbar.navigation.Visibility = showHomeAsUp ? ViewStates.Visible : ViewStates.Gone;
+        public void SetDisplayShowHomeEnabled(bool showHome) { }
+        public void SetDisplayShowTitleEnabled(bool showTitle) => toolbar.showTitle = showTitle;
     }
 
     public class AlertDialog : Android.App.AlertDialog
@@ -32,6 +59,7 @@ namespace AndroidX.AppCompat.App
             public Builder SetTitle(string title) { dialog.SetTitle(title); return this; }
             public Builder SetTitle(int titleId) { dialog.SetTitle(titleId); return this; }
             public Builder SetMessage(string message) { dialog.SetMessage(message); return this; }
+            public Builder SetMessage(Java.Lang.ICharSequence message) { dialog.SetMessage(message); return this; }
             public Builder SetCancelable(bool cancelable) { dialog.SetCancelable(cancelable); return this; }
             public Builder SetIcon(int iconId) => this;
             public Builder SetView(View view) { dialog.SetView(view); return this; }
@@ -63,5 +91,49 @@ namespace AndroidX.AppCompat.App
                 return dialog;
             }
         }
+    }
+}
+
+namespace AndroidX.AppCompat.Widget
+{
+    public class Toolbar : ViewGroup
+    {
+        internal readonly ImageButton navigation;
+        internal bool showTitle = true;
+        readonly List<View> itemViews = new List<View>();
+
+        public Toolbar(Context context) : base(context)
+        {
+            navigation = new ImageButton(context) { Id = Android.Resource.Id.Home, Visibility = ViewStates.Gone };
+            AddView(navigation);
+        }
+
+        public Toolbar(Context context, IAttributeSet attrs) : this(context) { }
+
+        public string Title { get; set; }
+
+        /// <summary>The options menu's visible items, each a view with the item's id that selects it.</summary>
+        internal void ShowMenu(Android.App.Activity activity)
+        {
+            foreach (var v in itemViews) RemoveView(v);
+            itemViews.Clear();
+            var menu = new Android.Views.Menu();
+            if (!activity.OnCreateOptionsMenu(menu)) return;
+            foreach (var item in menu.items)
+            {
+                if (!item.IsVisible) continue;
+                var view = new TextView(Context) { Id = item.ItemId, Text = item.Title ?? "" };
+                view.Click += (s, e) => activity.OnOptionsItemSelected(item);
+                itemViews.Add(view);
+                AddView(view);
+            }
+        }
+
+        internal override void OnInflate(Dictionary<string, string> attributes)
+        {
+            if (attributes.TryGetValue("title", out var t)) Title = AppResources.Text(t);
+        }
+
+        internal override string Describe() => showTitle && Title != null ? ScreenPrinter.Quote(Title) : null;
     }
 }

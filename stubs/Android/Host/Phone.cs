@@ -28,6 +28,8 @@ namespace AndroidHost
         readonly List<(Dialog dialog, Activity owner)> dialogs = new List<(Dialog, Activity)>();
         readonly List<string> toasts = new List<string>();
         readonly Dictionary<Type, Service> services = new Dictionary<Type, Service>();
+        readonly ClipboardManager clipboard = new ClipboardManager();
+        readonly Android.Views.InputMethods.InputMethodManager keyboard = new Android.Views.InputMethods.InputMethodManager();
         string outside;
 
         /// <summary>The phone the app runs on (one at a time).</summary>
@@ -158,7 +160,7 @@ namespace AndroidHost
             return found ?? throw new HostException("no " + id + " is showing");
         }
 
-        static void Tap(View view)
+        internal static void Tap(View view)
         {
             if (!view.Enabled) throw new HostException(AppResources.Name(view.Id) + " is disabled");
             for (View v = view; v != null; v = v.Parent as View)
@@ -334,6 +336,8 @@ namespace AndroidHost
         internal Java.Lang.Object SystemService(Context context, string name) => name switch
         {
             Context.LayoutInflaterService => new LayoutInflater(context),
+            Context.ClipboardService => clipboard,
+            Context.InputMethodService => keyboard,
             _ => null,
         };
 

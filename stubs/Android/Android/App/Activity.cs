@@ -90,6 +90,7 @@ namespace Android.App
 
         public Intent Intent { get; set; }
         public Window Window { get; } = new Window();
+        public IWindowManager WindowManager { get; } = new Display();
         public Application Application => Phone.Current.Application;
         public LayoutInflater LayoutInflater => new LayoutInflater(this);
         public bool IsFinishing { get; internal set; }
@@ -126,14 +127,17 @@ namespace Android.App
         protected virtual void OnActivityResult(int requestCode, [Android.Runtime.GeneratedEnum] Result resultCode, Intent data) { }
 
         // The host drives the lifecycle through these.
-        internal void PerformCreate(Bundle state) => OnCreate(state);
+        internal void PerformCreate(Bundle state) { OnCreate(state); LifecycleChanged(); }
         internal void PerformPostCreate(Bundle state) => OnPostCreate(state);
-        internal void PerformStart() => OnStart();
+        internal void PerformStart() { OnStart(); LifecycleChanged(); }
         internal void PerformRestart() => OnRestart();
-        internal void PerformResume() { OnResume(); OnPostResume(); }
-        internal void PerformPause() => OnPause();
-        internal void PerformStop() => OnStop();
-        internal void PerformDestroy() => OnDestroy();
+        internal void PerformResume() { OnResume(); OnPostResume(); LifecycleChanged(); }
+        internal void PerformPause() { OnPause(); LifecycleChanged(); }
+        internal void PerformStop() { OnStop(); LifecycleChanged(); }
+        internal void PerformDestroy() { OnDestroy(); LifecycleChanged(); }
+
+        /// <summary>After each lifecycle step (FragmentActivity moves its fragments along).</summary>
+        internal virtual void LifecycleChanged() { }
         internal void PerformSaveInstanceState(Bundle outState) => OnSaveInstanceState(outState);
         internal void PerformNewIntent(Intent intent) => OnNewIntent(intent);
 
@@ -142,6 +146,10 @@ namespace Android.App
             OnActivityResult(requestCode, resultCode, data);
 
         public virtual void OnBackPressed() => Finish();
+
+        public MenuInflater MenuInflater => new MenuInflater(this);
+        public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
+        public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
 
         public virtual void SetContentView(int layoutResID)
         {

@@ -133,7 +133,7 @@ namespace Android.App
         /// <summary>Taps the button (or list entry) with that text; false when there is none.</summary>
         internal virtual bool Tap(string text)
         {
-            var button = content.Descendants().OfType<TextView>().FirstOrDefault(b => b.IsShown && b.Text == text && b.HasClickHandler);
+            var button = content.Descendants().OfType<TextView>().FirstOrDefault(b => b.IsShown && b.Text == text && (b.HasClickHandler || b is CompoundButton));
             if (button == null) return false;
             if (!button.Enabled) throw new HostException("\"" + text + "\" is disabled");
             button.PerformClick();

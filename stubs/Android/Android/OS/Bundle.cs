@@ -6,6 +6,8 @@ namespace Android.OS
 {
     public interface IParcelable : Android.Runtime.IJavaObject { }
 
+    public interface IBinder : Android.Runtime.IJavaObject { }
+
     public class BaseBundle : Java.Lang.Object
     {
         protected readonly Dictionary<string, object> values = new Dictionary<string, object>();

@@ -20,6 +20,7 @@ namespace Android.Views
     public class LayoutInflater : Java.Lang.Object
     {
         static readonly XNamespace android = "http://schemas.android.com/apk/res/android";
+        static readonly XNamespace app = "http://schemas.android.com/apk/res-auto";
         static readonly Dictionary<string, Type> viewTypes = new Dictionary<string, Type>();
 
         public LayoutInflater(Context context)
@@ -30,6 +31,8 @@ namespace Android.Views
         public Context Context { get; }
 
         public static LayoutInflater From(Context context) => new LayoutInflater(context);
+
+        public static LayoutInflater FromContext(Context context) => new LayoutInflater(context);
 
         public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
 
@@ -42,7 +45,7 @@ namespace Android.Views
                 foreach (var child in element.Elements()) AddChild(root, child);
                 return root;
             }
-            View view = Create(element, root?.Context ?? Context);
+            View view = Create(element, root?.Context ?? Context, root);
             if (root != null && attachToRoot)
             {
                 root.AddView(view);
@@ -76,18 +79,18 @@ namespace Android.Views
                         foreach (var child in included.Elements()) AddChild(parent, child);
                         return;
                     }
-                    View view = Create(included, parent.Context);
+                    View view = Create(included, parent.Context, parent);
                     if (element.Attribute(android + "id") != null) view.Id = AppResources.Reference((string)element.Attribute(android + "id"));
                     if (element.Attribute(android + "visibility") != null) view.Visibility = Visibility((string)element.Attribute(android + "visibility"));
                     parent.AddView(view);
                     return;
                 default:
-                    parent.AddView(Create(element, parent.Context));
+                    parent.AddView(Create(element, parent.Context, parent));
                     return;
             }
         }
 
-        View Create(XElement element, Context context)
+        View Create(XElement element, Context context, ViewGroup parent)
         {
             string name = element.Name.LocalName == "view" ? (string)element.Attribute("class") : element.Name.LocalName;
             Type type = ViewType(name);
@@ -102,13 +105,15 @@ namespace Android.Views
             {
                 throw new InflateException("Error inflating class " + name, e.InnerException);
             }
-            var attributes = element.Attributes().Where(a => a.Name.Namespace == android)
-                .ToDictionary(a => a.Name.LocalName, a => a.Value);
+            var attributes = new Dictionary<string, string>();
+            foreach (var a in element.Attributes().Where(a => a.Name.Namespace == android || a.Name.Namespace == app))
+                if (a.Name.Namespace == android || !attributes.ContainsKey(a.Name.LocalName)) attributes[a.Name.LocalName] = a.Value;
             if (attributes.TryGetValue("id", out var id)) view.Id = AppResources.Reference(id);
             if (attributes.TryGetValue("visibility", out var visibility)) view.Visibility = Visibility(visibility);
             if (attributes.TryGetValue("enabled", out var enabled)) view.Enabled = enabled != "false";
             if (attributes.TryGetValue("clickable", out var clickable)) view.Clickable = clickable == "true";
             if (attributes.TryGetValue("tag", out var tag)) view.Tag = AppResources.Text(tag);
+            if (parent != null) view.LayoutParameters = parent.NewLayoutParams(Size(attributes, "layout_width"), Size(attributes, "layout_height"));
             view.LayoutAttributes = attributes;
             view.OnInflate(attributes);
             if (view is ViewGroup group)
@@ -117,6 +122,14 @@ namespace Android.Views
                 view.RequestFocus();
             view.OnFinishInflateInternal();
             return view;
+        }
+
+        /// <summary>layout_width or layout_height in pixels (dp at the host's density 2), or MatchParent / WrapContent.</summary>
+        static int Size(Dictionary<string, string> attributes, string name)
+        {
+            if (!attributes.TryGetValue(name, out var v) || v == "wrap_content") return ViewGroup.LayoutParams.WrapContent;
+            if (v == "match_parent" || v == "fill_parent") return ViewGroup.LayoutParams.MatchParent;
+            return int.TryParse(new string(v.TakeWhile(char.IsDigit).ToArray()), out int n) ? (v.EndsWith("px") ? n : n * 2) : ViewGroup.LayoutParams.WrapContent;
         }
 
         static ViewStates Visibility(string value) => value switch

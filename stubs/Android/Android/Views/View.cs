@@ -105,6 +105,20 @@ namespace Android.Views
 
         internal bool HasClickHandler => Click != null || clickListener != null;
 
+        public bool HasOnClickListeners => HasClickHandler;
+        public bool LongClickable { get; set; }
+
+        /// <summary>The token of the window the view is in (its root view stands for it).</summary>
+        public Android.OS.IBinder WindowToken => new WindowTokenBinder(RootView);
+
+        sealed class WindowTokenBinder : Java.Lang.Object, Android.OS.IBinder
+        {
+            readonly View root;
+            public WindowTokenBinder(View root) { this.root = root; }
+            public override bool Equals(object obj) => obj is WindowTokenBinder b && b.root == root;
+            public override int GetHashCode() => root.GetHashCode();
+        }
+
         public virtual bool PerformClick()
         {
             if (!HasClickHandler) return false;
@@ -265,6 +279,9 @@ namespace Android.Views
         public virtual void AddView(View child, int index)
         {
             if (child.Parent != null) throw new InvalidOperationException("The specified child already has a parent. You must call removeView() on the child's parent first.");
+            var lp = child.LayoutParameters;
+            var own = NewLayoutParams(lp?.Width ?? LayoutParams.WrapContent, lp?.Height ?? LayoutParams.WrapContent);
+            if (lp == null || !own.GetType().IsInstanceOfType(lp)) child.LayoutParameters = own;
             child.Parent = this;
             if (index < 0 || index > children.Count) children.Add(child);
             else children.Insert(index, child);
@@ -277,6 +294,9 @@ namespace Android.Views
         }
 
         public void AddView(View child, int width, int height) => AddView(child, new LayoutParams(width, height));
+
+        /// <summary>The layout params this kind of group gives its children.</summary>
+        internal virtual LayoutParams NewLayoutParams(int width, int height) => new MarginLayoutParams(width, height);
 
         public virtual void RemoveView(View child)
         {

@@ -37,6 +37,27 @@ namespace Android.Views
         public WindowManagerBadTokenException(string message) : base(message) { }
     }
 
+    public interface IWindowManager : Android.Runtime.IJavaObject
+    {
+        Display DefaultDisplay { get; }
+    }
+
+    /// <summary>The host's screen (see Resources.DisplayMetrics).</summary>
+    public class Display : Java.Lang.Object, IWindowManager
+    {
+        public Display DefaultDisplay => this;
+
+        public void GetMetrics(Android.Util.DisplayMetrics outMetrics)
+        {
+            var m = Android.Content.Res.Resources.Instance.DisplayMetrics;
+            outMetrics.Density = m.Density;
+            outMetrics.DensityDpi = m.DensityDpi;
+            outMetrics.ScaledDensity = m.ScaledDensity;
+            outMetrics.WidthPixels = m.WidthPixels;
+            outMetrics.HeightPixels = m.HeightPixels;
+        }
+    }
+
     public class Window : Java.Lang.Object
     {
         public WindowManagerFlags Flags { get; private set; }

@@ -89,6 +89,7 @@ namespace Android.Widget
         public void SetSingleLine(bool singleLine) { }
         public void SetCompoundDrawablesWithIntrinsicBounds(int left, int top, int right, int bottom) { }
         public void SetError(string error, Android.Graphics.Drawables.Drawable icon) => Error = error;
+        public void SetTextIsSelectable(bool selectable) { }
 
         public void AddTextChangedListener(ITextWatcher watcher) => watchers.Add(watcher);
         public void RemoveTextChangedListener(ITextWatcher watcher) => watchers.Remove(watcher);
@@ -255,6 +256,31 @@ namespace Android.Text
 
 namespace Android.Views.InputMethods
 {
+    [Flags]
+    public enum HideSoftInputFlags
+    {
+        None = 0,
+        ImplicitOnly = 1,
+        NotAlways = 2,
+    }
+
+    [Flags]
+    public enum ShowFlags
+    {
+        Implicit = 1,
+        Forced = 2,
+    }
+
+    /// <summary>The soft keyboard: the host has none to show, so these only answer as a phone does.</summary>
+    public class InputMethodManager : Java.Lang.Object
+    {
+        internal InputMethodManager() { }
+
+        public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, HideSoftInputFlags flags) => windowToken != null;
+        public bool ShowSoftInput(View view, ShowFlags flags) => view.IsFocused;
+        public void ToggleSoftInput(ShowFlags showFlags, HideSoftInputFlags hideFlags) { }
+    }
+
     public enum ImeAction
     {
         Unspecified = 0,

@@ -28,6 +28,8 @@ namespace Android.Widget
         public LinearLayout(Context context) : base(context) { }
         public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
+        internal override ViewGroup.LayoutParams NewLayoutParams(int width, int height) => new LayoutParams(width, height);
+
         public Orientation Orientation { get; set; }
 
         internal override void OnInflate(Dictionary<string, string> attributes)
@@ -45,6 +47,8 @@ namespace Android.Widget
 
         public FrameLayout(Context context) : base(context) { }
         public FrameLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        internal override ViewGroup.LayoutParams NewLayoutParams(int width, int height) => new LayoutParams(width, height);
     }
 
     public class RelativeLayout : ViewGroup
@@ -58,6 +62,8 @@ namespace Android.Widget
 
         public RelativeLayout(Context context) : base(context) { }
         public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        internal override ViewGroup.LayoutParams NewLayoutParams(int width, int height) => new LayoutParams(width, height);
     }
 
     public enum LayoutRules

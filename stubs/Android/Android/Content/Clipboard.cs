@@ -1,0 +1,34 @@
+// Stand-in for android.content's ClipboardManager and ClipData: the phone keeps one clipboard.
+namespace Android.Content
+{
+    public class ClipData : Java.Lang.Object
+    {
+        public class Item : Java.Lang.Object
+        {
+            public Item(string text) { Text = text; }
+            public string Text { get; }
+        }
+
+        readonly Item item;
+
+        ClipData(string label, string text)
+        {
+            Description = label;
+            item = new Item(text);
+        }
+
+        public string Description { get; }
+        public int ItemCount => 1;
+        public Item GetItemAt(int index) => item;
+
+        public static ClipData NewPlainText(string label, string text) => new ClipData(label, text);
+    }
+
+    public class ClipboardManager : Java.Lang.Object
+    {
+        internal ClipboardManager() { }
+
+        public ClipData PrimaryClip { get; set; }
+        public bool HasPrimaryClip => PrimaryClip != null;
+    }
+}

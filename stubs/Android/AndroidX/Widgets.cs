@@ -1,0 +1,41 @@
+// Stand-in for the AndroidX layout widgets: SwipeRefreshLayout (the app's Refresh handler and its
+// Refreshing spinner), NestedScrollView and CardView (plain frames here).
+using System;
+using Android.Content;
+using Android.Util;
+using Android.Widget;
+
+namespace AndroidX.SwipeRefreshLayout.Widget
+{
+    public class SwipeRefreshLayout : Android.Views.ViewGroup
+    {
+        public SwipeRefreshLayout(Context context) : base(context) { }
+        public SwipeRefreshLayout(Context context, IAttributeSet attrs) : base(context) { }
+
+        public event EventHandler Refresh;
+
+        public bool Refreshing { get; set; }
+
+        public void SetColorSchemeResources(params int[] colorResIds) { }
+
+        internal override string Describe() => Refreshing ? "(refreshing)" : null;
+    }
+}
+
+namespace AndroidX.Core.Widget
+{
+    public class NestedScrollView : FrameLayout
+    {
+        public NestedScrollView(Context context) : base(context) { }
+        public NestedScrollView(Context context, IAttributeSet attrs) : base(context) { }
+    }
+}
+
+namespace AndroidX.CardView.Widget
+{
+    public class CardView : FrameLayout
+    {
+        public CardView(Context context) : base(context) { }
+        public CardView(Context context, IAttributeSet attrs) : base(context) { }
+    }
+}
