@@ -40,7 +40,6 @@ namespace AndroidX.AppCompat.App
 
         public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => toolbar.navigation.Visibility = showHomeAsUp ? ViewStates.Visible : ViewStates.Gone;
         public void SetDisplayShowHomeEnabled(bool showHome) { }
-        public void SetDisplayShowTitleEnabled(bool showTitle) => toolbar.showTitle = showTitle;
     }
 
     public class AlertDialog : Android.App.AlertDialog
@@ -99,7 +98,6 @@ namespace AndroidX.AppCompat.Widget
     public class Toolbar : ViewGroup
     {
         internal readonly ImageButton navigation;
-        internal bool showTitle = true;
         readonly List<View> itemViews = new List<View>();
 
         public Toolbar(Context context) : base(context)
@@ -134,6 +132,6 @@ namespace AndroidX.AppCompat.Widget
             if (attributes.TryGetValue("title", out var t)) Title = AppResources.Text(t);
         }
 
-        internal override string Describe() => showTitle && Title != null ? ScreenPrinter.Quote(Title) : null;
+        internal override string Describe() => Title != null ? ScreenPrinter.Quote(Title) : null;
     }
 }

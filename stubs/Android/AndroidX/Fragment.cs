@@ -22,7 +22,10 @@ namespace AndroidX.Fragment.App
 
         internal override void DispatchActivityResult(object requester, int requestCode, Result resultCode, Intent data)
         {
-            if (requester is Fragment f) f.OnActivityResult(requestCode, (int)resultCode, data);
+            if (requester is Fragment f)
+            {
+                if (f.IsAdded) f.OnActivityResult(requestCode, (int)resultCode, data);
+            }
             else base.DispatchActivityResult(requester, requestCode, resultCode, data);
         }
 
@@ -47,13 +50,8 @@ namespace AndroidX.Fragment.App
         public bool RetainInstance { get; set; }
         public bool HasOptionsMenu { get; set; }
         public bool IsAdded => manager != null && manager.added.Contains(this);
-        public bool IsResumed => state == 3;
-        public bool IsVisible => IsAdded && View != null && View.IsShown;
-        public FragmentManager FragmentManager => manager;
-        public LayoutInflater LayoutInflater => Activity.LayoutInflater;
         public Android.Content.Res.Resources Resources => Activity.Resources;
 
-        public virtual void OnAttach(Context context) { }
         public virtual void OnCreate(Bundle savedInstanceState) { }
         public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
         public virtual void OnViewCreated(View view, Bundle savedInstanceState) { }
@@ -64,15 +62,15 @@ namespace AndroidX.Fragment.App
         public virtual void OnStop() { }
         public virtual void OnDestroyView() { }
         public virtual void OnDestroy() { }
-        public virtual void OnDetach() { }
         public virtual void OnActivityResult(int requestCode, int resultCode, Intent data) { }
 
         public string GetString(int resId) => Activity.GetString(resId);
-        public FragmentActivity RequireActivity() => Activity ?? throw new InvalidOperationException("Fragment " + GetType().Name + " not attached to an activity.");
-        public void StartActivity(Intent intent) => RequireActivity().StartActivity(intent);
+        public void StartActivity(Intent intent) => Attached.StartActivity(intent);
 
         /// <summary>The result comes back to this fragment's OnActivityResult.</summary>
-        public void StartActivityForResult(Intent intent, int requestCode) => Phone.Current.StartActivity(RequireActivity(), intent, requestCode, this);
+        public void StartActivityForResult(Intent intent, int requestCode) => Phone.Current.StartActivity(Attached, intent, requestCode, this);
+
+        FragmentActivity Attached => Activity ?? throw new InvalidOperationException("Fragment " + GetType().Name + " not attached to an activity.");
 
         /// <summary>Brings the fragment to that state, one lifecycle step at a time.</summary>
         internal void MoveTo(int target)
@@ -83,7 +81,6 @@ namespace AndroidX.Fragment.App
                 if (state == 0)
                 {
                     Activity = manager.activity;
-                    OnAttach(Activity);
                     OnCreate(null);
                 }
                 else if (state == 1) CreateView();
@@ -98,7 +95,6 @@ namespace AndroidX.Fragment.App
                 else
                 {
                     OnDestroy();
-                    OnDetach();
                     Activity = null;
                 }
                 state--;
@@ -135,13 +131,10 @@ namespace AndroidX.Fragment.App
 
         internal FragmentManager(FragmentActivity activity) { this.activity = activity; }
 
-        public IList<Fragment> Fragments => added.ToList();
         public int BackStackEntryCount => backStack.Count;
 
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
         public Fragment FindFragmentByTag(string tag) => added.LastOrDefault(f => f.Tag == tag);
-        public Fragment FindFragmentById(int id) => added.LastOrDefault(f => f.containerId == id);
-        public void PopBackStack() => UiThread.Post(() => PopBackStackImmediate());
 
         /// <summary>The state the activity lets its fragments reach.</summary>
         int Target => activity.state switch
@@ -230,10 +223,8 @@ namespace AndroidX.Fragment.App
         }
 
         public FragmentTransaction Add(int containerViewId, Fragment fragment) => Do('a', containerViewId, fragment, null);
-        public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag) => Do('a', containerViewId, fragment, tag);
         public FragmentTransaction Add(Fragment fragment, string tag) => Do('a', 0, fragment, tag);
         public FragmentTransaction Replace(int containerViewId, Fragment fragment) => Do('r', containerViewId, fragment, null);
-        public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag) => Do('r', containerViewId, fragment, tag);
         public FragmentTransaction Remove(Fragment fragment) => Do('x', fragment.containerId, fragment, null);
 
         public FragmentTransaction AddToBackStack(string name)
@@ -267,6 +258,7 @@ namespace AndroidX.Fragment.App
         public void Show(FragmentManager manager, string tag)
         {
             closing = false;
+            this.manager = manager;
             manager.BeginTransaction().Add(this, tag).Commit();
         }
 
@@ -277,8 +269,6 @@ namespace AndroidX.Fragment.App
             Dialog?.Dismiss();
             if (manager != null) manager.BeginTransaction().Remove(this).Commit();
         }
-
-        public void DismissAllowingStateLoss() => Dismiss();
 
         public virtual void OnCancel(IDialogInterface dialog) { }
 

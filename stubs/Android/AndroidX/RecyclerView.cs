@@ -45,8 +45,6 @@ namespace AndroidX.RecyclerView.Widget
 
             public View ItemView { get; }
             public int LayoutPosition { get; internal set; } = NoPosition;
-            public int AdapterPosition => LayoutPosition;
-            public int BindingAdapterPosition => LayoutPosition;
             public int ItemViewType { get; internal set; }
         }
 
@@ -105,8 +103,6 @@ namespace AndroidX.RecyclerView.Widget
 
         public event EventHandler<ScrollChangeEventArgs> ScrollChange;
 
-        public Adapter GetAdapter() => adapter;
-
         public void SetAdapter(Adapter value)
         {
             if (adapter != null) adapter.Changed -= RequestLayoutPass;
@@ -129,11 +125,6 @@ namespace AndroidX.RecyclerView.Widget
 
         public void AddItemDecoration(ItemDecoration decor) { }
         public void AddOnScrollListener(OnScrollListener listener) => scrollListeners.Add(listener);
-        public void RemoveOnScrollListener(OnScrollListener listener) => scrollListeners.Remove(listener);
-        public void ClearOnScrollListeners() => scrollListeners.Clear();
-        public void SetHasFixedSize(bool hasFixedSize) { }
-
-        public ViewHolder FindViewHolderForLayoutPosition(int position) => holders.FirstOrDefault(h => h.LayoutPosition == position);
 
         void RequestLayoutPass()
         {
@@ -178,7 +169,7 @@ namespace AndroidX.RecyclerView.Widget
         {
             LayoutNow();
             if (position < 0 || position >= ChildCount) throw new HostException(AppResources.Name(Id) + " has no row " + position);
-            Phone.Tap(GetChildAt(position));
+            Phone.Tap(Android.Widget.AdapterView.RowTarget(GetChildAt(position)));
         }
 
         /// <summary>A user's fling to the end: the list moves so its last item shows, and tells its listeners.</summary>
@@ -215,8 +206,6 @@ namespace AndroidX.RecyclerView.Widget
 
         public int FindFirstVisibleItemPosition() => ItemCount == 0 ? RecyclerView.NoPosition : first;
         public int FindLastVisibleItemPosition() => ItemCount == 0 ? RecyclerView.NoPosition : first + ChildCount - 1;
-        public int FindFirstCompletelyVisibleItemPosition() => FindFirstVisibleItemPosition();
-        public int FindLastCompletelyVisibleItemPosition() => FindLastVisibleItemPosition();
     }
 
     public class GridLayoutManager : LinearLayoutManager

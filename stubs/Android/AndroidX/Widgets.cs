@@ -1,5 +1,5 @@
-// Stand-in for the AndroidX layout widgets: SwipeRefreshLayout (the app's Refresh handler and its
-// Refreshing spinner), NestedScrollView and CardView (plain frames here).
+// Stand-in for the AndroidX layout widgets: SwipeRefreshLayout (`scroll ID` pulls it: the app's Refresh
+// handler runs and its spinner shows while Refreshing), NestedScrollView and CardView (plain frames here).
 using System;
 using Android.Content;
 using Android.Util;
@@ -17,6 +17,14 @@ namespace AndroidX.SwipeRefreshLayout.Widget
         public bool Refreshing { get; set; }
 
         public void SetColorSchemeResources(params int[] colorResIds) { }
+
+        /// <summary>`scroll ID` on it is the user's pull: the spinner shows and the app's Refresh runs.</summary>
+        internal override void ScrollToEnd()
+        {
+            if (!Enabled || Refreshing) return;
+            Refreshing = true;
+            Refresh?.Invoke(this, EventArgs.Empty);
+        }
 
         internal override string Describe() => Refreshing ? "(refreshing)" : null;
     }

@@ -24,7 +24,6 @@ namespace Google.Android.Material.BottomSheet
         static readonly ConditionalWeakTable<View, BottomSheetBehavior> behaviors = new ConditionalWeakTable<View, BottomSheetBehavior>();
 
         public int PeekHeight { get; set; }
-        public int State { get; set; }
 
         public static BottomSheetBehavior From(View view) => behaviors.GetValue(view, v => new BottomSheetBehavior());
     }

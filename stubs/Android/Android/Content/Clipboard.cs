@@ -11,17 +11,11 @@ namespace Android.Content
 
         readonly Item item;
 
-        ClipData(string label, string text)
-        {
-            Description = label;
-            item = new Item(text);
-        }
+        ClipData(string text) { item = new Item(text); }
 
-        public string Description { get; }
-        public int ItemCount => 1;
         public Item GetItemAt(int index) => item;
 
-        public static ClipData NewPlainText(string label, string text) => new ClipData(label, text);
+        public static ClipData NewPlainText(string label, string text) => new ClipData(text);
     }
 
     public class ClipboardManager : Java.Lang.Object
@@ -29,6 +23,5 @@ namespace Android.Content
         internal ClipboardManager() { }
 
         public ClipData PrimaryClip { get; set; }
-        public bool HasPrimaryClip => PrimaryClip != null;
     }
 }

@@ -17,11 +17,8 @@ namespace Android.Views
 
     public interface IMenu : Android.Runtime.IJavaObject
     {
-        int Size();
-        IMenuItem GetItem(int index);
         IMenuItem FindItem(int id);
         IMenuItem Add(int groupId, int itemId, int order, string title);
-        void Clear();
     }
 
     sealed class MenuItem : Java.Lang.Object, IMenuItem
@@ -42,10 +39,7 @@ namespace Android.Views
     {
         internal readonly List<IMenuItem> items = new List<IMenuItem>();
 
-        public int Size() => items.Count;
-        public IMenuItem GetItem(int index) => items[index];
         public IMenuItem FindItem(int id) => items.FirstOrDefault(i => i.ItemId == id);
-        public void Clear() => items.Clear();
 
         public IMenuItem Add(int groupId, int itemId, int order, string title)
         {

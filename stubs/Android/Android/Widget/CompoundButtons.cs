@@ -1,4 +1,4 @@
-// Stand-in for android.widget's CompoundButton, CheckBox, RadioButton, Switch and RadioGroup: a tap
+// Stand-in for android.widget's CompoundButton, CheckBox, RadioButton and RadioGroup: a tap
 // toggles the button; a radio group keeps one button checked and tells its listeners the checked id.
 using System;
 using System.Collections.Generic;
@@ -69,14 +69,6 @@ namespace Android.Widget
         internal override string Mark => Checked ? "[x]" : "[ ]";
     }
 
-    public class Switch : CompoundButton
-    {
-        public Switch(Context context) : base(context) { }
-        public Switch(Context context, IAttributeSet attrs) : base(context) { }
-
-        internal override string Mark => Checked ? "(on)" : "(off)";
-    }
-
     public class RadioButton : CompoundButton
     {
         public RadioButton(Context context) : base(context) { }
@@ -142,8 +134,6 @@ namespace Android.Widget
             protect = false;
             SetCheckedId(id);
         }
-
-        public void ClearCheck() => Check(-1);
 
         void SetChecked(int id, bool value)
         {

@@ -35,11 +35,8 @@ namespace Android.Widget
         public abstract long GetItemId(int position);
         public abstract View GetView(int position, View convertView, ViewGroup parent);
         public virtual int GetItemViewType(int position) => 0;
-        public virtual int ViewTypeCount => 1;
-        public virtual bool HasStableIds => false;
         public virtual View GetDropDownView(int position, View convertView, ViewGroup parent) => GetView(position, convertView, parent);
         public void NotifyDataSetChanged() => Changed?.Invoke();
-        public void NotifyDataSetInvalidated() => Changed?.Invoke();
     }
 
     public abstract class BaseAdapter<T> : BaseAdapter
@@ -57,30 +54,21 @@ namespace Android.Widget
     {
         readonly Context context;
         readonly int resource;
-        int dropDownResource;
         readonly List<T> items;
 
         public ArrayAdapter(Context context, int resource, IList<T> objects)
         {
             this.context = context;
-            this.resource = dropDownResource = resource;
+            this.resource = resource;
             items = objects.ToList();
         }
-
-        public ArrayAdapter(Context context, int resource, T[] objects) : this(context, resource, (IList<T>)objects) { }
 
         public override int Count => items.Count;
         public override T this[int position] => items[position];
         public override long GetItemId(int position) => position;
-        public void SetDropDownViewResource(int resource) => dropDownResource = resource;
-
-        public override View GetView(int position, View convertView, ViewGroup parent) => Row(resource, position, convertView, parent);
-
-        public override View GetDropDownView(int position, View convertView, ViewGroup parent) => Row(dropDownResource, position, convertView, parent);
-
-        View Row(int layout, int position, View convertView, ViewGroup parent)
+        public override View GetView(int position, View convertView, ViewGroup parent)
         {
-            var view = convertView ?? LayoutInflater.From(context).Inflate(layout, parent, false);
+            var view = convertView ?? LayoutInflater.From(context).Inflate(resource, parent, false);
             var text = view as TextView ?? view.FindViewById<TextView>(Android.Resource.Id.Text1);
             text.Text = items[position]?.ToString();
             return view;
@@ -166,13 +154,13 @@ namespace Android.Widget
         }
 
         /// <summary>Where a tap on a row lands: the innermost view that takes taps along single-child wrappers.</summary>
-        static View RowTarget(View row)
+        internal static View RowTarget(View row)
         {
             View target = row;
             for (View v = row; v is ViewGroup g && g.Children.Count(c => c.IsShown) == 1;)
             {
                 v = g.Children.First(c => c.IsShown);
-                if (v.HasClickHandler) target = v;
+                if (v.HasClickHandler || v.Clickable) target = v;
             }
             return target;
         }
@@ -236,8 +224,6 @@ namespace Android.Widget
     {
         public GridView(Context context) : base(context) { }
         public GridView(Context context, IAttributeSet attrs) : base(context) { }
-
-        public int NumColumns { get; set; }
     }
 
     /// <summary>Shows its selected entry; `item ID N` picks entry N. The first entry is selected when the adapter is set.</summary>
@@ -343,8 +329,6 @@ namespace Android.Widget
             expanded.Clear();
             RequestLayoutPass();
         }
-
-        public bool IsGroupExpanded(int groupPosition) => expanded.Contains(groupPosition);
 
         internal override void Layout()
         {
