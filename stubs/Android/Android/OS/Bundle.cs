@@ -1,4 +1,4 @@
-// Stand-in for android.os.Bundle, IParcelable and PersistableBundle: typed values by key.
+// Stand-in for android.os.Bundle, IParcelable, PersistableBundle and Binder (window tokens): typed values by key.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -7,6 +7,8 @@ namespace Android.OS
     public interface IParcelable : Android.Runtime.IJavaObject { }
 
     public interface IBinder : Android.Runtime.IJavaObject { }
+
+    public class Binder : Java.Lang.Object, IBinder { }
 
     public class BaseBundle : Java.Lang.Object
     {

@@ -108,16 +108,10 @@ namespace Android.Views
         public bool HasOnClickListeners => HasClickHandler;
         public bool LongClickable { get; set; }
 
-        /// <summary>The token of the window the view is in (its root view stands for it).</summary>
-        public Android.OS.IBinder WindowToken => new WindowTokenBinder(RootView);
+        Android.OS.IBinder token;
 
-        sealed class WindowTokenBinder : Java.Lang.Object, Android.OS.IBinder
-        {
-            readonly View root;
-            public WindowTokenBinder(View root) { this.root = root; }
-            public override bool Equals(object obj) => obj is WindowTokenBinder b && b.root == root;
-            public override int GetHashCode() => root.GetHashCode();
-        }
+        /// <summary>The token of the window the view is in (kept by its root view).</summary>
+        public Android.OS.IBinder WindowToken => RootView.token ??= new Android.OS.Binder();
 
         public virtual bool PerformClick()
         {
