@@ -105,6 +105,14 @@ namespace Android.Views
 
         internal bool HasClickHandler => Click != null || clickListener != null;
 
+        public bool HasOnClickListeners => HasClickHandler;
+        public bool LongClickable { get; set; }
+
+        Android.OS.IBinder token;
+
+        /// <summary>The token of the window the view is in (kept by its root view).</summary>
+        public Android.OS.IBinder WindowToken => RootView.token ??= new Android.OS.Binder();
+
         public virtual bool PerformClick()
         {
             if (!HasClickHandler) return false;
@@ -265,6 +273,9 @@ namespace Android.Views
         public virtual void AddView(View child, int index)
         {
             if (child.Parent != null) throw new InvalidOperationException("The specified child already has a parent. You must call removeView() on the child's parent first.");
+            var lp = child.LayoutParameters;
+            var own = NewLayoutParams(lp?.Width ?? LayoutParams.WrapContent, lp?.Height ?? LayoutParams.WrapContent);
+            if (lp == null || !own.GetType().IsInstanceOfType(lp)) child.LayoutParameters = own;
             child.Parent = this;
             if (index < 0 || index > children.Count) children.Add(child);
             else children.Insert(index, child);
@@ -277,6 +288,9 @@ namespace Android.Views
         }
 
         public void AddView(View child, int width, int height) => AddView(child, new LayoutParams(width, height));
+
+        /// <summary>The layout params this kind of group gives its children.</summary>
+        internal virtual LayoutParams NewLayoutParams(int width, int height) => new MarginLayoutParams(width, height);
 
         public virtual void RemoveView(View child)
         {
