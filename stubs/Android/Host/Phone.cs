@@ -96,7 +96,9 @@ namespace AndroidHost
         /// <summary>Presses the keyboard's action key in that field.</summary>
         public void Done(string id) => Command(() =>
         {
-            if (!(Find(id) is TextView field)) throw new HostException(id + " takes no typing");
+            var view = Find(id);
+            var fields = view.Descendants().OfType<EditText>().Where(f => f.IsShown).ToList();
+            if (!(view is TextView field) && (field = fields.Count == 1 ? fields[0] : null) == null) throw new HostException(id + " takes no typing");
             field.RequestFocus();
             field.OnEditorAction(field.ImeOptions == Android.Views.InputMethods.ImeAction.Unspecified ? Android.Views.InputMethods.ImeAction.Done : field.ImeOptions);
         });

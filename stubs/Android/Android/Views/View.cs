@@ -317,6 +317,14 @@ namespace Android.Views
         /// <summary>A tap on a child that took no tap itself (a list row ...); false when nothing reacts.</summary>
         internal virtual bool TapChild(View child) => false;
 
+        /// <summary>Typing into a box that holds one field (one made in code, without an id) types into that field.</summary>
+        internal override void TypeText(string text)
+        {
+            var fields = Descendants().OfType<Android.Widget.EditText>().Where(f => f.IsShown).ToList();
+            if (fields.Count != 1) base.TypeText(text);
+            else fields[0].TypeText(text);
+        }
+
         /// <summary>A label the screen puts before a child (a list's row number ...), or null.</summary>
         internal virtual string ChildLabel(View child) => null;
 
