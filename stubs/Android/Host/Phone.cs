@@ -28,6 +28,7 @@ namespace AndroidHost
         readonly List<(Dialog dialog, Activity owner)> dialogs = new List<(Dialog, Activity)>();
         readonly List<string> toasts = new List<string>();
         readonly Dictionary<Type, Service> services = new Dictionary<Type, Service>();
+        readonly Android.Views.InputMethods.InputMethodManager keyboard = new Android.Views.InputMethods.InputMethodManager();
         string outside;
 
         /// <summary>The phone the app runs on (one at a time).</summary>
@@ -334,6 +335,7 @@ namespace AndroidHost
         internal Java.Lang.Object SystemService(Context context, string name) => name switch
         {
             Context.LayoutInflaterService => new LayoutInflater(context),
+            Context.InputMethodService => keyboard,
             _ => null,
         };
 
@@ -357,6 +359,7 @@ namespace AndroidHost
                     printer.Views(d.content, 1);
                 }
             }
+            if (keyboard.Shown) printer.Line(0, "(keyboard up)");
             foreach (var t in toasts) printer.Line(0, "toast: " + t);
             foreach (var e in UiThread.Crashes) printer.Line(0, "app error: " + e.GetType().Name + ": " + e.Message);
             return printer.ToString();

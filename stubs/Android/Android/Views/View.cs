@@ -34,6 +34,13 @@ namespace Android.Views
 
     public interface IViewParent : Android.Runtime.IJavaObject { }
 
+    public enum FocusSearchDirection
+    {
+        Forward = 2,
+        Up = 33,
+        Down = 130,
+    }
+
     public class View : Java.Lang.Object
     {
         public interface IOnClickListener : Android.Runtime.IJavaObject
@@ -178,6 +185,19 @@ namespace Android.Views
         }
 
         public View FindFocus() => RootView.focused;
+
+        /// <summary>The next view after this one (in the layout's order) that can take focus, or null.</summary>
+        public View FocusSearch(FocusSearchDirection direction)
+        {
+            var views = RootView.Descendants().Where(v => v == this || (v.Focusable && v.Enabled && v.IsShown)).ToList();
+            return views.ElementAtOrDefault(views.IndexOf(this) + 1);
+        }
+
+        // A window's token: the root view keeps one for the views under it.
+        sealed class Token : Java.Lang.Object, Android.OS.IBinder { }
+        Token token;
+
+        public Android.OS.IBinder WindowToken => RootView.token ??= new Token();
 
         protected virtual void OnFocusChanged(bool gainFocus) => FocusChange?.Invoke(this, new FocusChangeEventArgs(gainFocus));
 

@@ -81,12 +81,6 @@ namespace Android.Widget
         public HorizontalScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
-    public enum FocusSearchDirection
-    {
-        Up = 33,
-        Down = 130,
-    }
-
     public class ImageView : View
     {
         public enum ScaleType
