@@ -14,9 +14,11 @@ namespace Server
         {
             var builder = WebApplication.CreateSlimBuilder(args);
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
-            var app = builder.Build();
             var data = new Data(Path.Combine(AppContext.BaseDirectory, "seed.json"));
+            builder.Services.AddSingleton(data);
+            var app = builder.Build();
             Stores.Map(app, data);
+            Users.Map(app, data);
             return app;
         }
 

@@ -1,0 +1,203 @@
+// What the users keep with the shop: addresses (with each store's fee for their bairro), orders and
+// their rating, vouchers, promo codes, saved cards and shopping lists; and the contact form.
+using System.Globalization;
+using Microsoft.AspNetCore.Builder;
+using Newtonsoft.Json.Linq;
+using static Server.ServerApp;
+
+namespace Server
+{
+    static partial class Users
+    {
+        static void MapDadosDoUsuario(WebApplication app, Data data)
+        {
+            User(app, data, "/v2/getEnderecos", (usuario, body) =>
+                Ok(new { enderecos = DoUsuario(data, "enderecos", usuario).Select(e => Endereco(data, e, (string)body["subdominio"])) }));
+
+            User(app, data, "/v2/removerEndereco", (usuario, body) =>
+            {
+                DoUsuario(data, "enderecos", usuario).FirstOrDefault(e => (int)e["id_endereco"] == (int)body["id_endereco"])?.Remove();
+                return Ok(new { enderecos = DoUsuario(data, "enderecos", usuario).Select(e => Endereco(data, e, null)) });
+            });
+
+            User(app, data, "/v2/getPedidos", (usuario, body) => Ok(new
+            {
+                pedidos = DoUsuario(data, "pedidos", usuario).OrderByDescending(p => (string)p["dt_pedido"]).Select(p => new
+                {
+                    id_pedido = (int)p["id_pedido"],
+                    dt_pedido = (string)p["dt_pedido"],
+                    destabelecimento = (string)data.Store((string)p["subdominio"])?["empresa"],
+                    subdominio = (string)p["subdominio"],
+                    valor = Math.Round(p["itens"].Sum(i => (double)i["preco_venda"] * (double)i["qtde"]) + (double)p["taxa_entrega"] - (double)p["vr_desconto"], 2),
+                    ddia_semana_entrega = DiaSemana(p),
+                    horario_ini_entrega = (string)p["horario_ini_entrega"],
+                    horario_fim_entrega = (string)p["horario_fim_entrega"],
+                }),
+            }));
+
+            User(app, data, "/v2/getDadosPedido", (usuario, body) =>
+            {
+                JObject pedido = PedidoDoUsuario(data, usuario, body);
+                if (pedido == null) return Retorno("pedido-inexistente");
+                var copia = (JObject)pedido.DeepClone();
+                copia["ddia_semana_entrega"] = DiaSemana(pedido);
+                return Ok(new { pedido = copia, periodo_especial = pedido["periodo_especial"] });
+            });
+
+            // A delivered order not rated yet takes one rating, 1 to 5 stars.
+            User(app, data, "/v2/avaliarPedido", (usuario, body) =>
+            {
+                JObject pedido = PedidoDoUsuario(data, usuario, body);
+                if (pedido == null) return Retorno("pedido-inexistente");
+                int nota = (int)Math.Round((double)body["nota"]);
+                if ((string)pedido["status"] != "Entregue" || pedido["avaliacao_pontuacao"].Type != JTokenType.Null || nota < 1 || nota > 5) return Retorno("avaliacao-invalida");
+                pedido["avaliacao_pontuacao"] = nota;
+                pedido["avaliacao_comentario"] = body["comentario"];
+                return Ok();
+            });
+
+            // somente_disponiveis: only the vouchers usable now in that store; otherwise all, used ones too.
+            User(app, data, "/v2/getUsuarioCupons", (usuario, body) => Ok(new
+            {
+                cupons = DoUsuario(data, "cupons", usuario)
+                    .Where(c => !(bool)body["somente_disponiveis"] || (Disponivel(c) && (c["subdominio"].Type == JTokenType.Null || Igual(c["subdominio"], (string)body["subdominio"]))))
+                    .Select(c =>
+                    {
+                        JObject pedido = Lista(data, "pedidos").Children<JObject>().FirstOrDefault(p => (int)p["id_pedido"] == ((int?)c["id_pedido"] ?? 0));
+                        return new
+                        {
+                            id_voucher = (int)c["id_voucher"],
+                            tipo_desconto = (int)c["tipo_desconto"],
+                            valor = (double)c["valor"],
+                            id_pedido = (int?)c["id_pedido"],
+                            dt_pedido = (string)pedido?["dt_pedido"],
+                            empresa_usar_em = (string)data.Store((string)c["subdominio"])?["empresa"],
+                            empresa_usado_em = (string)data.Store((string)pedido?["subdominio"])?["empresa"],
+                        };
+                    }),
+            }));
+
+            User(app, data, "/v2/verificarCodigoPromocional", (usuario, body) =>
+            {
+                string codigo = (string)body["codigo"];
+                JObject c = Lista(data, "codigos_promocionais").Children<JObject>().FirstOrDefault(x => Igual(x["codigo"], codigo));
+                if (c == null) return Retorno("codigo-inexistente");
+                var usos = Lista(data, "pedidos").Children<JObject>().Where(p => Igual(p["codigo_promocional"], codigo)).ToList();
+                if (DataHora(c["dt_final"]) < DateTime.Now || ((int)c["limite_total"] > 0 && usos.Count >= (int)c["limite_total"])) return Retorno("codigo-invalido");
+                if (c["id_cidade"].Type != JTokenType.Null && (int)c["id_cidade"] != (int)body["id_cidade"]) return Retorno("cidade-invalida");
+                if (c["subdominio"].Type != JTokenType.Null && !Igual(c["subdominio"], (string)body["subdominio"])) return Retorno("estabelecimento-invalido");
+                if ((int)c["limite_por_usuario"] > 0 && usos.Count(p => (int)p["id_usuario"] == (int)usuario["id_usuario"]) >= (int)c["limite_por_usuario"]) return Retorno("codigo-ja-utilizado");
+                if ((int)c["apenas_primeiro_pedido"] == 1 && DoUsuario(data, "pedidos", usuario).Any()) return Retorno("apenas-primeiro-pedido");
+                return Ok(new
+                {
+                    tipo_desconto = c["tipo_desconto"],
+                    vr_minimo_pedido = c["vr_minimo_pedido"],
+                    valor_desconto = c["valor_desconto"],
+                    vr_max_desconto = c["vr_max_desconto"],
+                    limite_por_usuario = c["limite_por_usuario"],
+                    dt_final = c["dt_final"],
+                    apenas_primeiro_pedido = c["apenas_primeiro_pedido"],
+                });
+            });
+
+            User(app, data, "/v2/getCartoes", (usuario, body) => Ok(new { cartoes = Cartoes(data, usuario), cpf_cnpj = usuario["cpf_cnpj"] }));
+
+            // The card's holder document becomes the user's when the user has none yet.
+            User(app, data, "/v2/armazenarCartao", (usuario, body) =>
+            {
+                int id = NovoId(data, "cartoes", "id_usuario_app_cartao");
+                var cartao = new JObject { ["id_usuario_app_cartao"] = id, ["id_usuario"] = usuario["id_usuario"] };
+                foreach (string campo in new[] { "cielo_creditcard_id", "cielo_cvv", "dbandeira", "last4" })
+                    cartao[campo] = body[campo];
+                Lista(data, "cartoes").Add(cartao);
+                if ((string)usuario["cpf_cnpj"] == null) usuario["cpf_cnpj"] = Digitos((string)body["cpf_cnpj"]);
+                return Ok(new { response = id });
+            });
+
+            User(app, data, "/v2/removerCartao", (usuario, body) =>
+            {
+                DoUsuario(data, "cartoes", usuario).FirstOrDefault(c => (int)c["id_usuario_app_cartao"] == (int)body["id_usuario_app_cartao"])?.Remove();
+                return Ok(new { cartoes = Cartoes(data, usuario) });
+            });
+
+            User(app, data, "/v2/getListasCompraEVNODOR", (usuario, body) => Ok(new
+            {
+                listas = DoUsuario(data, "listas", usuario).Where(l => Igual(l["subdominio"], (string)body["subdominio"])).Select(l => new
+                {
+                    id_lista = (int)l["id_lista"],
+                    dlista = (string)l["dlista"],
+                    qtde_itens = l["itens"].Count(),
+                    vr_itens = Math.Round(l["itens"].Sum(i => (double)i["preco_venda"] * (double)i["qtde"]), 2),
+                }),
+            }));
+
+            // A new list, with the cart's items (and their options) when given.
+            User(app, data, "/v2/tryCadastrarListaCompraEVNODOR", (usuario, body) =>
+            {
+                var itens = (body["itens"] as JArray ?? new JArray()).Select(i => ItemDaLista((JObject)i, body["opcoes"]));
+                Lista(data, "listas").Add(new JObject
+                {
+                    ["id_lista"] = NovoId(data, "listas", "id_lista"),
+                    ["id_usuario"] = usuario["id_usuario"],
+                    ["subdominio"] = body["subdominio"],
+                    ["dlista"] = body["dlista"],
+                    ["itens"] = new JArray(itens),
+                });
+                return Ok();
+            });
+
+            User(app, data, "/v2/insertItemListaComprasEVNODOR", (usuario, body) =>
+            {
+                JObject lista = DoUsuario(data, "listas", usuario).FirstOrDefault(l => (int)l["id_lista"] == (int)body["id_lista"]);
+                if (lista == null) return Retorno("lista-inexistente");
+                ((JArray)lista["itens"]).Add(ItemDaLista((JObject)body["item"], new JArray(body["opcao"])));
+                return Ok();
+            });
+
+            Anonymous(app, data, "/v2/enviarContato", body =>
+            {
+                Console.WriteLine("[contato de " + body["email"] + " para " + (data.Store((string)body["subdominio"])?["empresa"] ?? "RaltaTor") + "] " + body["assunto"] + ": " + body["mensagem"]);
+                return Ok();
+            });
+        }
+
+        /// <summary>An address as the app reads it, with the store's delivery fee for its bairro (null where
+        /// the store does not deliver).</summary>
+        static JObject Endereco(Data data, JObject endereco, string subdominio)
+        {
+            var copia = (JObject)endereco.DeepClone();
+            copia.Remove("id_usuario");
+            copia["vr_taxa_entrega"] = Lista(data, "taxas_bairro").FirstOrDefault(t => Igual(t["subdominio"], subdominio) && (int)t["id_bairro"] == (int)endereco["id_bairro"])?["vr_taxa"];
+            return copia;
+        }
+
+        static JArray Cartoes(Data data, JObject usuario) =>
+            new JArray(DoUsuario(data, "cartoes", usuario).Select(c =>
+            {
+                var copia = (JObject)c.DeepClone();
+                copia.Remove("id_usuario");
+                return copia;
+            }));
+
+        static JObject PedidoDoUsuario(Data data, JObject usuario, JObject body) =>
+            DoUsuario(data, "pedidos", usuario).FirstOrDefault(p => (int)p["id_pedido"] == (int)body["id_pedido"] && Igual(p["subdominio"], (string)body["subdominio"]));
+
+        /// <summary>The weekday of the delivery date in Portuguese ("Sexta-feira").</summary>
+        static string DiaSemana(JObject pedido)
+        {
+            string dia = DateTime.ParseExact((string)pedido["dt_entrega"], "dd/MM/yyyy", CultureInfo.InvariantCulture).ToString("dddd", new CultureInfo("pt-BR"));
+            return char.ToUpper(dia[0]) + dia.Substring(1);
+        }
+
+        /// <summary>An unused voucher whose validity has not ended.</summary>
+        static bool Disponivel(JObject cupom) => cupom["id_pedido"].Type == JTokenType.Null && DataHora(cupom["dt_validade"]) >= DateTime.Now;
+
+        /// <summary>A cart item kept in a list, with the text of the option the cart linked to it (or null).</summary>
+        static JObject ItemDaLista(JObject item, JToken opcoes)
+        {
+            var copia = (JObject)item.DeepClone();
+            copia["dopcao"] = opcoes?.Children<JObject>().FirstOrDefault(o => (int)o["id_pedido_item"] == (int)item["id_pedido_item"])?["dopcao"];
+            return copia;
+        }
+    }
+}
