@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using RaltaTor.Helpers;
 
 namespace RaltaTor.Tests;
@@ -17,6 +18,13 @@ public sealed class Backend : IDisposable
     }
 
     public string Url { get; }
+
+    /// <summary>The server's data (users, tokens ...), for a test to change.</summary>
+    public Server.Data Data => server.Services.GetRequiredService<Server.Data>();
+
+    /// <summary>A phone with the app on it and an empty data folder.</summary>
+    public static AndroidHost.Phone Phone() =>
+        new AndroidHost.Phone(typeof(Resource).Assembly, Path.Combine(Path.GetTempPath(), "raltator-tests", Guid.NewGuid().ToString("N")));
 
     public void Dispose() => server.StopAsync().GetAwaiter().GetResult();
 }
