@@ -363,6 +363,7 @@ namespace AndroidHost
                     printer.Views(d.content, 1);
                 }
             }
+            if (keyboard.Shown) printer.Line(0, "(keyboard up)");
             foreach (var t in toasts) printer.Line(0, "toast: " + t);
             foreach (var e in UiThread.Crashes) printer.Line(0, "app error: " + e.GetType().Name + ": " + e.Message);
             return printer.ToString();

@@ -14,6 +14,16 @@ namespace AndroidHost
         static readonly Stopwatch clock = Stopwatch.StartNew();
         static Thread thread;
         static int requestsInFlight;
+        static int appWorkers;
+
+        // Set on the UI thread; it flows into the work the app starts from there (Task.Run, continuations,
+        // timers), so the pool threads running the app's work can be counted apart from anyone else's.
+        static readonly AsyncLocal<object> appWork = new AsyncLocal<object>(change =>
+        {
+            if (!change.ThreadContextChanged || !Thread.CurrentThread.IsThreadPoolThread || Thread.CurrentThread == thread) return;
+            if (change.PreviousValue == null && change.CurrentValue != null) Interlocked.Increment(ref appWorkers);
+            else if (change.PreviousValue != null && change.CurrentValue == null) Interlocked.Decrement(ref appWorkers);
+        });
 
         /// <summary>The SynchronizationContext of the UI thread: `await` in screen code comes back to it.</summary>
         public static readonly SynchronizationContext Context = new UiSynchronizationContext();
@@ -56,12 +66,17 @@ namespace AndroidHost
         public static void Attach()
         {
             thread = Thread.CurrentThread;
+            // A phone runs the app's background work at once; a test runner may hold the few pool threads a
+            // small machine starts with, so enough are kept ready.
+            ThreadPool.GetMinThreads(out int workers, out int io);
+            if (workers < 16) ThreadPool.SetMinThreads(16, io);
             SynchronizationContext.SetSynchronizationContext(Context);
+            appWork.Value = gate;
         }
 
         /// <summary>
         /// Runs queued work on the calling thread until the app is quiet: nothing queued, no HTTP request in
-        /// flight, no work pending in the thread pool, and that for a short settling time.
+        /// flight, no pool thread running the app's work, and that for a short settling time.
         /// </summary>
         public static bool RunUntilQuiet(int timeoutMillis = 30000)
         {
@@ -90,21 +105,13 @@ namespace AndroidHost
                 }
                 bool idle;
                 lock (gate) idle = queue.Count == 0;
-                idle = idle && Volatile.Read(ref requestsInFlight) == 0 && ThreadPool.PendingWorkItemCount == 0 && BusyWorkers() == 0;
+                idle = idle && Volatile.Read(ref requestsInFlight) == 0 && Volatile.Read(ref appWorkers) == 0;
                 if (!idle) quietSince = -1;
                 else if (quietSince < 0) quietSince = limit.ElapsedMilliseconds;
                 else if (limit.ElapsedMilliseconds - quietSince >= 30) return true;
                 lock (gate) Monitor.Wait(gate, (int)Math.Max(1, wait));
             }
             return false;
-        }
-
-        /// <summary>Thread-pool threads running work (the app's Task.Run bodies ...), this thread aside.</summary>
-        static int BusyWorkers()
-        {
-            ThreadPool.GetMaxThreads(out int max, out _);
-            ThreadPool.GetAvailableThreads(out int available, out _);
-            return max - available - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
         }
 
         static void Execute(Action work)
