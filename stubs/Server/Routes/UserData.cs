@@ -79,15 +79,8 @@ namespace Server
 
             User(app, data, "/v2/verificarCodigoPromocional", (usuario, body) =>
             {
-                string codigo = (string)body["codigo"];
-                JObject c = Lista(data, "codigos_promocionais").Children<JObject>().FirstOrDefault(x => Igual(x["codigo"], codigo));
-                if (c == null) return Retorno("codigo-inexistente");
-                var usos = Lista(data, "pedidos").Children<JObject>().Where(p => Igual(p["codigo_promocional"], codigo)).ToList();
-                if (DataHora(c["dt_final"]) < DateTime.Now || ((int)c["limite_total"] > 0 && usos.Count >= (int)c["limite_total"])) return Retorno("codigo-invalido");
-                if (c["id_cidade"].Type != JTokenType.Null && (int)c["id_cidade"] != (int)body["id_cidade"]) return Retorno("cidade-invalida");
-                if (c["subdominio"].Type != JTokenType.Null && !Igual(c["subdominio"], (string)body["subdominio"])) return Retorno("estabelecimento-invalido");
-                if ((int)c["limite_por_usuario"] > 0 && usos.Count(p => (int)p["id_usuario"] == (int)usuario["id_usuario"]) >= (int)c["limite_por_usuario"]) return Retorno("codigo-ja-utilizado");
-                if ((int)c["apenas_primeiro_pedido"] == 1 && DoUsuario(data, "pedidos", usuario).Any()) return Retorno("apenas-primeiro-pedido");
+                string erro = CodigoPromocional(data, usuario, (string)body["codigo"], (int)body["id_cidade"], (string)body["subdominio"], out JObject c);
+                if (erro != null) return Retorno(erro);
                 return Ok(new
                 {
                     tipo_desconto = c["tipo_desconto"],
@@ -163,6 +156,44 @@ namespace Server
 
         /// <summary>An address as the app reads it, with the store's delivery fee for its bairro (null where
         /// the store does not deliver).</summary>
+        /// <summary>Why a promo code can't be used by the user there (a retorno code), or null with its rules.</summary>
+        internal static string CodigoPromocional(Data data, JObject usuario, string codigo, int id_cidade, string subdominio, out JObject c)
+        {
+            c = Lista(data, "codigos_promocionais").Children<JObject>().FirstOrDefault(x => Igual(x["codigo"], codigo));
+            if (c == null) return "codigo-inexistente";
+            var usos = Lista(data, "pedidos").Children<JObject>().Where(p => Igual(p["codigo_promocional"], codigo)).ToList();
+            if (DataHora(c["dt_final"]) < DateTime.Now || ((int)c["limite_total"] > 0 && usos.Count >= (int)c["limite_total"])) return "codigo-invalido";
+            if (c["id_cidade"].Type != JTokenType.Null && (int)c["id_cidade"] != id_cidade) return "cidade-invalida";
+            if (c["subdominio"].Type != JTokenType.Null && !Igual(c["subdominio"], subdominio)) return "estabelecimento-invalido";
+            if ((int)c["limite_por_usuario"] > 0 && usos.Count(p => (int)p["id_usuario"] == (int)usuario["id_usuario"]) >= (int)c["limite_por_usuario"]) return "codigo-ja-utilizado";
+            if ((int)c["apenas_primeiro_pedido"] == 1 && DoUsuario(data, "pedidos", usuario).Any()) return "apenas-primeiro-pedido";
+            return null;
+        }
+
+        /// <summary>The user's voucher usable now in that store, null when none.</summary>
+        internal static JObject Voucher(Data data, JObject usuario, int id_voucher, string subdominio) =>
+            DoUsuario(data, "cupons", usuario).FirstOrDefault(c => (int)c["id_voucher"] == id_voucher && Disponivel(c)
+                && (c["subdominio"].Type == JTokenType.Null || Igual(c["subdominio"], subdominio)));
+
+        internal static JObject Cartao(Data data, JObject usuario, string cielo_creditcard_id) =>
+            DoUsuario(data, "cartoes", usuario).FirstOrDefault(c => Igual(c["cielo_creditcard_id"], cielo_creditcard_id));
+
+        internal static int QtdeEnderecos(Data data, JObject usuario) => DoUsuario(data, "enderecos", usuario).Count();
+
+        /// <summary>Keeps a new order with the user's orders, received now; its voucher is then used.</summary>
+        internal static int SalvarPedido(Data data, JObject usuario, JObject pedido)
+        {
+            int id = NovoId(data, "pedidos", "id_pedido");
+            pedido["id_pedido"] = id;
+            pedido["id_usuario"] = usuario["id_usuario"];
+            pedido["status"] = "Recebido";
+            pedido["status_pedido"] = new JArray(new JObject { ["datareg"] = pedido["dt_pedido"], ["passo"] = 1 });
+            Lista(data, "pedidos").Add(pedido);
+            var voucher = DoUsuario(data, "cupons", usuario).FirstOrDefault(c => (int)c["id_voucher"] == ((int?)pedido["id_voucher"] ?? 0));
+            if (voucher != null) voucher["id_pedido"] = id;
+            return id;
+        }
+
         static JObject Endereco(Data data, JObject endereco, string subdominio)
         {
             var copia = (JObject)endereco.DeepClone();

@@ -123,12 +123,19 @@ namespace Server
                 JObject body = await Body(request);
                 lock (data.Gate)
                 {
-                    string auth = request.Headers.Authorization;
-                    JObject usuario = auth != null && auth.StartsWith("Bearer ") && data.AccessTokens.TryGetValue(auth.Substring(7), out Token token)
-                        && token.Expira > DateTime.UtcNow ? PorId(data, token.IdUsuario) : null;
-                    return usuario == null || !Igual(usuario["email"], (string)body["email_usuario"]) ? Results.Unauthorized() : answer(usuario, body);
+                    JObject usuario = PorToken(data, request, (string)body["email_usuario"]);
+                    return usuario == null ? Results.Unauthorized() : answer(usuario, body);
                 }
             });
+
+        /// <summary>The user of a known, unexpired Bearer access token, when it is the body's email_usuario's.</summary>
+        internal static JObject PorToken(Data data, HttpRequest request, string email)
+        {
+            string auth = request.Headers.Authorization;
+            JObject usuario = auth != null && auth.StartsWith("Bearer ") && data.AccessTokens.TryGetValue(auth.Substring(7), out Token token)
+                && token.Expira > DateTime.UtcNow ? PorId(data, token.IdUsuario) : null;
+            return usuario != null && Igual(usuario["email"], email) ? usuario : null;
+        }
 
         static (string, string) NovosTokens(Data data, JObject usuario)
         {
