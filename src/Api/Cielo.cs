@@ -29,7 +29,7 @@ namespace RaltaTor.Api
                     WC.DefaultRequestHeaders.Add("MerchantId", cielo_merchant_id);
                     WC.DefaultRequestHeaders.Add("MerchantKey", cielo_merchant_key);
                     string postVars = JsonConvert.SerializeObject(new { customerName = holder, cardNumber = number, requestId = holder, expirationDate = month + "/" + year, cardBrand = brand == "MasterCard" ? "Master" : brand });
-                    var url = "https://api.cieloecommerce.cielo.com.br/1/card/";
+                    var url = ApiHelper.cardGateway + "/1/card/";
                     using (var req = new HttpRequestMessage(HttpMethod.Post, url))
                     {
                         req.Content = new StringContent(postVars, Encoding.UTF8, "application/json");
@@ -66,7 +66,7 @@ namespace RaltaTor.Api
             {
                 using (var WC = new HttpClient(new NativeMessageHandler()))
                 {                                 
-                    var s = await WC.GetStringAsync("https://h.online-metrix.net/fp/tags.js?org_id=YOUR_ORG_ID&session_id=cielo_webservice" + uniqid);                    
+                    var s = await WC.GetStringAsync(ApiHelper.cardGateway + "/fp/tags.js?org_id=YOUR_ORG_ID&session_id=cielo_webservice" + uniqid);                    
                 }
             }
             catch (Exception e)

@@ -7,5 +7,6 @@ namespace RaltaTor.Helpers
     public static class ApiHelper
     {
         public static string apiHost = System.Environment.GetEnvironmentVariable("RALTATOR_API_HOST");
+        public static string cardGateway = System.Environment.GetEnvironmentVariable("RALTATOR_CARD_GATEWAY");
     }
 }

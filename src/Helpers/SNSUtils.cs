@@ -7,7 +7,6 @@ using Amazon.SimpleNotificationService.Model;
 using Android.App;
 using Android.Content;
 using Android.Preferences;
-using Org.Json;
 
 namespace RaltaTor.Helpers
 {

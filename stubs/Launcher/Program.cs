@@ -7,7 +7,7 @@ string dataFolder = Environment.GetEnvironmentVariable("RALTATOR_DATA")
     ?? Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? ".", ".raltator");
 var phone = new Phone(typeof(RaltaTor.Resource).Assembly, dataFolder);
 
-Console.WriteLine("RaltaTor on the host phone (data in " + Phone.DataFolder + "). Commands: start, screen, type, done, click, item, scroll, dialog, back, quit.");
+Console.WriteLine("RaltaTor on the host phone (data in " + Phone.DataFolder + "). Commands: start, screen, type, done, click, item, scroll, dialog, back, tab, push, notification, quit.");
 string line;
 while ((line = Console.ReadLine()) != null)
 {
@@ -50,6 +50,23 @@ while ((line = Console.ReadLine()) != null)
                 break;
             case "back":
                 phone.Back();
+                break;
+            case "tab":
+                phone.Tab(int.Parse(Need(arg)));
+                break;
+            case "push":
+                // KEY=VALUE words; a word without '=' goes on with the value before it ("message=Seu pedido saiu").
+                var data = new Dictionary<string, string>();
+                string key = null;
+                foreach (string word in line.Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1))
+                {
+                    if (word.Contains('=')) data[key = word.Split('=', 2)[0]] = word.Split('=', 2)[1];
+                    else data[key ?? throw new HostException("push takes KEY=VALUE words")] += " " + word;
+                }
+                phone.Push(data);
+                break;
+            case "notification":
+                phone.Notification(int.Parse(Need(arg)));
                 break;
             default:
                 Console.WriteLine("error: unknown command " + command);

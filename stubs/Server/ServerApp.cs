@@ -17,6 +17,7 @@ namespace Server
             var app = builder.Build();
             var data = new Data(Path.Combine(AppContext.BaseDirectory, "seed.json"));
             Stores.Map(app, data);
+            Gateways.Map(app, data);
             return app;
         }
 

@@ -14,6 +14,8 @@ public sealed class Backend : IDisposable
         server.StartAsync().GetAwaiter().GetResult();
         Url = server.Urls.First();
         ApiHelper.apiHost = Url;
+        ApiHelper.cardGateway = Url;
+        Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_SNS", Url + "/sns");
     }
 
     public string Url { get; }

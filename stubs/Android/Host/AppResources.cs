@@ -29,6 +29,8 @@ namespace AndroidHost
             Type resource = designer == null ? null : app.GetType(designer.FullName);
             AddConstants(resource);
             AddConstants(typeof(Android.Resource));
+            AddConstants(typeof(Card.IO.Resource));
+            AddConstants(typeof(AuditApp.Android.Resource));
         }
 
         static void AddConstants(Type resource)

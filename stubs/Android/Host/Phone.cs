@@ -318,13 +318,7 @@ namespace AndroidHost
         {
             Type type = intent.Component?.Type;
             if (type == null) return null;
-            UiThread.Post(() =>
-            {
-                if (services.ContainsKey(type)) return;
-                var service = (Service)Activator.CreateInstance(type);
-                services[type] = service;
-                service.OnCreate();
-            });
+            UiThread.Post(() => RunService(type));
             return intent.Component;
         }
 
@@ -334,6 +328,7 @@ namespace AndroidHost
         internal Java.Lang.Object SystemService(Context context, string name) => name switch
         {
             Context.LayoutInflaterService => new LayoutInflater(context),
+            Context.NotificationService => new NotificationManager(),
             _ => null,
         };
 
@@ -358,6 +353,7 @@ namespace AndroidHost
                 }
             }
             foreach (var t in toasts) printer.Line(0, "toast: " + t);
+            foreach (var line in NotificationLines()) printer.Line(0, line);
             foreach (var e in UiThread.Crashes) printer.Line(0, "app error: " + e.GetType().Name + ": " + e.Message);
             return printer.ToString();
         }

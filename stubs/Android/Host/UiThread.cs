@@ -14,6 +14,7 @@ namespace AndroidHost
         static readonly Stopwatch clock = Stopwatch.StartNew();
         static Thread thread;
         static int requestsInFlight;
+        static int driverWorkers;
 
         /// <summary>The SynchronizationContext of the UI thread: `await` in screen code comes back to it.</summary>
         public static readonly SynchronizationContext Context = new UiSynchronizationContext();
@@ -42,6 +43,9 @@ namespace AndroidHost
             if (IsCurrent) work();
             else Post(work);
         }
+
+        // Requests of any other HttpClient (the AWS SDK's ...) count too, through .NET's HTTP diagnostics.
+        static UiThread() => DiagnosticListener.AllListeners.Subscribe(new HttpRequests());
 
         /// <summary>HTTP requests of the app (ModernHttpClient.NativeMessageHandler) count here.</summary>
         public static void RequestStarted() => Interlocked.Increment(ref requestsInFlight);
@@ -90,7 +94,7 @@ namespace AndroidHost
                 }
                 bool idle;
                 lock (gate) idle = queue.Count == 0;
-                idle = idle && Volatile.Read(ref requestsInFlight) == 0 && ThreadPool.PendingWorkItemCount == 0 && BusyWorkers() == 0;
+                idle = idle && Volatile.Read(ref requestsInFlight) == 0 && ThreadPool.PendingWorkItemCount == 0 && BusyWorkers() <= driverWorkers;
                 if (!idle) quietSince = -1;
                 else if (quietSince < 0) quietSince = limit.ElapsedMilliseconds;
                 else if (limit.ElapsedMilliseconds - quietSince >= 30) return true;
@@ -120,14 +124,35 @@ namespace AndroidHost
             }
         }
 
-        /// <summary>Drops queued work (a new process starts with an empty queue).</summary>
+        /// <summary>
+        /// Drops queued work (a new process starts with an empty queue) and takes the pool threads busy now as the
+        /// driver's own (a test runner blocks some), not the app's.
+        /// </summary>
         public static void Clear()
         {
             lock (gate) queue.Clear();
             Crashes.Clear();
+            driverWorkers = BusyWorkers();
         }
 
-        sealed class UiSynchronizationContext : SynchronizationContext
+        sealed class HttpRequests : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+        {
+            public void OnNext(DiagnosticListener listener)
+            {
+                if (listener.Name == "HttpHandlerDiagnosticListener") listener.Subscribe(this, name => name.StartsWith("System.Net.Http.HttpRequestOut"));
+            }
+
+            public void OnNext(KeyValuePair<string, object> e)
+            {
+                if (e.Key == "System.Net.Http.HttpRequestOut.Start") RequestStarted();
+                else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") RequestEnded();
+            }
+
+            public void OnCompleted() { }
+            public void OnError(Exception error) { }
+        }
+
+                sealed class UiSynchronizationContext : SynchronizationContext
         {
             public override void Post(SendOrPostCallback d, object state) => UiThread.Post(() => d(state));
 

@@ -2,6 +2,20 @@
 using System;
 using System.Collections.Generic;
 
+namespace Microsoft.AppCenter
+{
+    public static class AppCenter
+    {
+        /// <summary>Nothing to connect to here: the services report to standard error.</summary>
+        public static void Start(string appSecret, params Type[] services) { }
+    }
+}
+
+namespace Microsoft.AppCenter.Analytics
+{
+    public static class Analytics { }
+}
+
 namespace Microsoft.AppCenter.Crashes
 {
     public static class Crashes

@@ -114,6 +114,8 @@ namespace Android.Widget
         {
             if (attributes.TryGetValue("src", out var src)) Source = src.Substring(src.IndexOf('/') + 1);
         }
+
+        internal override string Describe() => Source == null ? null : "<" + Source + ">";
     }
 
     public class ImageButton : ImageView

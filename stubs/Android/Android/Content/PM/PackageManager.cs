@@ -34,6 +34,8 @@ namespace Android.Content.PM
         public string PackageName => Manifest.Package;
 
         public string LoadLabel(PackageManager pm) => AppResources.Text(Manifest.Label);
+
+        public int Icon => AppResources.Reference(Manifest.Icon);
     }
 
     public class PackageManager : Java.Lang.Object
@@ -52,6 +54,14 @@ namespace Android.Content.PM
         }
 
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => GetPackageInfo(packageName, (int)flags);
+
+        /// <summary>The intent that starts the package's launcher activity, null when it has none.</summary>
+        public Intent GetLaunchIntentForPackage(string packageName)
+        {
+            var launcher = packageName == Manifest.Package ? Phone.Current.LauncherActivity : null;
+            if (launcher == null) return null;
+            return new Intent(Android.App.Application.Context, launcher).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher).AddFlags(ActivityFlags.NewTask);
+        }
     }
 
     [System.Flags]
