@@ -19,7 +19,6 @@ using System.Collections.Generic;
 using Android.Runtime;
 using Android.Animation;
 using Android.Net;
-using RaltaTor.GlideModule;
 using Android.Views.Animations;
 using Newtonsoft.Json;
 using Android.Views;

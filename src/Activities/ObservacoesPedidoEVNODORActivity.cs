@@ -17,7 +17,6 @@ using Android.Preferences;
 using Android.Runtime;
 using Android.Animation;
 using Android.Net;
-using RaltaTor.GlideModule;
 using Android.Views.Animations;
 using Newtonsoft.Json;
 using Android.Views;

@@ -11,8 +11,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Webkit;
 using Android.Widget;
-using AuditApp.Android.classes.fragments;
-using AuditApp.Android.classes.utils;
 using RaltaTor.Activities;
 using RaltaTor.Api;
 using RaltaTor.Helpers;
