@@ -152,7 +152,7 @@ namespace AndroidHost
             public void OnError(Exception error) { }
         }
 
-                sealed class UiSynchronizationContext : SynchronizationContext
+        sealed class UiSynchronizationContext : SynchronizationContext
         {
             public override void Post(SendOrPostCallback d, object state) => UiThread.Post(() => d(state));
 
