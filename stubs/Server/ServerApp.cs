@@ -22,6 +22,7 @@ namespace Server
             Service.Map(app, data);
             Orders.Map(app, data);
             Users.Map(app, data);
+            Gateways.Map(app, data);
             return app;
         }
 

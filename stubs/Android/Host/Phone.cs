@@ -322,13 +322,7 @@ namespace AndroidHost
         {
             Type type = intent.Component?.Type;
             if (type == null) return null;
-            UiThread.Post(() =>
-            {
-                if (services.ContainsKey(type)) return;
-                var service = (Service)Activator.CreateInstance(type);
-                services[type] = service;
-                service.OnCreate();
-            });
+            UiThread.Post(() => RunService(type));
             return intent.Component;
         }
 
@@ -340,6 +334,7 @@ namespace AndroidHost
             Context.LayoutInflaterService => new LayoutInflater(context),
             Context.ClipboardService => clipboard,
             Context.InputMethodService => keyboard,
+            Context.NotificationService => new NotificationManager(),
             _ => null,
         };
 
@@ -365,6 +360,7 @@ namespace AndroidHost
             }
             if (keyboard.Shown) printer.Line(0, "(keyboard up)");
             foreach (var t in toasts) printer.Line(0, "toast: " + t);
+            foreach (var line in NotificationLines()) printer.Line(0, line);
             foreach (var e in UiThread.Crashes) printer.Line(0, "app error: " + e.GetType().Name + ": " + e.Message);
             return printer.ToString();
         }

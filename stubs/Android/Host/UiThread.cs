@@ -53,6 +53,9 @@ namespace AndroidHost
             else Post(work);
         }
 
+        // Requests of any other HttpClient (the AWS SDK's ...) count too, through .NET's HTTP diagnostics.
+        static UiThread() => DiagnosticListener.AllListeners.Subscribe(new HttpRequests());
+
         /// <summary>HTTP requests of the app (ModernHttpClient.NativeMessageHandler) count here.</summary>
         public static void RequestStarted() => Interlocked.Increment(ref requestsInFlight);
 
@@ -132,6 +135,23 @@ namespace AndroidHost
         {
             lock (gate) queue.Clear();
             Crashes.Clear();
+        }
+
+        sealed class HttpRequests : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+        {
+            public void OnNext(DiagnosticListener listener)
+            {
+                if (listener.Name == "HttpHandlerDiagnosticListener") listener.Subscribe(this, name => name.StartsWith("System.Net.Http.HttpRequestOut"));
+            }
+
+            public void OnNext(KeyValuePair<string, object> e)
+            {
+                if (e.Key == "System.Net.Http.HttpRequestOut.Start") RequestStarted();
+                else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") RequestEnded();
+            }
+
+            public void OnCompleted() { }
+            public void OnError(Exception error) { }
         }
 
         sealed class UiSynchronizationContext : SynchronizationContext
