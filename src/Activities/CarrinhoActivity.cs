@@ -292,7 +292,7 @@ namespace RaltaTor.Activities
         {
             await System.Threading.Tasks.Task.Run(async () =>
             {
-                Estabelecimentos api = new Estabelecimentos(LoginHelper);
+                Api.Estabelecimentos api = new Api.Estabelecimentos(LoginHelper);
                 string response = await api.AtualizarCarrinho(preferences.GetString("subdominio", ""), itens);
 
                 try
@@ -381,7 +381,7 @@ namespace RaltaTor.Activities
 
             await System.Threading.Tasks.Task.Run(async () =>
             {
-                Estabelecimentos api = new Estabelecimentos(LoginHelper);
+                Api.Estabelecimentos api = new Api.Estabelecimentos(LoginHelper);
                 string response = await api.GetUsuarioFrete(preferences.GetString("subdominio", ""), usuario);
 
                 try

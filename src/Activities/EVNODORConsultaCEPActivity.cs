@@ -257,7 +257,7 @@ namespace RaltaTor.Activities
         {
             await Task.Run(() =>
             {
-                var EstabelecimentosApi = new Estabelecimentos(LoginHelper);
+                var EstabelecimentosApi = new Api.Estabelecimentos(LoginHelper);
                 // .Result blocks the worker thread; an exception here falls outside the try and is
                 // not handled below.
                 var dados = EstabelecimentosApi.GetHorariosEntregaBySubdominio(preferences.GetString("subdominio", ""), 0, endereco.id_bairro, 1, 99).Result;

@@ -101,7 +101,7 @@ namespace RaltaTor.Activities
         {
             await Task.Run(() =>
             {
-                var EstabelecimentosApi = new Estabelecimentos(LoginHelper);
+                var EstabelecimentosApi = new Api.Estabelecimentos(LoginHelper);
                 // .Result blocks only the worker thread started by Task.Run, not the UI thread.
                 // This call sits outside the try, so a failure here is not logged or shown by the
                 // catch below.

@@ -88,7 +88,7 @@ namespace RaltaTor.Activities
         {
             await System.Threading.Tasks.Task.Run(() =>
             {
-                Estabelecimentos serviceEstabelecimento = new Estabelecimentos(LoginHelper);
+                Api.Estabelecimentos serviceEstabelecimento = new Api.Estabelecimentos(LoginHelper);
                 // Blocking on .Result is acceptable only because this runs inside Task.Run, off
                 // the UI thread. The constant arguments are passed through to the service as they
                 // are.

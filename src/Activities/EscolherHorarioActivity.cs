@@ -17,14 +17,12 @@ using Android.Graphics;
 using Android.Preferences;
 using System.Collections.Generic;
 using Android.Runtime;
-using Android.Animation;
 using Android.Net;
 using Android.Views.Animations;
 using Newtonsoft.Json;
 using Android.Views;
 using Android.Content.Res;
 using Android.Views.InputMethods;
-using ZXing.Mobile;
 using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
 
 namespace RaltaTor.Activities
@@ -104,7 +102,7 @@ namespace RaltaTor.Activities
         {
             await Task.Run(() =>
             {
-                var Estabelecimentos = new Estabelecimentos(LoginHelper);
+                var Estabelecimentos = new Api.Estabelecimentos(LoginHelper);
                 // usuario.endereco is dereferenced here, so a null user or address throws and
                 // shows the Cod 01 retry alert. Missing volume and subtotal extras default to 99.
                 string resultJson = Estabelecimentos.GetHorariosEntregaBySubdominio(preferences.GetString("subdominio", ""), Intent.GetIntExtra("modo_entrega", 0), usuario.endereco.id_bairro, Intent.GetIntExtra("qtde_volumes", 99), Intent.GetDoubleExtra("vr_subtotal_itens", 99)).Result;

@@ -10,19 +10,15 @@ using Android.Widget;
 using AndroidX.AppCompat.App;
 using AndroidX.AppCompat.Widget;
 using Android.Views.InputMethods;
-using Android.Locations;
 using Android.Preferences;
 using Android.Graphics;
-using Android.Animation;
 using Android.Net;
 using Android.Views.Animations;
 
 using RaltaTor.Models;
 using RaltaTor.Models.Repositories;
 using RaltaTor.Helpers;
-using Java.Util;
 using Microsoft.AppCenter.Analytics;
-using Android.Gms.Common;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using RaltaTor.Api;
@@ -32,7 +28,6 @@ using json = Newtonsoft.Json.JsonConvert;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json.Linq;
 using static Android.Graphics.ColorFilter;
-using Java.Security;
 
 namespace RaltaTor.Activities
 {
@@ -245,7 +240,7 @@ namespace RaltaTor.Activities
                 // other value, including an empty one.
                 var https = preferences.GetString("subdominio", "") == "hscval" ? 10 : 1;
 
-                Estabelecimentos Api = new Estabelecimentos(LoginHelper);
+                RaltaTor.Api.Estabelecimentos Api = new RaltaTor.Api.Estabelecimentos(LoginHelper);
                 var response = await Api.TryFinalizarPedido(
                     preferences.GetString("subdominio", ""),
                     usuario,

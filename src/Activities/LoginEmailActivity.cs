@@ -16,14 +16,12 @@ using Android.Graphics;
 
 using Android.Preferences;
 using Android.Runtime;
-using Android.Animation;
 using Android.Net;
 using Android.Views.Animations;
 using Newtonsoft.Json;
 using Android.Views;
 using Android.Content.Res;
 using Android.Views.InputMethods;
-using ZXing.Mobile;
 using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
 
 namespace RaltaTor.Activities

@@ -16,7 +16,6 @@ using RaltaTor.Api;
 using RaltaTor.Helpers;
 using RaltaTor.Models;
 using RaltaTor.Models.Repositories;
-using RaltaTor.Services;
 using Newtonsoft.Json;
 using AndroidX.AppCompat.App;
 using Android.Graphics;

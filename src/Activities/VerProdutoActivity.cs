@@ -16,7 +16,6 @@ using RaltaTor.Fragments;
 using RaltaTor.Helpers;
 using RaltaTor.Models;
 using RaltaTor.Models.Repositories;
-using Google.Android.Material.Dialog;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

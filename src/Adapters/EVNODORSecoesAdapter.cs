@@ -46,7 +46,7 @@ namespace RaltaTor.Adapters
             if (viewType == VIEWTYPE_LOADER)
             {
                 View view = mInflater.Inflate(Resource.Layout.LayoutLoader, parent, false);
-                return new LoaderViewHolder(view);
+                return new ViewHolders.LoaderViewHolder(view);
             }
             else
             {
@@ -59,9 +59,9 @@ namespace RaltaTor.Adapters
         {
             // Rows are told apart by holder type, which matches GetItemViewType through
             // OnCreateViewHolder.
-            if (holder.GetType() == typeof(LoaderViewHolder))
+            if (holder.GetType() == typeof(ViewHolders.LoaderViewHolder))
             {
-                LoaderViewHolder justHolder = holder as LoaderViewHolder;
+                ViewHolders.LoaderViewHolder justHolder = holder as ViewHolders.LoaderViewHolder;
 
                 if (showLoader)
                 {

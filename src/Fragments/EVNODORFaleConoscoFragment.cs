@@ -184,7 +184,7 @@ namespace RaltaTor.Fragments
         {
             await Task.Run(() =>
             {
-                var EstabelecimentosApi = new Estabelecimentos(null);
+                var EstabelecimentosApi = new Api.Estabelecimentos(null);
 
                 // .Result blocks, but only the Task.Run worker thread, not the UI thread.
                 string jsonResponse = EstabelecimentosApi.GetPerguntasFrequentesEVNODOR().Result;

@@ -9,6 +9,7 @@ using Android.Widget;
 using AndroidX.Fragment.App;
 using AndroidX.RecyclerView.Widget;
 using RaltaTor.Activities;
+using RaltaTor.Adapters;
 using RaltaTor.Api;
 using RaltaTor.Helpers;
 using RaltaTor.Models;
@@ -115,8 +116,8 @@ namespace RaltaTor.Fragments
             //CARREGA API - START
             await Task.Run(() =>
             {
-                Produtos ws = new Produtos();
-                Estabelecimentos ws2 = new Estabelecimentos(new LoginHelper(Activity));
+                Api.Produtos ws = new Api.Produtos();
+                Api.Estabelecimentos ws2 = new Api.Estabelecimentos(new LoginHelper(Activity));
                 string response = ws2.GetCategoriasBySubdominio(preferences.GetString("subdominio", "")).Result;
 
                 try
