@@ -148,7 +148,7 @@ namespace AndroidHost
             toasts.Clear();
             UiThread.Crashes.Clear();
             UiThread.Attach();
-            action();
+            UiThread.Execute(action);
             RunUntilQuiet();
         }
 

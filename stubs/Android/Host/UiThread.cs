@@ -117,13 +117,14 @@ namespace AndroidHost
             return false;
         }
 
-        static void Execute(Action work)
+        /// <summary>Runs work of the UI thread; what the app lets escape is kept as a crash (host errors go on).</summary>
+        internal static void Execute(Action work)
         {
             try
             {
                 work();
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is HostException))
             {
                 Crashes.Add(e);
                 Console.Error.WriteLine("app error on the UI thread: " + e);
