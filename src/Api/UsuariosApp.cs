@@ -53,6 +53,168 @@ namespace RaltaTor.Api
             }
         }
 
+        public async Task<string> TryLoginFacebook(string accessToken, string nome, string email, string versao, string origem)
+        {
+            try
+            {
+                using (HttpClient client = new HttpClient(new ModernHttpClient.NativeMessageHandler(false, true, null)))
+                {
+                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", credentials);
+
+                    var json = JsonConvert.SerializeObject(new { access_token_facebook = accessToken, nome, email, versao, origem });
+
+                    HttpResponseMessage response = await client.PostAsync(ApiHelper.apiHost + "/v2/tryLoginFacebook", new StringContent(json));
+                    return await response.Content.ReadAsStringAsync();
+                }
+            }
+            catch (Exception e)
+            {
+                ExceptionTracking.logException("Api.UsuariosApp: TryLoginFacebook", e);
+                return "{retorno: \"error\"}";
+            }
+        }
+
+        public async Task<string> TryCadastrarUsuario(string email, string senha, string tipoPessoa, string cpfCnpj, string razaoSocial, string nome, string ddd, string celular, string versao, string origem)
+        {
+            try
+            {
+                using (HttpClient client = new HttpClient(new ModernHttpClient.NativeMessageHandler(false, true, null)))
+                {
+                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", credentials);
+
+                    var json = JsonConvert.SerializeObject(new { email, senha, tipo_pessoa = tipoPessoa, cpf_cnpj = cpfCnpj, razao_social = razaoSocial, nome, ddd, celular, versao, origem });
+
+                    HttpResponseMessage response = await client.PostAsync(ApiHelper.apiHost + "/v2/tryCadastrarUsuario", new StringContent(json));
+                    return await response.Content.ReadAsStringAsync();
+                }
+            }
+            catch (Exception e)
+            {
+                ExceptionTracking.logException("Api.UsuariosApp: TryCadastrarUsuario", e);
+                return "{retorno: \"error\"}";
+            }
+        }
+
+        public async Task<string> TryCompletarCadastro(Usuario usuario, string nome, string ddd, string celular)
+        {
+            if (usuario == null)
+                return "{retorno: \"unauthorized\"}";
+
+            try
+            {
+                using (HttpClient client = new HttpClient(new ModernHttpClient.NativeMessageHandler(false, true, null)))
+                {
+                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", usuario.accessToken);
+
+                    var json = JsonConvert.SerializeObject(new { nome, ddd, celular, email_usuario = usuario.email });
+
+                    HttpResponseMessage response = await client.PostAsync(ApiHelper.apiHost + "/v2/tryCompletarCadastro", new StringContent(json));
+                    if ((int)response.StatusCode == 401) // unauthorized
+                    {
+                        if (LoginHelper != null && LoginHelper.TryRefreshToken())
+                            return await TryCompletarCadastro(usuario, nome, ddd, celular);
+                        return "{retorno: \"unauthorized\"}";
+                    }
+                    return await response.Content.ReadAsStringAsync();
+                }
+            }
+            catch (Exception e)
+            {
+                ExceptionTracking.logException("Api.UsuariosApp: TryCompletarCadastro", e);
+                return "{retorno: \"error\"}";
+            }
+        }
+
+        public async Task<string> TryCadastrarEndereco(Usuario usuario, Endereco endereco, string subdominio)
+        {
+            if (usuario == null)
+                return "{retorno: \"unauthorized\"}";
+
+            try
+            {
+                using (HttpClient client = new HttpClient(new ModernHttpClient.NativeMessageHandler(false, true, null)))
+                {
+                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", usuario.accessToken);
+
+                    var json = JsonConvert.SerializeObject(new { endereco, subdominio, email_usuario = usuario.email });
+
+                    HttpResponseMessage response = await client.PostAsync(ApiHelper.apiHost + "/v2/tryCadastrarEndereco", new StringContent(json));
+                    if ((int)response.StatusCode == 401) // unauthorized
+                    {
+                        if (LoginHelper != null && LoginHelper.TryRefreshToken())
+                            return await TryCadastrarEndereco(usuario, endereco, subdominio);
+                        return "{retorno: \"unauthorized\"}";
+                    }
+                    return await response.Content.ReadAsStringAsync();
+                }
+            }
+            catch (Exception e)
+            {
+                ExceptionTracking.logException("Api.UsuariosApp: TryCadastrarEndereco", e);
+                return "{retorno: \"error\"}";
+            }
+        }
+
+        public async Task<string> TryAlterarEndereco(Usuario usuario, Endereco endereco, string subdominio)
+        {
+            if (usuario == null)
+                return "{retorno: \"unauthorized\"}";
+
+            try
+            {
+                using (HttpClient client = new HttpClient(new ModernHttpClient.NativeMessageHandler(false, true, null)))
+                {
+                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", usuario.accessToken);
+
+                    var json = JsonConvert.SerializeObject(new { endereco, subdominio, email_usuario = usuario.email });
+
+                    HttpResponseMessage response = await client.PostAsync(ApiHelper.apiHost + "/v2/tryAlterarEndereco", new StringContent(json));
+                    if ((int)response.StatusCode == 401) // unauthorized
+                    {
+                        if (LoginHelper != null && LoginHelper.TryRefreshToken())
+                            return await TryAlterarEndereco(usuario, endereco, subdominio);
+                        return "{retorno: \"unauthorized\"}";
+                    }
+                    return await response.Content.ReadAsStringAsync();
+                }
+            }
+            catch (Exception e)
+            {
+                ExceptionTracking.logException("Api.UsuariosApp: TryAlterarEndereco", e);
+                return "{retorno: \"error\"}";
+            }
+        }
+
+        public async Task<string> GetStatusPedido(Usuario usuario, int id_pedido)
+        {
+            if (usuario == null)
+                return "{retorno: \"unauthorized\"}";
+
+            try
+            {
+                using (HttpClient client = new HttpClient(new ModernHttpClient.NativeMessageHandler(false, true, null)))
+                {
+                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", usuario.accessToken);
+
+                    var json = JsonConvert.SerializeObject(new { id_pedido, email_usuario = usuario.email });
+
+                    HttpResponseMessage response = await client.PostAsync(ApiHelper.apiHost + "/v2/getStatusPedido", new StringContent(json));
+                    if ((int)response.StatusCode == 401) // unauthorized
+                    {
+                        if (LoginHelper != null && LoginHelper.TryRefreshToken())
+                            return await GetStatusPedido(usuario, id_pedido);
+                        return "{retorno: \"unauthorized\"}";
+                    }
+                    return await response.Content.ReadAsStringAsync();
+                }
+            }
+            catch (Exception e)
+            {
+                ExceptionTracking.logException("Api.UsuariosApp: GetStatusPedido", e);
+                return "{retorno: \"error\"}";
+            }
+        }
+
         public async Task<string> TryRecuperarSenha(string email)
         {
             try

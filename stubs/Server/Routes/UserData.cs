@@ -20,6 +20,19 @@ namespace Server
                 return Ok(new { enderecos = DoUsuario(data, "enderecos", usuario).Select(e => Endereco(data, e, null)) });
             });
 
+            User(app, data, "/v2/tryCadastrarEndereco", (usuario, body) =>
+            {
+                var endereco = new JObject { ["id_endereco"] = NovoId(data, "enderecos", "id_endereco"), ["id_usuario"] = usuario["id_usuario"] };
+                Lista(data, "enderecos").Add(endereco);
+                return SalvarEndereco(data, endereco, body);
+            });
+
+            User(app, data, "/v2/tryAlterarEndereco", (usuario, body) =>
+            {
+                JObject endereco = DoUsuario(data, "enderecos", usuario).FirstOrDefault(e => (int)e["id_endereco"] == (int)body["endereco"]["id_endereco"]);
+                return endereco == null ? Retorno("endereco-inexistente") : SalvarEndereco(data, endereco, body);
+            });
+
             User(app, data, "/v2/getPedidos", (usuario, body) => Ok(new
             {
                 pedidos = DoUsuario(data, "pedidos", usuario).OrderByDescending(p => (string)p["dt_pedido"]).Select(p => new
@@ -39,6 +52,7 @@ namespace Server
             {
                 JObject pedido = PedidoDoUsuario(data, usuario, body);
                 if (pedido == null) return Retorno("pedido-inexistente");
+                Avancar(pedido);
                 var copia = (JObject)pedido.DeepClone();
                 copia["ddia_semana_entrega"] = DiaSemana(pedido);
                 return Ok(new { pedido = copia, periodo_especial = pedido["periodo_especial"] });
@@ -200,6 +214,14 @@ namespace Server
             copia.Remove("id_usuario");
             copia["vr_taxa_entrega"] = data.Taxa(subdominio, (int)endereco["id_bairro"]);
             return copia;
+        }
+
+        /// <summary>Keeps the body's address in that address; answers it with the store's fee.</summary>
+        static IResult SalvarEndereco(Data data, JObject endereco, JObject body)
+        {
+            foreach (string campo in new[] { "cep", "logradouro", "numero_lograd", "complemento", "referencia", "bairro", "id_bairro", "localidade", "uf", "ibge" })
+                endereco[campo] = body["endereco"][campo];
+            return Ok(new { endereco = Endereco(data, endereco, (string)body["subdominio"]) });
         }
 
         static JArray Cartoes(Data data, JObject usuario) =>

@@ -20,19 +20,36 @@ namespace Server
             {
                 JObject usuario = PorEmail(data, (string)body["email"]);
                 if (usuario == null || !SenhaConfere(usuario, (string)body["senha"])) return Retorno("unauthorized");
-                var (access_token, refresh_token) = NovosTokens(data, usuario);
-                JObject endereco = DoUsuario(data, "enderecos", usuario).FirstOrDefault();
-                return Ok(new
-                {
-                    access_token,
-                    refresh_token,
-                    cadastro_completo = new[] { "nome", "ddd", "celular" }.All(k => usuario[k].Type != JTokenType.Null) ? 1 : 0,
-                    nome = (string)usuario[(string)usuario["tipo_pessoa"] == "J" ? "razao_social" : "nome"],
-                    ddd = (string)usuario["ddd"],
-                    celular = (string)usuario["celular"],
-                    qtde_vouchers = DoUsuario(data, "cupons", usuario).Count(Disponivel),
-                    endereco = endereco == null ? null : Endereco(data, endereco, null),
-                });
+                return Entrada(data, usuario);
+            });
+
+            // Facebook's token is taken as given (no Facebook here to check it with): the account of that email,
+            // new when there is none, with the Facebook name while it has no name of its own.
+            Anonymous(app, data, "/v2/tryLoginFacebook", body =>
+            {
+                if (string.IsNullOrEmpty((string)body["access_token_facebook"]) || string.IsNullOrEmpty((string)body["email"])) return Retorno("unauthorized");
+                JObject usuario = PorEmail(data, (string)body["email"]) ?? NovoUsuario(data, (string)body["email"], null);
+                if (usuario["nome"].Type == JTokenType.Null) usuario["nome"] = body["nome"];
+                return Entrada(data, usuario);
+            });
+
+            Anonymous(app, data, "/v2/tryCadastrarUsuario", body =>
+            {
+                if (CpfCnpjEmUso(data, body, null)) return Retorno("cpf-cnpj-exists");
+                if (PorEmail(data, (string)body["email"]) != null) return Retorno("email-exists");
+                JObject usuario = NovoUsuario(data, (string)body["email"], Hash((string)body["senha"]));
+                SetTipoPessoa(usuario, body);
+                return Completar(data, usuario, body);
+            });
+
+            User(app, data, "/v2/tryCompletarCadastro", (usuario, body) => Completar(data, usuario, body));
+
+            User(app, data, "/v2/getStatusPedido", (usuario, body) =>
+            {
+                JObject pedido = DoUsuario(data, "pedidos", usuario).FirstOrDefault(p => (int)p["id_pedido"] == (int)body["id_pedido"]);
+                if (pedido == null) return Retorno("pedido-inexistente");
+                Avancar(pedido);
+                return Ok(new { status_pedido = pedido["status_pedido"], modo_entrega = pedido["modo_entrega"] });
             });
 
             Anonymous(app, data, "/v2/refreshToken", body =>
@@ -135,6 +152,59 @@ namespace Server
             JObject usuario = auth != null && auth.StartsWith("Bearer ") && data.AccessTokens.TryGetValue(auth.Substring(7), out Token token)
                 && token.Expira > DateTime.UtcNow ? PorId(data, token.IdUsuario) : null;
             return usuario != null && Igual(usuario["email"], email) ? usuario : null;
+        }
+
+        /// <summary>The sign-in reply: new tokens, whether name and mobile are known, the name shown (the company's
+        /// for a company), the vouchers and the first address.</summary>
+        static IResult Entrada(Data data, JObject usuario)
+        {
+            var (access_token, refresh_token) = NovosTokens(data, usuario);
+            JObject endereco = DoUsuario(data, "enderecos", usuario).FirstOrDefault();
+            return Ok(new
+            {
+                access_token,
+                refresh_token,
+                cadastro_completo = new[] { "nome", "ddd", "celular" }.All(k => usuario[k].Type != JTokenType.Null) ? 1 : 0,
+                nome = (string)usuario[(string)usuario["tipo_pessoa"] == "J" ? "razao_social" : "nome"],
+                ddd = (string)usuario["ddd"],
+                celular = (string)usuario["celular"],
+                qtde_vouchers = DoUsuario(data, "cupons", usuario).Count(Disponivel),
+                endereco = endereco == null ? null : Endereco(data, endereco, null),
+            });
+        }
+
+        static IResult Completar(Data data, JObject usuario, JObject body)
+        {
+            foreach (string campo in new[] { "nome", "ddd", "celular" })
+                usuario[campo] = body[campo];
+            return Entrada(data, usuario);
+        }
+
+        static JObject NovoUsuario(Data data, string email, string senha)
+        {
+            var usuario = new JObject { ["id_usuario"] = NovoId(data, "usuarios", "id_usuario"), ["email"] = email, ["senha"] = senha };
+            foreach (string campo in new[] { "nome", "ddd", "celular", "tipo_pessoa", "cpf_cnpj", "razao_social" })
+                usuario[campo] = null;
+            Lista(data, "usuarios").Add(usuario);
+            return usuario;
+        }
+
+        /// <summary>Moves an order through its steps by the clock: 2 (separação) 20 minutes after it was placed,
+        /// 3 (saiu para entrega, or ready for pickup) when its slot starts, 4 (entregue) in the middle of its slot.</summary>
+        static void Avancar(JObject pedido)
+        {
+            var passos = (JArray)pedido["status_pedido"];
+            DateTime Slot(string campo) => DateTime.ParseExact(pedido["dt_entrega"] + " " + pedido[campo], "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+            DateTime inicio = Slot("horario_ini_entrega");
+            DateTime[] horas = { DataHora(pedido["dt_pedido"]), DataHora(pedido["dt_pedido"]).AddMinutes(20), inicio, inicio + (Slot("horario_fim_entrega") - inicio) / 2 };
+            for (int passo = passos.Count + 1; passo <= 4; passo++)
+            {
+                DateTime hora = new[] { horas[passo - 1], DataHora(passos.Last["datareg"]) }.Max();
+                if (hora > DateTime.Now) break;
+                passos.Add(new JObject { ["datareg"] = hora.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture), ["passo"] = passo });
+                pedido["status"] = new[] { "Em separação", (int?)pedido["modo_entrega"] == 1 ? "Pronto para retirada" : "Saiu para entrega", "Entregue" }[passo - 2];
+                if (passo == 4) pedido["datareg_finalizado"] = passos.Last["datareg"];
+            }
         }
 
         static (string, string) NovosTokens(Data data, JObject usuario)
