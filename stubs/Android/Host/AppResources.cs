@@ -31,6 +31,7 @@ namespace AndroidHost
             AddConstants(typeof(Android.Resource));
             AddConstants(typeof(Card.IO.Resource));
             AddConstants(typeof(AuditApp.Android.Resource));
+            AddConstants(typeof(Xamarin.Facebook.Login.Resource));
         }
 
         static void AddConstants(Type resource)
