@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
@@ -70,69 +69,50 @@ namespace RaltaTor.Activities
             asyncGetStatusPedido();
         }
 
-        async Task asyncGetStatusPedido()
+        async void asyncGetStatusPedido()
         {
-            await Task.Run(() =>
+            string json = await new UsuariosApp(LoginHelper).GetStatusPedido(usuario, Intent.GetIntExtra("id_pedido", 0));
+
+            var response = new { retorno = "", modo_entrega = 0, status_pedido = new List<StatusPedido>() };
+            try
             {
-                UsuariosApp api = new UsuariosApp(LoginHelper);
-                string json = api.GetStatusPedido(usuario, Intent.GetIntExtra("id_pedido", 0)).Result;
+                response = JsonConvert.DeserializeAnonymousType(json, response);
+            }
+            catch (Exception e)
+            {
+                ExceptionTracking.logException("Activities.AcompanharPedidoActivity: asyncGetStatusPedido", e);
+            }
+            swipeRefresh.Refreshing = false;
 
-                try
+            if (response.retorno == "unauthorized")
+            {
+                LoginHelper.ClearUsuario(Application);
+                StartActivityForResult(new Intent(this, typeof(LoginActivity)), 1);
+            }
+            else if (response.retorno != "ok")
+            {
+                AlertDialog.Builder builder = new AlertDialog.Builder(this);
+                builder.SetTitle("Falha na Conexão");
+                builder.SetCancelable(false);
+                builder.SetMessage("Não foi possível obter dados. Por favor, verifique sua conexão com a Internet e tente novamente. Se persistir, entre em contato.");
+                builder.SetPositiveButton("Tentar novamente", (s, e) => {
+                    asyncGetStatusPedido();
+                });
+                builder.Show();
+            }
+            else
+            {
+                loader.Visibility = ViewStates.Gone;
+                // Pickup orders (modo_entrega 1) get ready and are picked up.
+                lblPassos[2].Text = response.modo_entrega == 1 ? "Pronto para retirada" : "Saiu para entrega";
+                lblPassos[3].Text = response.modo_entrega == 1 ? "Retirado" : "Entregue";
+                for (int i = 0; i < 4; i++)
                 {
-                    var response = JsonConvert.DeserializeAnonymousType(json, new { retorno = "", modo_entrega = 0, status_pedido = new List<StatusPedido>() });
-
-                    Application.SynchronizationContext.Post(_ =>
-                    {
-                        swipeRefresh.Refreshing = false;
-                        if (response.retorno == "unauthorized")
-                        {
-                            LoginHelper.ClearUsuario(Application);
-                            StartActivityForResult(new Intent(this, typeof(LoginActivity)), 1);
-                        }
-                        else if (response.retorno != "ok")
-                        {
-                            AlertDialog.Builder builder = new AlertDialog.Builder(this);
-                            builder.SetTitle("Falha na Conexão");
-                            builder.SetCancelable(false);
-                            builder.SetMessage("Não foi possível obter dados. Por favor, verifique sua conexão com a Internet e tente novamente. Se persistir, entre em contato.");
-                            builder.SetPositiveButton("Tentar novamente", (s, e) => {
-                                asyncGetStatusPedido();
-                            });
-                            builder.Show();
-                        }
-                        else
-                        {
-                            loader.Visibility = ViewStates.Gone;
-                            // Pickup orders (modo_entrega 1) are ready and then picked up.
-                            lblPassos[2].Text = response.modo_entrega == 1 ? "Pronto para retirada" : "Saiu para entrega";
-                            lblPassos[3].Text = response.modo_entrega == 1 ? "Retirado" : "Entregue";
-                            for (int i = 0; i < 4; i++)
-                            {
-                                StatusPedido status = response.status_pedido.FirstOrDefault(p => p.passo == i + 1);
-                                lblPassos[i].SetTextColor(Color.ParseColor(status != null ? "#3b6b54" : "#aaaaaa"));
-                                lblHoras[i].Text = status != null ? DateTime.Parse(status.datareg).ToString("dd/MM HH:mm") : "";
-                            }
-                        }
-                    }, null);
+                    StatusPedido status = response.status_pedido.FirstOrDefault(p => p.passo == i + 1);
+                    lblPassos[i].SetTextColor(Color.ParseColor(status != null ? "#3b6b54" : "#aaaaaa"));
+                    lblHoras[i].Text = status != null ? DateTime.Parse(status.datareg).ToString("dd/MM HH:mm") : "";
                 }
-                catch (Exception e)
-                {
-                    ExceptionTracking.logException("Activities.AcompanharPedidoActivity: asyncGetStatusPedido", e);
-
-                    Application.SynchronizationContext.Post(_ =>
-                    {
-                        swipeRefresh.Refreshing = false;
-                        AlertDialog.Builder alert = new AlertDialog.Builder(this);
-                        alert.SetTitle("Falha na Conexão");
-                        alert.SetCancelable(false);
-                        alert.SetMessage("Não foi possível obter dados. Por favor, verifique sua conexão com a Internet.");
-                        alert.SetPositiveButton("Tentar novamente", (s, e2) => {
-                            asyncGetStatusPedido();
-                        });
-                        alert.Show();
-                    }, null);
-                }
-            });
+            }
         }
 
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)

@@ -26,7 +26,6 @@ namespace RaltaTor.Activities
     {
         LoginHelper LoginHelper;
         Usuario usuario;
-        SoftInputKeyboard SoftInputKeyboard;
         EditText edtNome;
         EditText edtDDD;
         EditText edtCelular;
@@ -79,7 +78,6 @@ namespace RaltaTor.Activities
                 }
             };
 
-            SoftInputKeyboard = new SoftInputKeyboard(this);
             progressDialog = new ProgressDialog(this);
 
             btnConfirmar.Click += (s, e) =>
@@ -140,59 +138,51 @@ namespace RaltaTor.Activities
                     edtNome.Text.Trim(), edtDDD.Text, edtCelular.Text, PackageManager.GetPackageInfo(PackageName, 0).VersionName, "android")
                 : await usuariosApp.TryCompletarCadastro(usuario, edtNome.Text.Trim(), edtDDD.Text, edtCelular.Text);
 
+            string retorno;
             try
             {
-                string retorno = LoginActivity.Entrar(this, result, email ?? usuario?.email, email == null && usuario?.isFacebook == true);
-                progressDialog.Dismiss();
-
-                if (retorno == "ok")
-                {
-                    SetResult(Result.Ok);
-                    Finish();
-                }
-                else if (retorno == "unauthorized")
-                {
-                    // OnActivityResult passes the login's result on and closes this screen.
-                    LoginHelper.ClearUsuario(Application);
-                    StartActivityForResult(new Intent(this, typeof(LoginActivity)), 1);
-                }
-                else if (retorno == "email-exists" || retorno == "cpf-cnpj-exists")
-                {
-                    // Taken by another account since CadastroEmailActivity checked it.
-                    AlertDialog.Builder alert = new AlertDialog.Builder(this);
-                    alert.SetTitle("Atenção");
-                    alert.SetCancelable(false);
-                    alert.SetMessage(retorno == "email-exists" ? "O email informado já está sendo utilizado no momento."
-                        : "O " + (tipoPessoa == "F" ? "CPF" : "CNPJ") + " informado já está sendo utilizado no momento.");
-                    alert.SetPositiveButton("OK", (s2, e2) => { });
-                    alert.Show();
-                }
-                else
-                {
-                    AlertDialog.Builder builder = new AlertDialog.Builder(this);
-                    builder.SetTitle("Falha na Conexão");
-                    builder.SetCancelable(false);
-                    builder.SetMessage("Não foi possível obter dados. Por favor, verifique sua conexão com a Internet e tente novamente. Se persistir, entre em contato.");
-                    builder.SetPositiveButton("Tentar novamente", (s2, e2) => {
-                        btnConfirmar.PerformClick();
-                    });
-                    builder.Show();
-                }
+                retorno = LoginActivity.Entrar(this, result, email ?? usuario?.email, email == null && usuario?.isFacebook == true);
             }
             catch (Exception ex)
             {
                 ExceptionTracking.logException("Activities.CompletarCadastroActivity: asyncConcluirCadastro", ex);
-                progressDialog.Dismiss();
+                retorno = "error";
+            }
+            progressDialog.Dismiss();
 
-                AlertDialog.Builder builder = new AlertDialog.Builder(this);
-                builder.SetTitle("Falha na Conexão");
-                builder.SetCancelable(false);
-                builder.SetMessage("Não foi possível obter dados. Por favor, verifique sua conexão com a Internet.");
-                builder.SetPositiveButton("Tentar novamente", (s2, e2) => {
+            if (retorno == "ok")
+            {
+                SetResult(Result.Ok);
+                Finish();
+                return;
+            }
+            if (retorno == "unauthorized")
+            {
+                // OnActivityResult passes the login's result on and closes this screen.
+                LoginHelper.ClearUsuario(Application);
+                StartActivityForResult(new Intent(this, typeof(LoginActivity)), 1);
+                return;
+            }
+
+            AlertDialog.Builder alert = new AlertDialog.Builder(this);
+            alert.SetCancelable(false);
+            if (retorno == "email-exists" || retorno == "cpf-cnpj-exists")
+            {
+                // Taken by another account since CadastroEmailActivity checked it.
+                alert.SetTitle("Atenção");
+                alert.SetMessage(retorno == "email-exists" ? "O email informado já está sendo utilizado no momento."
+                    : "O " + (tipoPessoa == "F" ? "CPF" : "CNPJ") + " informado já está sendo utilizado no momento.");
+                alert.SetPositiveButton("OK", (s2, e2) => { });
+            }
+            else
+            {
+                alert.SetTitle("Falha na Conexão");
+                alert.SetMessage("Não foi possível obter dados. Por favor, verifique sua conexão com a Internet e tente novamente. Se persistir, entre em contato.");
+                alert.SetPositiveButton("Tentar novamente", (s2, e2) => {
                     btnConfirmar.PerformClick();
                 });
-                builder.Show();
             }
+            alert.Show();
         }
 
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
@@ -209,14 +199,6 @@ namespace RaltaTor.Activities
             if (usuario != null)
                 outState.PutString("savedUsuario", JsonConvert.SerializeObject(usuario));
             base.OnSaveInstanceState(outState);
-        }
-
-        protected override void OnStop()
-        {
-            base.OnStop();
-            if (edtNome.HasFocus) SoftInputKeyboard.HideForced(edtNome);
-            else if (edtDDD.HasFocus) SoftInputKeyboard.HideForced(edtDDD);
-            else if (edtCelular.HasFocus) SoftInputKeyboard.HideForced(edtCelular);
         }
     }
 }

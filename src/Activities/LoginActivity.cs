@@ -77,47 +77,41 @@ namespace RaltaTor.Activities
             UsuariosApp usuariosApi = new UsuariosApp(new LoginHelper(this));
             string result = await usuariosApi.TryLoginFacebook(facebook.AccessToken, facebook.Name, facebook.Email, version, "android");
 
+            string retorno;
             try
             {
-                // A Facebook user without name or mobile is sent on by MainActivity to complete the sign-up.
-                string retorno = Entrar(this, result, facebook.Email, true);
-                progressDialog.Dismiss();
-
-                if (retorno == "ok")
-                {
-                    SetResult(Result.Ok);
-                    Finish();
-                    return;
-                }
-
-                AlertDialog.Builder alert = new AlertDialog.Builder(this);
-                alert.SetCancelable(false);
-                if (retorno == "unauthorized")
-                {
-                    alert.SetTitle("Atenção");
-                    alert.SetMessage("Não foi possível entrar com o Facebook. Por favor, tente novamente.");
-                    alert.SetPositiveButton("OK", (s, e) => { });
-                }
-                else
-                {
-                    alert.SetTitle("Falha na Conexão");
-                    alert.SetMessage("Não foi possível obter dados. Por favor, verifique sua conexão com a Internet e tente novamente. Se persistir, entre em contato.");
-                    alert.SetPositiveButton("Tentar novamente", (s, e) => asyncLoginFacebook(facebook));
-                }
-                alert.Show();
+                // A Facebook user without name or mobile is then sent on by MainActivity to complete the sign-up.
+                retorno = Entrar(this, result, facebook.Email, true);
             }
             catch (Exception ex)
             {
                 ExceptionTracking.logException("Activities.LoginActivity: asyncLoginFacebook", ex);
-                progressDialog.Dismiss();
-
-                AlertDialog.Builder alert = new AlertDialog.Builder(this);
-                alert.SetTitle("Falha na Conexão");
-                alert.SetCancelable(false);
-                alert.SetMessage("Não foi possível obter dados. Por favor, verifique sua conexão com a Internet.");
-                alert.SetPositiveButton("Tentar novamente", (s, e) => asyncLoginFacebook(facebook));
-                alert.Show();
+                retorno = "error";
             }
+            progressDialog.Dismiss();
+
+            if (retorno == "ok")
+            {
+                SetResult(Result.Ok);
+                Finish();
+                return;
+            }
+
+            AlertDialog.Builder alert = new AlertDialog.Builder(this);
+            alert.SetCancelable(false);
+            if (retorno == "unauthorized")
+            {
+                alert.SetTitle("Atenção");
+                alert.SetMessage("Não foi possível entrar com o Facebook. Por favor, tente novamente.");
+                alert.SetPositiveButton("OK", (s, e) => { });
+            }
+            else
+            {
+                alert.SetTitle("Falha na Conexão");
+                alert.SetMessage("Não foi possível obter dados. Por favor, verifique sua conexão com a Internet e tente novamente. Se persistir, entre em contato.");
+                alert.SetPositiveButton("Tentar novamente", (s, e) => asyncLoginFacebook(facebook));
+            }
+            alert.Show();
         }
 
         /// <summary>

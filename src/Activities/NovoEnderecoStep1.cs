@@ -99,11 +99,12 @@ namespace RaltaTor.Activities
                 });
                 alert.Show();
             }
-            else if (endereco.erro != "")
+            else if (endereco.erro != "" || endereco.bairro == "")
             {
+                // A CEP of a whole city (no street, no bairro) can't place a delivery.
                 AlertDialog.Builder alert = new AlertDialog.Builder(this);
                 alert.SetTitle("Atenção!");
-                alert.SetMessage(endereco.erro);
+                alert.SetMessage(endereco.erro != "" ? endereco.erro : "Este é um CEP geral da cidade. Por favor, informe o CEP da sua rua.");
                 alert.SetPositiveButton("OK", (s, e) => {
                     edtCEP.RequestFocus();
                 });

@@ -11,16 +11,11 @@ using RaltaTor.Models;
 namespace RaltaTor.Fragments
 {
     /// <summary>
-    /// The account tab: the user's name and email and the account menu, whose entries depend on
-    /// whether a user is logged in.
+    /// The account tab: the account menu, whose entries depend on whether a user is logged in.
     /// </summary>
     public class ContaFragment : AndroidX.Fragment.App.Fragment
     {
         LoginHelper LoginHelper;
-        LinearLayout divUsuario;
-        ImageView imgPerfil;
-        TextView lblNome;
-        TextView lblEmail;
         ListView listaMenu;
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -29,10 +24,6 @@ namespace RaltaTor.Fragments
 
             LoginHelper = new LoginHelper(Activity);
 
-            divUsuario = view.FindViewById<LinearLayout>(Resource.Id.divUsuario);
-            imgPerfil = view.FindViewById<ImageView>(Resource.Id.imgPerfil);
-            lblNome = view.FindViewById<TextView>(Resource.Id.lblNome);
-            lblEmail = view.FindViewById<TextView>(Resource.Id.lblEmail);
             listaMenu = view.FindViewById<ListView>(Resource.Id.listaMenu);
 
             return view;
@@ -54,12 +45,6 @@ namespace RaltaTor.Fragments
 
             if (usuario != null)
             {
-                divUsuario.Visibility = ViewStates.Visible;
-                lblNome.Text = usuario.name;
-                lblEmail.Text = usuario.email;
-                if (usuario.picture != null)
-                    Com.Bumptech.Glide.Glide.With(Activity).Load(usuario.picture).Into(imgPerfil);
-
                 itens.Add(new MenuItem { titulo = "Meus Pedidos", imageResource = Resource.Drawable.ic_menu_pedidos, activity = typeof(MeusPedidosActivity) });
                 itens.Add(new MenuItem { titulo = "Meus Endereços", imageResource = Resource.Drawable.ic_menu_enderecos, activity = typeof(SelecionarEnderecoActivity) });
                 itens.Add(new MenuItem { titulo = "Meus Cartões", imageResource = Resource.Drawable.ic_menu_cartoes, activity = typeof(MeusCartoesActivity) });
@@ -68,7 +53,6 @@ namespace RaltaTor.Fragments
             }
             else
             {
-                divUsuario.Visibility = ViewStates.Gone;
                 itens.Add(new MenuItem { titulo = "Entrar", imageResource = Resource.Drawable.ic_menu_entrar, activity = typeof(LoginActivity) });
             }
 
