@@ -23,8 +23,9 @@ namespace Server
             User(app, data, "/v2/tryCadastrarEndereco", (usuario, body) =>
             {
                 var endereco = new JObject { ["id_endereco"] = NovoId(data, "enderecos", "id_endereco"), ["id_usuario"] = usuario["id_usuario"] };
-                Lista(data, "enderecos").Add(endereco);
-                return SalvarEndereco(data, endereco, body);
+                IResult resposta = SalvarEndereco(data, endereco, body);
+                if (endereco["cep"] != null) Lista(data, "enderecos").Add(endereco);
+                return resposta;
             });
 
             User(app, data, "/v2/tryAlterarEndereco", (usuario, body) =>
@@ -216,10 +217,15 @@ namespace Server
             return copia;
         }
 
-        /// <summary>Keeps the body's address in that address; answers it with the store's fee.</summary>
+        /// <summary>Keeps the body's address in that address, its street, bairro and city as its CEP has them (a CEP
+        /// of a whole city places none); answers it with the store's fee.</summary>
         static IResult SalvarEndereco(Data data, JObject endereco, JObject body)
         {
-            foreach (string campo in new[] { "cep", "logradouro", "numero_lograd", "complemento", "referencia", "bairro", "id_bairro", "localidade", "uf", "ibge" })
+            JObject cep = data.Endereco((string)body["endereco"]["cep"] ?? "");
+            if (cep == null || (int)cep["id_bairro"] == 0) return Retorno("cep-invalido");
+            foreach (string campo in new[] { "cep", "logradouro", "bairro", "id_bairro", "localidade", "uf", "ibge" })
+                endereco[campo] = cep[campo];
+            foreach (string campo in new[] { "numero_lograd", "complemento", "referencia" })
                 endereco[campo] = body["endereco"][campo];
             return Ok(new { endereco = Endereco(data, endereco, (string)body["subdominio"]) });
         }
