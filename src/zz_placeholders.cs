@@ -12,7 +12,5 @@ namespace RaltaTor.Activities {
  public class AcompanharPedidoActivity : AndroidX.AppCompat.App.AppCompatActivity {}
  public class EVNODORBuscaActivity : AndroidX.AppCompat.App.AppCompatActivity {}
  public class EVNODORSecoesDetalheActivity : AndroidX.AppCompat.App.AppCompatActivity {}
- public class ListasCompraItensActivity : AndroidX.AppCompat.App.AppCompatActivity { public void UpdateItem(RaltaTor.Models.TblPedidoItens i){} public void RemoverItem(RaltaTor.Models.TblPedidoItens i){} }
- public class EscolherFormaPagtoActivity : AndroidX.AppCompat.App.AppCompatActivity {}
  public class BloqueioUsuarioActivity : AndroidX.AppCompat.App.AppCompatActivity {}
 }

@@ -656,5 +656,95 @@ namespace RaltaTor.Api
                 return false;
             }
         }
+
+        public async Task<string> GetItensListaComprasEVNODOR(Usuario usuario, int id_lista)
+        {
+            if (usuario == null)
+                return "{retorno: \"unauthorized\"}";
+
+            try
+            {
+                using (HttpClient client = new HttpClient(new ModernHttpClient.NativeMessageHandler(false, true, null)))
+                {
+                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", usuario.accessToken);
+
+                    var json = JsonConvert.SerializeObject(new { id_lista, email_usuario = usuario.email });
+
+                    HttpResponseMessage response = await client.PostAsync(ApiHelper.apiHost + "/v2/getItensListaComprasEVNODOR", new StringContent(json));
+                    if ((int)response.StatusCode == 401) // unauthorized
+                    {
+                        if (LoginHelper != null && LoginHelper.TryRefreshToken())
+                            return await GetItensListaComprasEVNODOR(usuario, id_lista);
+                        return "{retorno: \"unauthorized\"}";
+                    }
+                    return await response.Content.ReadAsStringAsync();
+                }
+            }
+            catch (Exception e)
+            {
+                ExceptionTracking.logException("Api.UsuariosApp: GetItensListaComprasEVNODOR", e);
+                return "{retorno: \"error\"}";
+            }
+        }
+
+        public async Task<string> UpdateItemListaComprasEVNODOR(Usuario usuario, int id_lista, TblPedidoItens item)
+        {
+            if (usuario == null)
+                return "{retorno: \"unauthorized\"}";
+
+            try
+            {
+                using (HttpClient client = new HttpClient(new ModernHttpClient.NativeMessageHandler(false, true, null)))
+                {
+                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", usuario.accessToken);
+
+                    var json = JsonConvert.SerializeObject(new { id_lista, item, email_usuario = usuario.email });
+
+                    HttpResponseMessage response = await client.PostAsync(ApiHelper.apiHost + "/v2/updateItemListaComprasEVNODOR", new StringContent(json));
+                    if ((int)response.StatusCode == 401) // unauthorized
+                    {
+                        if (LoginHelper != null && LoginHelper.TryRefreshToken())
+                            return await UpdateItemListaComprasEVNODOR(usuario, id_lista, item);
+                        return "{retorno: \"unauthorized\"}";
+                    }
+                    return await response.Content.ReadAsStringAsync();
+                }
+            }
+            catch (Exception e)
+            {
+                ExceptionTracking.logException("Api.UsuariosApp: UpdateItemListaComprasEVNODOR", e);
+                return "{retorno: \"error\"}";
+            }
+        }
+
+        public async Task<string> RemoverItemListaComprasEVNODOR(Usuario usuario, int id_lista, int id_pedido_item)
+        {
+            if (usuario == null)
+                return "{retorno: \"unauthorized\"}";
+
+            try
+            {
+                using (HttpClient client = new HttpClient(new ModernHttpClient.NativeMessageHandler(false, true, null)))
+                {
+                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", usuario.accessToken);
+
+                    var json = JsonConvert.SerializeObject(new { id_lista, id_pedido_item, email_usuario = usuario.email });
+
+                    HttpResponseMessage response = await client.PostAsync(ApiHelper.apiHost + "/v2/removerItemListaComprasEVNODOR", new StringContent(json));
+                    if ((int)response.StatusCode == 401) // unauthorized
+                    {
+                        if (LoginHelper != null && LoginHelper.TryRefreshToken())
+                            return await RemoverItemListaComprasEVNODOR(usuario, id_lista, id_pedido_item);
+                        return "{retorno: \"unauthorized\"}";
+                    }
+                    return await response.Content.ReadAsStringAsync();
+                }
+            }
+            catch (Exception e)
+            {
+                ExceptionTracking.logException("Api.UsuariosApp: RemoverItemListaComprasEVNODOR", e);
+                return "{retorno: \"error\"}";
+            }
+        }
     }
 }

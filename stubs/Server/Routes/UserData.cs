@@ -2,6 +2,7 @@
 // their rating, vouchers, promo codes, saved cards and shopping lists; and the contact form.
 using System.Globalization;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
 using static Server.ServerApp;
 
@@ -127,7 +128,7 @@ namespace Server
             // A new list, with the cart's items (and their options) when given.
             User(app, data, "/v2/tryCadastrarListaCompraEVNODOR", (usuario, body) =>
             {
-                var itens = (body["itens"] as JArray ?? new JArray()).Select(i => ItemDaLista((JObject)i, body["opcoes"]));
+                var itens = (body["itens"] as JArray ?? new JArray()).Select((i, n) => ItemDaLista((JObject)i, body["opcoes"], n + 1));
                 Lista(data, "listas").Add(new JObject
                 {
                     ["id_lista"] = NovoId(data, "listas", "id_lista"),
@@ -141,10 +142,29 @@ namespace Server
 
             User(app, data, "/v2/insertItemListaComprasEVNODOR", (usuario, body) =>
             {
-                JObject lista = DoUsuario(data, "listas", usuario).FirstOrDefault(l => (int)l["id_lista"] == (int)body["id_lista"]);
-                if (lista == null) return Retorno("lista-inexistente");
-                ((JArray)lista["itens"]).Add(ItemDaLista((JObject)body["item"], new JArray(body["opcao"])));
+                JArray itens = ItensDaLista(data, usuario, body);
+                if (itens == null) return Retorno("lista-inexistente");
+                itens.Add(ItemDaLista((JObject)body["item"], new JArray(body["opcao"]), itens.Select(i => (int)i["id_pedido_item"]).DefaultIfEmpty(0).Max() + 1));
                 return Ok();
+            });
+
+            // A list's items, as the cart keeps them: the items, and their options apart (id_pedido_item, dopcao).
+            User(app, data, "/v2/getItensListaComprasEVNODOR", (usuario, body) => ItensOk(ItensDaLista(data, usuario, body)));
+
+            User(app, data, "/v2/updateItemListaComprasEVNODOR", (usuario, body) =>
+            {
+                JArray itens = ItensDaLista(data, usuario, body);
+                JToken item = itens?.FirstOrDefault(i => (int)i["id_pedido_item"] == (int)body["item"]["id_pedido_item"]);
+                if (item == null || (double)body["item"]["qtde"] <= 0) return Retorno("item-invalido");
+                item["qtde"] = body["item"]["qtde"];
+                return ItensOk(itens);
+            });
+
+            User(app, data, "/v2/removerItemListaComprasEVNODOR", (usuario, body) =>
+            {
+                JArray itens = ItensDaLista(data, usuario, body);
+                itens?.FirstOrDefault(i => (int)i["id_pedido_item"] == (int)body["id_pedido_item"])?.Remove();
+                return ItensOk(itens);
             });
 
             Anonymous(app, data, "/v2/enviarContato", body =>
@@ -223,12 +243,23 @@ namespace Server
         /// <summary>An unused voucher whose validity has not ended.</summary>
         static bool Disponivel(JObject cupom) => cupom["id_pedido"].Type == JTokenType.Null && DataHora(cupom["dt_validade"]) >= DateTime.Now;
 
-        /// <summary>A cart item kept in a list, with the text of the option the cart linked to it (or null).</summary>
-        static JObject ItemDaLista(JObject item, JToken opcoes)
+        /// <summary>A cart item kept in a list under its id there, with the text of the option the cart linked to it (or null).</summary>
+        static JObject ItemDaLista(JObject item, JToken opcoes, int id)
         {
             var copia = (JObject)item.DeepClone();
             copia["dopcao"] = opcoes?.Children<JObject>().FirstOrDefault(o => (int)o["id_pedido_item"] == (int)item["id_pedido_item"])?["dopcao"];
+            copia["id_pedido_item"] = id;
             return copia;
         }
+
+        /// <summary>The items of the body's id_lista when it is the user's, else null.</summary>
+        static JArray ItensDaLista(Data data, JObject usuario, JObject body) =>
+            (JArray)DoUsuario(data, "listas", usuario).FirstOrDefault(l => (int)l["id_lista"] == (int)body["id_lista"])?["itens"];
+
+        static IResult ItensOk(JArray itens) => itens == null ? Retorno("lista-inexistente") : Ok(new
+        {
+            itens,
+            opcoes = itens.Where(i => (string)i["dopcao"] != null).Select(i => new { id_pedido_item = (int)i["id_pedido_item"], dopcao = (string)i["dopcao"] }),
+        });
     }
 }
