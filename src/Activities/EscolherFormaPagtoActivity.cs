@@ -342,8 +342,8 @@ namespace RaltaTor.Activities
         {
             base.OnActivityResult(requestCode, resultCode, data);
 
-            // Back from login or from Meus Cartões the cards are loaded again; a cancelled login closes
-            // this screen.
+            // Back from login or from Meus Cartões the cards are loaded again, to be chosen again; a
+            // cancelled login closes this screen.
             if (requestCode == 1 && resultCode != Result.Ok)
             {
                 SetResult(Result.Canceled);
@@ -352,6 +352,8 @@ namespace RaltaTor.Activities
             else if (requestCode == 1 || requestCode == 3)
             {
                 usuario = LoginHelper.GetUsuario();
+                Selecionar(0, 0, null, null);
+                Marcar(3);
                 asyncGetCartoes();
             }
         }
