@@ -14,9 +14,9 @@ public class PushTests
     {
         var phone = NewPhone();
 
-        // What MainActivity does at its start: Firebase hands MyFirebaseMessagingService a token (OnNewToken).
-        CrashAnalyticsPush.StartPushNotificationService(new Android.App.Activity());
-        phone.RunUntilQuiet();
+        // MainActivity starts push at its start: Firebase hands MyFirebaseMessagingService a token (OnNewToken).
+        phone.Start();
+        phone.Click("myButton1");
 
         string arn = PreferenceManager.GetDefaultSharedPreferences(phone.Application).GetString("push_notification_token", null);
         Assert.Matches("^arn:aws:sns:sa-east-1:000000000000:endpoint/GCM/RaltaTor/[0-9a-f-]{36}$", arn);

@@ -101,7 +101,7 @@ namespace AndroidHost
             if (!byId.TryGetValue(id, out var entry)) return null;
             if (values == null)
             {
-                values = new Dictionary<string, XElement>();
+                var all = new Dictionary<string, XElement>();
                 string dir = Path.Combine(Folder, "values");
                 if (Directory.Exists(dir))
                     foreach (var file in Directory.GetFiles(dir, "*.xml"))
@@ -110,8 +110,9 @@ namespace AndroidHost
                             string n = (string)el.Attribute("name");
                             string type = el.Name.LocalName == "item" ? (string)el.Attribute("type") : el.Name.LocalName;
                             if (n != null && type != null)
-                                values[Kind(type) + "/" + n.Replace('.', '_')] = el;
+                                all[Kind(type) + "/" + n.Replace('.', '_')] = el;
                         }
+                values = all;
             }
             return values.TryGetValue(entry.type + "/" + entry.name, out var value) ? value : null;
         }

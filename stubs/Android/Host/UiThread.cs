@@ -21,9 +21,20 @@ namespace AndroidHost
         static readonly AsyncLocal<object> appWork = new AsyncLocal<object>(change =>
         {
             if (!change.ThreadContextChanged || !Thread.CurrentThread.IsThreadPoolThread || Thread.CurrentThread == thread) return;
-            if (change.PreviousValue == null && change.CurrentValue != null) Interlocked.Increment(ref appWorkers);
-            else if (change.PreviousValue != null && change.CurrentValue == null) Interlocked.Decrement(ref appWorkers);
+            if (change.CurrentValue != null && !runsAppWork)
+            {
+                runsAppWork = true;
+                Interlocked.Increment(ref appWorkers);
+            }
+            else if (change.CurrentValue == null && runsAppWork)
+            {
+                runsAppWork = false;
+                Interlocked.Decrement(ref appWorkers);
+            }
         });
+
+        // Whether this pool thread is counted in appWorkers (a former UI thread leaving the marker is not).
+        [ThreadStatic] static bool runsAppWork;
 
         /// <summary>The SynchronizationContext of the UI thread: `await` in screen code comes back to it.</summary>
         public static readonly SynchronizationContext Context = new UiSynchronizationContext();
@@ -147,7 +158,7 @@ namespace AndroidHost
 
             public void OnNext(KeyValuePair<string, object> e)
             {
-                if (e.Key == "System.Net.Http.HttpRequestOut.Start") RequestStarted();
+                    if (e.Key == "System.Net.Http.HttpRequestOut.Start") RequestStarted();
                 else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") RequestEnded();
             }
 
