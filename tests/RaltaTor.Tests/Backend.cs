@@ -28,6 +28,28 @@ public sealed class Backend : IDisposable
     public static AndroidHost.Phone Phone() =>
         new AndroidHost.Phone(typeof(Resource).Assembly, Path.Combine(Path.GetTempPath(), "raltator-tests", Guid.NewGuid().ToString("N")));
 
+    /// <summary>A fresh phone where the user started the app and chose Barra do Piraí/RJ: the home is showing.</summary>
+    public static AndroidHost.Phone Home()
+    {
+        var phone = Phone();
+        phone.Start();
+        phone.Click("myButton1");
+        return phone;
+    }
+
+    /// <summary>A fresh phone at the home, logged in by email from the Conta tab (the seeded users' password is senha123).</summary>
+    public static AndroidHost.Phone LoggedIn(string email = "maria@exemplo.com.br")
+    {
+        var phone = Home();
+        phone.Tab(4);
+        phone.Item("listaMenu", 0);
+        phone.Click("btnEntrarEmail");
+        phone.Type("edtEmail", email);
+        phone.Type("edtSenha", "senha123");
+        phone.Click("btnLogin");
+        return phone;
+    }
+
     public void Dispose() => server.StopAsync().GetAwaiter().GetResult();
 }
 
