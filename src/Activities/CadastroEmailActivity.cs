@@ -92,10 +92,6 @@ namespace RaltaTor.Activities
 
             // Check fires CheckedChange, which removes CNPJListener and adds CPFListener.
             rgTipoPessoa.Check(Resource.Id.rbPessoaFisica);
-            // The handler above has already attached CPFListener. Whether adding it a second time
-            // leaves one or two listeners depends on Android's TextView, which keeps its listeners
-            // in a list.
-            edtCPFCNPJ.AddTextChangedListener(CPFListener);
             Root.Visibility = ViewStates.Visible;
 
             // Submit when the keyboard "Done" button is pressed

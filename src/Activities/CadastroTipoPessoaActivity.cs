@@ -109,7 +109,6 @@ namespace RaltaTor.Activities
             // CPF hint and Done action and hides the company-name field, so the screen opens in
             // the CPF state.
             rgTipoPessoa.Check(Resource.Id.cadastro_tipopessoa_rb_fisica);
-            edtCPFCNPJ.AddTextChangedListener(CPFListener);
 
             ProgressDialog progressDialog = new ProgressDialog(this);
 

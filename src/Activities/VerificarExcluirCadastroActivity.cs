@@ -170,8 +170,7 @@ namespace RaltaTor.Activities
                 if (jsonDataRetorno.retorno == "unauthorized")
                 {
                     LoginHelper.ClearUsuario(Application);
-                    // The progress dialog is not dismissed on this path; the login activity is
-                    // started on top of it.
+                    progressDialog.Dismiss();
                     StartActivityForResult(new Intent(this, typeof(LoginActivity)), 1);
                     return;
                 }
@@ -189,7 +188,8 @@ namespace RaltaTor.Activities
                         alerta.SetMessage("Não foi possível obter dados. Por favor, verifique sua conexão com a Internet e tente novamente. Se persistir, entre em contato.");
                         alerta.SetPositiveButton("Tentar novamente", (senderAlert, args) =>
                         {
-                            System.Console.WriteLine("Button clicked");
+                            progressDialog.Show();
+                            asyncSolicitarCodigoExcluirCadastro();
                         });
                         alerta.Show();
                     }, null);
@@ -227,6 +227,8 @@ namespace RaltaTor.Activities
         public async void asyncValidarCodigoExcluirCadastro()
         {
             string codigoVerificacao = edtN1.Text + edtN2.Text + edtN3.Text + edtN4.Text + edtN5.Text + edtN6.Text;
+            // After an "unauthorized" and a new login, the user is another instance.
+            usuario = LoginHelper.GetUsuario();
 
             UsuariosApp serviceUsuario = new UsuariosApp(LoginHelper);
             string result = await serviceUsuario.ValidarCodigoRemoverCadastro(usuario, codigoVerificacao);
@@ -238,6 +240,7 @@ namespace RaltaTor.Activities
                 if (jsonDataRetorno.retorno == "unauthorized")
                 {
                     LoginHelper.ClearUsuario(Application);
+                    progressDialog.Dismiss();
                     StartActivityForResult(new Intent(this, typeof(LoginActivity)), 1);
                     return;
                 }
