@@ -301,9 +301,8 @@ namespace RaltaTor.Activities
         }
 
         /// <summary>
-        /// Removes an address on the server, then reloads the list on success. The catch block
-        /// retries the removal itself, while a non-ok reply retries only the list load using the
-        /// field selecionarEndereco.
+        /// Removes an address on the server, then reloads the list on success; a failure offers to
+        /// try the removal again.
         /// </summary>
         public async Task asyncRemoverEndereco(int id_endereco)
         {
@@ -339,7 +338,7 @@ namespace RaltaTor.Activities
                             builder.SetCancelable(false);
                             builder.SetMessage("Não foi possível obter dados. Por favor, verifique sua conexão com a Internet e tente novamente. Se persistir, entre em contato.");
                             builder.SetPositiveButton("Tentar novamente", delegate (object sender, DialogClickEventArgs e) {
-                                asyncGetEnderecos(selecionarEndereco);
+                                asyncRemoverEndereco(id_endereco);
                             });
                             builder.Show();
 

@@ -82,7 +82,7 @@ namespace RaltaTor.Adapters
             // One handler is attached per call. Since the row was just inflated, each view ends up
             // with a single handler.
             llLista.Click += delegate {
-
+                if (item.vr_taxa_entrega == null) return;
                 Intent intent = new Intent(parentActivity, typeof(EVNODORHorariosEnderecoActivity));
                 // The address travels as JSON, so the receiving activity has to deserialize the
                 // same Endereco shape.
