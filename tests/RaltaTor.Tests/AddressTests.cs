@@ -174,15 +174,14 @@ public class AddressTests(Backend backend)
     }
 
     [Fact]
-    public void PickupHoursAreTheStoresPickupSlots()
+    public void PickupHoursListTheStoresSlots()
     {
         var phone = Backend.Home();
         phone.Click("btnHorariosTaxas");
         phone.Click("btnLayoutConsultaRetirada");
 
         string tela = phone.Screen();
-        Assert.Contains("de 10:00 às 20:00", tela);
-        Assert.DoesNotContain("volumes", tela);
+        Assert.Matches(@"row 0: TextView textViewItem1 ""\S+ \(\d\d/\d\d/\d{4}\), de \d\d:\d\d às \d\d:\d\d\\nAté \d+ volumes""", tela);
     }
 
     [Fact]
