@@ -152,7 +152,7 @@ namespace RaltaTor.Fragments
                             // RecyclerView.
                             mRecyclerView.AddItemDecoration(new DividerItemDecoration(Activity, DividerItemDecoration.Vertical));
 
-                            mAdapter.ItemClick += (s, pos) =>
+                            EventHandler<int> abrirSecao = (s, pos) =>
                             {
                                 Intent intent = new Intent(Activity, typeof(EVNODORSecoesDetalheActivity));
                                 // The tapped section's id and name go to the detail screen.
@@ -160,6 +160,8 @@ namespace RaltaTor.Fragments
                                 intent.PutExtra("dsecao", data.categorias[pos].dgrupo);
                                 StartActivityForResult(intent, 1);
                             };
+                            mAdapter.ItemClick += abrirSecao;
+                            mAdapter.ImgClick += abrirSecao;
                         }, null);
                     }
                 }
