@@ -90,6 +90,7 @@ public class BrowseTests(Backend backend)
         phone.Done("edtBusca");
         Assert.Equal(10, Produtos(phone).Length);
         phone.Scroll("listaProdutos");
+        int antes = Array.IndexOf(Produtos(phone), "Batata Inglesa Kg");
         Assert.Equal(19, Produtos(phone).Length);
 
         Ordenar(phone, 3);
@@ -99,8 +100,7 @@ public class BrowseTests(Backend backend)
         phone.Back();
 
         Ordenar(phone, 0);
-        string[] produtos = Produtos(phone);
-        Assert.True(Array.IndexOf(produtos, "Batata Inglesa Kg") < Array.IndexOf(produtos, "Banana Prata Kg"));
+        Assert.InRange(Array.IndexOf(Produtos(phone), "Batata Inglesa Kg"), 0, antes - 1);
 
         phone.Type("edtBusca", "chocolate belga");
         phone.Done("edtBusca");
