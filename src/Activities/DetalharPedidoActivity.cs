@@ -188,7 +188,8 @@ namespace RaltaTor.Activities
                                 // are parsed, so the time of day is dropped. For example, finished
                                 // on the 10th and viewed on the 15th at any hour gives 5 days and
                                 // the panel shows; on the 16th it gives 6 and it stays hidden.
-                                if (response2.pedido.status == "Entregue" && response2.pedido.avaliacao_pontuacao == null && (DateTime.Now - DateTime.Parse(response2.pedido.datareg_finalizado.Substring(0, 10))).Days <= 5)
+                                // A panel already shown (a reload after a login) keeps its handlers.
+                                if (response2.pedido.status == "Entregue" && response2.pedido.avaliacao_pontuacao == null && (DateTime.Now - DateTime.Parse(response2.pedido.datareg_finalizado.Substring(0, 10))).Days <= 5 && FindViewById(Resource.Id.divAvaliarPedido).Visibility != ViewStates.Visible)
                                 {
                                     FrameLayout linearMain = FindViewById<FrameLayout>(Resource.Id.linearMain);
                                     LinearLayout divAvaliarPedido = FindViewById<LinearLayout>(Resource.Id.divAvaliarPedido);

@@ -273,6 +273,7 @@ namespace RaltaTor.Activities
                                 AndroidUtils.dismissProgressDialog(progressDialog);
                                 var cartao = new Cartoes
                                 {
+                                    id_cartao = response.response,
                                     cielo_creditcard_id = this.cielo_creditcard_id,
                                     cielo_cvv = card.Cvv,
                                     dbandeira = card.CardType.Name,
