@@ -102,7 +102,7 @@ public class MyOrdersTests(Backend backend)
     }
 
     [Fact]
-    public void ARatingNeedsAStarAndAtUpTo3StarsAComment_ACommentHasAtLeast3Characters()
+    public void ARatingNeedsAStarACommentUpTo3StarsAndNoCommentUnder3Characters()
     {
         var phone = Backend.LoggedIn();
         phone.Start(new Dictionary<string, string> { ["detalharPedido"] = "true", ["id_pedido"] = "1002", ["subdominio"] = "evnodor" });
