@@ -110,6 +110,7 @@ namespace RaltaTor.Fragments
             if (!cancelLoad)
             {
                 loader.Visibility = ViewStates.Visible;
+                usuario = loginHelper.GetUsuario();
                 asyncGetListasCompra();  
             }
         }

@@ -31,6 +31,7 @@ namespace AndroidHost
         readonly ClipboardManager clipboard = new ClipboardManager();
         readonly Android.Views.InputMethods.InputMethodManager keyboard = new Android.Views.InputMethods.InputMethodManager();
         string outside;
+        Intent root;
 
         /// <summary>The phone the app runs on (one at a time).</summary>
         public static Phone Current { get; private set; }
@@ -187,7 +188,16 @@ namespace AndroidHost
                 LeaveApp(intent.Action == Intent.ActionMain ? "the phone's home screen" : "another app: " + intent);
                 return;
             }
-            if (intent.Flags.HasFlag(ActivityFlags.ClearTask) && intent.Flags.HasFlag(ActivityFlags.NewTask))
+            // A new-task start of the running task's own first intent (the icon, a notification) brings the task forward.
+            bool newTask = intent.Flags.HasFlag(ActivityFlags.NewTask), clearTask = newTask && intent.Flags.HasFlag(ActivityFlags.ClearTask);
+            if (newTask && !clearTask && Top != null && root?.Component?.Type == type && root.Action == intent.Action && root.Categories.SequenceEqual(intent.Categories))
+            {
+                outside = null;
+                ResumeTop();
+                return;
+            }
+            if (clearTask || Top == null) root = intent;
+            if (clearTask)
             {
                 foreach (var a in stack.AsEnumerable().Reverse().ToList()) Destroy(a);
                 stack.Clear();

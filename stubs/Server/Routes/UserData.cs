@@ -182,8 +182,10 @@ namespace Server
                 return ItensOk(itens);
             });
 
+            // Kept with the others and written to the log.
             Anonymous(app, data, "/v2/enviarContato", body =>
             {
+                Lista(data, "contatos").Add(new JObject { ["email"] = body["email"], ["assunto"] = body["assunto"], ["mensagem"] = body["mensagem"], ["subdominio"] = body["subdominio"] });
                 Console.WriteLine("[contato de " + body["email"] + " para " + (data.Store((string)body["subdominio"])?["empresa"] ?? "RaltaTor") + "] " + body["assunto"] + ": " + body["mensagem"]);
                 return Ok();
             });

@@ -57,6 +57,8 @@ namespace Android.Content
             Component = other.Component;
             Data = other.Data;
             Flags = other.Flags;
+            Type = other.Type;
+            Categories.AddRange(other.Categories);
             if (other.extras != null) extras = new Bundle(other.extras);
         }
 
