@@ -232,10 +232,11 @@ namespace RaltaTor.Fragments
                         else if (data.retorno == "ok")
                         {
 
-                            // Cleared before reloading so the reload does not open the create
-                            // sheet again.
+                            // Cleared, in the activity's intent too, before reloading so neither
+                            // the reload nor a later visit to the tab opens the create sheet again.
                             itensToAdd = null;
                             opcoesToAdd = null;
+                            Activity.Intent.RemoveExtra("itensJson");
                             asyncGetListasCompra();
 
                         }

@@ -72,6 +72,10 @@ public class ListsContactTests(Backend backend)
         // Each change was kept by the server: the lists show the new total.
         phone.Back();
         Assert.Contains("lblTotalQtde \"R$ 83,60 - 2 produtos\"", phone.Screen());
+        // The order's items, saved, are not offered again.
+        phone.Tab(0);
+        phone.Tab(2);
+        Assert.DoesNotContain("== dialog", phone.Screen());
     }
 
     [Fact]

@@ -90,7 +90,7 @@ namespace AndroidHost
 
         /// <summary>
         /// Runs queued work on the calling thread until the app is quiet: nothing queued, no HTTP request in
-        /// flight, no pool thread running the app's work, and that for a short settling time.
+        /// flight, no pool thread running or waiting to run work, and that for a short settling time.
         /// </summary>
         public static bool RunUntilQuiet(int timeoutMillis = 30000)
         {
@@ -119,7 +119,8 @@ namespace AndroidHost
                 }
                 bool idle;
                 lock (gate) idle = queue.Count == 0;
-                idle = idle && Volatile.Read(ref requestsInFlight) == 0 && Volatile.Read(ref appWorkers) == 0;
+                // Work queued to the pool but not started yet (Task.Run on a busy machine) counts as not quiet.
+                idle = idle && Volatile.Read(ref requestsInFlight) == 0 && Volatile.Read(ref appWorkers) == 0 && ThreadPool.PendingWorkItemCount == 0;
                 if (!idle) quietSince = -1;
                 else if (quietSince < 0) quietSince = limit.ElapsedMilliseconds;
                 else if (limit.ElapsedMilliseconds - quietSince >= 30) return true;
