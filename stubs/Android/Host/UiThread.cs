@@ -90,7 +90,7 @@ namespace AndroidHost
 
         /// <summary>
         /// Runs queued work on the calling thread until the app is quiet: nothing queued, no HTTP request in
-        /// flight, no pool thread running the app's work, and that for a short settling time.
+        /// flight, no pool thread running or waiting to run work, and that for a short settling time.
         /// </summary>
         public static bool RunUntilQuiet(int timeoutMillis = 30000)
         {
