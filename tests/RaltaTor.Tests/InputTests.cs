@@ -29,8 +29,6 @@ public class InputTests
         Backend.Phone();
         var cpf = new EditText(Android.App.Application.Context);
         var mascara = new Mask(cpf, "###.###.###-##", "");
-        // The sign-up screens add their CPF mask twice.
-        cpf.AddTextChangedListener(mascara);
         cpf.AddTextChangedListener(mascara);
 
         Type(cpf, "529");
