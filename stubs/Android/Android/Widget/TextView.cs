@@ -119,8 +119,10 @@ namespace Android.Widget
             return args.Handled;
         }
 
+        // A password field shows dots, as on a phone.
         internal override string Describe() =>
-            Text != "" ? ScreenPrinter.Quote(Text) : Hint != null ? "hint " + ScreenPrinter.Quote(Hint) : null;
+            Text != "" ? ScreenPrinter.Quote(InputType.HasFlag(InputTypes.TextVariationPassword) ? new string('•', Text.Length) : Text)
+            : Hint != null ? "hint " + ScreenPrinter.Quote(Hint) : null;
 
         internal override void OnInflate(Dictionary<string, string> attributes)
         {
@@ -132,7 +134,8 @@ namespace Android.Widget
                     : ime.Contains("actionSearch") ? ImeAction.Search : ime.Contains("actionSend") ? ImeAction.Send
                     : ime.Contains("actionGo") ? ImeAction.Go : ImeAction.Unspecified;
             if (attributes.TryGetValue("inputType", out var input))
-                InputType = input.Contains("number") || input.Contains("phone") ? InputTypes.ClassNumber : InputTypes.ClassText;
+                InputType = input.Contains("number") || input.Contains("phone") ? InputTypes.ClassNumber
+                    : input.Contains("Password") ? InputTypes.ClassText | InputTypes.TextVariationPassword : InputTypes.ClassText;
         }
     }
 
