@@ -119,7 +119,8 @@ namespace AndroidHost
                 }
                 bool idle;
                 lock (gate) idle = queue.Count == 0;
-                idle = idle && Volatile.Read(ref requestsInFlight) == 0 && Volatile.Read(ref appWorkers) == 0;
+                // Work queued on the pool but not started yet (a busy machine may start it late) may be the app's.
+                idle = idle && Volatile.Read(ref requestsInFlight) == 0 && Volatile.Read(ref appWorkers) == 0 && ThreadPool.PendingWorkItemCount == 0;
                 if (!idle) quietSince = -1;
                 else if (quietSince < 0) quietSince = limit.ElapsedMilliseconds;
                 else if (limit.ElapsedMilliseconds - quietSince >= 30) return true;
