@@ -124,6 +124,8 @@ namespace RaltaTor.Activities
             lblVrDesconto = FindViewById<TextView>(Resource.Id.vr_desconto);
             lblTotal = FindViewById<TextView>(Resource.Id.vr_total);
             lblRemoverDesconto = FindViewById<TextView>(Resource.Id.lblRemoverDesconto);
+            lblTituloCupom = FindViewById<TextView>(Resource.Id.lblTituloCupom);
+            lblCupom = FindViewById<TextView>(Resource.Id.lblCupom);
             edtCodPromocional = FindViewById<EditText>(Resource.Id.edtCodPromocional);
             btnCodPromocional = FindViewById<Button>(Resource.Id.btnCodPromocional);
 
@@ -242,7 +244,7 @@ namespace RaltaTor.Activities
                         // A fresh list and adapter are built because the adapter holds the old
                         // list reference.
                         itens = new List<TblPedidoItens>();
-                        rvAdapter = new RvCarrinhoAdapter(this, itens, CarrinhoRep, periodoEspecial);
+                        rvAdapter = new RvCarrinhoAdapter(this, itens, CarrinhoRep, periodoEspecial) { OnRadioGroupChanged = rvAdapter.OnRadioGroupChanged, OnBtnRemoverClick = rvAdapter.OnBtnRemoverClick };
                         recyclerView.SetAdapter(rvAdapter);
 
                         UpdateTotal();
@@ -685,6 +687,7 @@ namespace RaltaTor.Activities
                     {
                         voucher = new CuponsDesconto() { id_voucher = 0 };
                         lblCupom.Text = "ESCOLHER CUPOM";
+                        descontoLayout.Visibility = ViewStates.Gone;
                         UpdateTotal();
                     });
                     alert.Show();
@@ -726,8 +729,6 @@ namespace RaltaTor.Activities
             progressDialog.SetCancelable(false);
             progressDialog.Show();
 
-            codigoPromocional = edtCodPromocional.Text;
-
             asyncVerificaCodigoPromocional(false);
         }
 
@@ -741,6 +742,7 @@ namespace RaltaTor.Activities
             vrRestanteVoucher = 0;
             vrVoucher = 0;
             codigoPromocional = null;
+            lblCupom.Text = "ESCOLHER CUPOM";
 
             descontoLayout.Visibility = ViewStates.Gone;
             vr_minimo_pedido = preferences.GetFloat("vr_minimo_pedido", 0);
@@ -781,8 +783,8 @@ namespace RaltaTor.Activities
         }
 
         /// <summary>
-        /// Validates codigoPromocional with the server. With back_finalizar false, the rules dialog
-        /// is shown and the code is applied on "Usar". With true, the code is reapplied directly.
+        /// Validates the typed code with the server. With back_finalizar false, the rules dialog
+        /// is shown and the code is kept and applied on "Usar". With true, the code is reapplied directly.
         /// </summary>
         public async void asyncVerificaCodigoPromocional(bool back_finalizar = false, bool is_finalizar_pedido = false)
         {
@@ -797,11 +799,12 @@ namespace RaltaTor.Activities
                 // The city id is derived only from the subdomain: "evnodor" maps to 1 and any
                 // other value maps to 10.
                 int id_cidade = preferences.GetString("subdominio", "") == "evnodor" ? 1 : 10;
+                string codigo = back_finalizar ? codigoPromocional! : edtCodPromocional.Text!;
 
                 await System.Threading.Tasks.Task.Run(async () =>
                 {
                     UsuariosApp api = new UsuariosApp(LoginHelper);
-                    string response = await api.VerificarCodigoPromocional(usuario, codigoPromocional!, id_cidade, preferences.GetString("subdominio", ""));
+                    string response = await api.VerificarCodigoPromocional(usuario, codigo, id_cidade, preferences.GetString("subdominio", ""));
 
                     try
                     {
@@ -823,6 +826,7 @@ namespace RaltaTor.Activities
                                 if (response_.retorno == "unauthorized")
                                 {
                                     LoginHelper.ClearUsuario(Application);
+                                    progressDialog?.Dismiss();
                                     // Request code 4 on return triggers nothing but the
                                     // address-confirmation skip in OnActivityResult.
                                     StartActivityForResult(new Intent(this, typeof(LoginActivity)), 4);
@@ -949,7 +953,7 @@ namespace RaltaTor.Activities
                                         // validado
                                         usuario = LoginHelper.GetUsuario();
 
-                                        edtCodPromocional.Text = codigoPromocional!.ToUpperInvariant();
+                                        edtCodPromocional.Text = codigo.ToUpperInvariant();
                                         codigo_tipo_desconto = response_.tipo_desconto;
                                         codigo_valor_desconto = response_.valor_desconto;
                                         // The server's 999.99 means no maximum, so it is stored as
@@ -958,7 +962,7 @@ namespace RaltaTor.Activities
 
                                         // The code can only raise the order minimum, never lower
                                         // it.
-                                        vr_minimo_pedido = response_.vr_minimo_pedido > vr_minimo_pedido ? (float)response_.vr_minimo_pedido : vr_minimo_pedido;
+                                        float minimo = response_.vr_minimo_pedido > vr_minimo_pedido ? (float)response_.vr_minimo_pedido : vr_minimo_pedido;
 
                                         progressDialog!.Dismiss();
 
@@ -1031,11 +1035,11 @@ namespace RaltaTor.Activities
                                             limiteLayout.Visibility = ViewStates.Gone;
                                         }
 
-                                        if (vr_minimo_pedido > 0)
+                                        if (minimo > 0)
                                         {
                                             lblValorMinimo.Visibility = ViewStates.Visible;
                                             lblTituloMinimo.Visibility = ViewStates.Visible;
-                                            lblValorMinimo.Text = vr_minimo_pedido.ToString("C2");
+                                            lblValorMinimo.Text = minimo.ToString("C2");
                                         }
                                         else
                                         {
@@ -1054,7 +1058,7 @@ namespace RaltaTor.Activities
                                             lblValorMaximo.Visibility = ViewStates.Gone;
                                         }
 
-                                        if ((vr_minimo_pedido == 0) && codigo_vr_max_desconto == null)
+                                        if ((minimo == 0) && codigo_vr_max_desconto == null)
                                         {
                                             LinearLayout.LayoutParams btnParam = (LinearLayout.LayoutParams)divider3.LayoutParameters;
                                             btnParam.Width = -1;
@@ -1077,6 +1081,9 @@ namespace RaltaTor.Activities
                                             voucher = new CuponsDesconto() { id_voucher = 0 };
                                             vrRestanteVoucher = 0;
                                             vrVoucher = 0;
+                                            lblCupom.Text = "ESCOLHER CUPOM";
+                                            codigoPromocional = codigo;
+                                            vr_minimo_pedido = minimo;
 
                                             SoftInputKeyboard si = new SoftInputKeyboard(this);
                                             si.HideForced(edtCodPromocional);
@@ -1175,7 +1182,7 @@ namespace RaltaTor.Activities
                     intent.PutExtra("qtde_volumes", qtdeVolumes);
                     // An exemption sends a zero fee; otherwise the original fee is sent, not the
                     // promo-discounted one, and the discount travels separately as vr_desconto.
-                    // The cast throws if no fee has been loaded.
+                    // The button is enabled only once a fee is loaded.
                     intent.PutExtra("vr_frete",this.hasProdutoIsentoTaxa ? 0 : ((double)_vrFreteOriginal!));
                     intent.PutExtra("modo_entrega", modoEntrega);
                     intent.PutExtra("endereco_estabelecimento", endereco_estabelecimento);
@@ -1400,9 +1407,9 @@ namespace RaltaTor.Activities
                 }
             }
 
-            // While the fee is still loading, the button state is left alone so
-            // asyncLoadFrete/asyncLoadCupons decide it once data arrives.
-            if (lblFrete.Text != "Carregando...")
+            // While the fee is still loading (or there is no delivery), the button state is left
+            // alone so asyncLoadFrete/asyncLoadCupons decide it once data arrives.
+            if (lblFrete.Text != "Carregando..." && lblFrete.Text != "Sem entrega")
             {
                 // atualizar botao finalizar pedido
                 if (usuario == null)
