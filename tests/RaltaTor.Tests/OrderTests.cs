@@ -20,19 +20,7 @@ public class OrderTests
         Comprar(phone, "arroz branco");
         Comprar(phone, "café torrado");
         // Meanwhile the store changed the banana's price and sold out of coffee.
-        var banana = Loja(1001);
-        var cafe = Loja(4010);
-        banana[0] = 4.99;
-        cafe[2] = 0;
-        try
-        {
-            phone.Click("btnCarrinho");
-        }
-        finally
-        {
-            banana[0] = 5.49;
-            cafe[2] = 50;
-        }
+        Com(Loja(1001)[0], 4.99, () => Com(Loja(4010)[2], 0, () => phone.Click("btnCarrinho")));
         Ve(phone, "\"Banana Prata Kg\"", "\"R$ 4,99\"", "\"Arroz Branco Tipo 1 5kg\"", "vr_frete \"Entre ou Cadastre-se\"", "finalizar_pedido_btn \"Entrar ou Cadastrar-se\"");
         Assert.DoesNotContain("Café", phone.Screen());
 
@@ -48,7 +36,7 @@ public class OrderTests
         Ve(phone, "é de R$ 29,89, mas o pedido mínimo é de R$ 50,00");
         phone.Dialog("OK");
 
-        // The rice is limited to 3 a order; the banana goes by 0.1 kg.
+        // The rice is limited to 3 per order; the banana goes by 0.1 kg.
         phone.Click("iv_carrinho_item_mais", 1);
         phone.Click("iv_carrinho_item_mais", 1);
         Ve(phone, "\"Qtd: 3\"", "\"R$ 74,70\"");
@@ -395,9 +383,11 @@ public class OrderTests
         phone.Item("listaCartoes", 0);
         phone.Click("btnContinuar");
         // Meanwhile the code expires, then the store takes no more orders for that slot.
-        Recusa(phone, seed.SelectToken("codigos_promocionais[?(@.codigo == 'BARRA10')].dt_final"), "2000-01-01 00:00:00", "Código Promocional Inválido");
+        Com(seed.SelectToken("codigos_promocionais[?(@.codigo == 'BARRA10')].dt_final"), "2000-01-01 00:00:00", () => phone.Click("btnFinalizarPedido"));
+        Ve(phone, "Código Promocional Inválido");
         phone.Dialog("OK");
-        Recusa(phone, seed.SelectToken("horarios_entrega.evnodor"), new JArray(), "não estamos aceitando pedidos neste horário");
+        Com(seed.SelectToken("horarios_entrega.evnodor"), new JArray(), () => phone.Click("btnFinalizarPedido"));
+        Ve(phone, "não estamos aceitando pedidos neste horário");
         phone.Dialog("Cancelar Pedido");
 
         // Or it stops delivering to the bairro.
@@ -407,7 +397,8 @@ public class OrderTests
         phone.Item("listaTiposPagto", 0);
         phone.Click("btnNaoPrecisoTroco");
         phone.Click("btnContinuar");
-        Recusa(phone, seed.SelectToken("bairros[?(@.id_bairro == 42)].taxas"), new JObject(), "não estamos aceitando pedidos para seu endereço");
+        Com(seed.SelectToken("bairros[?(@.id_bairro == 42)].taxas"), new JObject(), () => phone.Click("btnFinalizarPedido"));
+        Ve(phone, "não estamos aceitando pedidos para seu endereço");
         phone.Dialog("Cancelar Pedido");
         Ve(phone, "== MainActivity");
         Assert.Equal(pedidos, seed["pedidos"].Count());
@@ -434,20 +425,19 @@ public class OrderTests
         Assert.Equal((0.0, 8.0, 89.98), ((double)pedido["taxa_entrega"], (double)pedido["vr_desconto"], (double)pedido["valor"]));
     }
 
-    /// <summary>Taps Finalizar Pedido while the seed holds that value in place of its own (put back after), and sees the refusal.</summary>
-    void Recusa(Phone phone, JToken onde, JToken valor, string aviso)
+    /// <summary>Does that while the server's data holds that value in place of its own (put back after).</summary>
+    static void Com(JToken onde, JToken valor, Action acao)
     {
         var antes = onde.DeepClone();
         onde.Replace(valor);
         try
         {
-            phone.Click("btnFinalizarPedido");
+            acao();
         }
         finally
         {
             valor.Replace(antes);
         }
-        Ve(phone, aviso);
     }
 
     /// <summary>The store's [price, original price, stock] of a product in Barra do Piraí.</summary>
