@@ -784,7 +784,7 @@ namespace RaltaTor.Activities
 
         /// <summary>
         /// Validates the typed code with the server. With back_finalizar false, the rules dialog
-        /// is shown and the code is kept and applied on "Usar". With true, the code is reapplied directly.
+        /// is shown and the code is kept on "Usar". With true, the code is reapplied directly.
         /// </summary>
         public async void asyncVerificaCodigoPromocional(bool back_finalizar = false, bool is_finalizar_pedido = false)
         {
