@@ -402,10 +402,9 @@ namespace RaltaTor.Activities
                                 if (response_.retorno == "unauthorized")
                                 {
                                     LoginHelper.ClearUsuario(Application);
+                                    usuario = null;
                                     lblFrete.Text = "Entre ou Cadastre-se";
-                                    btnFinalizarPedido.Text = "Entrar ou Cadastrar-se";
-                                    btnFinalizarPedido.Enabled = true;
-                                    btnFinalizarPedido.SetTextColor(Color.ParseColor("#FFFFFF"));
+                                    UpdateTotal();
                                 }
                                 else if (response_.retorno != "ok")
                                 {
@@ -651,6 +650,13 @@ namespace RaltaTor.Activities
             dialogCupons.divConteudo.AddView(radioGroup);
             dialogCupons.btn1.Click += (s2, e2) =>
             {
+                // Choosing a coupon drops an applied code, since only one discount is active at a
+                // time.
+                if (radioGroup.CheckedRadioButtonId > 0 && codigoPromocional != null)
+                {
+                    RemoverDesconto();
+                }
+
                 if (radioGroup.CheckedRadioButtonId > 0)
                 {
                     // A positive checked id always matches a coupon, since the radio ids come from
@@ -743,6 +749,7 @@ namespace RaltaTor.Activities
             vrVoucher = 0;
             codigoPromocional = null;
             lblCupom.Text = "ESCOLHER CUPOM";
+            lblRemoverDesconto.Text = "Remover";
 
             descontoLayout.Visibility = ViewStates.Gone;
             vr_minimo_pedido = preferences.GetFloat("vr_minimo_pedido", 0);
@@ -929,10 +936,10 @@ namespace RaltaTor.Activities
                                 {
                                     if(response_.tipo_desconto == 2)
                                     {
-                                        // A fee-only code is refused when the original fee is
-                                        // exactly zero. A null fee does not match, but promo entry
-                                        // is disabled in that state.
-                                        if(_vrFreteOriginal == 0)
+                                        // A fee-only code is refused when the fee the order is
+                                        // charged (after exemptions) is exactly zero. A null fee
+                                        // does not match, but promo entry is disabled in that state.
+                                        if(_vrFrete == 0)
                                         {
                                             AndroidX.AppCompat.App.AlertDialog.Builder alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
                                             alert.SetTitle("Atenção");
@@ -1384,18 +1391,18 @@ namespace RaltaTor.Activities
                 else
                 {
                     lblVrDesconto.Text = "";
-                    // The fee discount is always a percentage of the original fee, even when an
-                    // exemption has already zeroed _vrFrete in the loop above. Example: 50% off a
-                    // 8.00 fee gives 4.00.
-                    vrCodigoPromocional = ((double)_vrFreteOriginal!) * (codigo_valor_desconto / 100);
+                    // The fee discount is a percentage of the fee the order is charged, so an
+                    // exemption that zeroed _vrFrete in the loop above leaves nothing to discount.
+                    // Example: 50% off a 8.00 fee gives 4.00.
+                    vrCodigoPromocional = ((double)_vrFrete!) * (codigo_valor_desconto / 100);
 
-                    lblFrete.Text = ((double)_vrFreteOriginal).ToString("C2");
+                    lblFrete.Text = ((double)_vrFrete).ToString("C2");
                     lblVrDesconto.Text = "- " + vrCodigoPromocional.ToString("C2");
                     lblTotal.Text = (total_pedido - vrCodigoPromocional).ToString("C2");
 
                     // _vrFrete becomes the discounted fee after the labels are set, so the next
                     // call starts again from _vrFreteOriginal.
-                    _vrFrete = (double)_vrFreteOriginal - vrCodigoPromocional;
+                    _vrFrete = (double)_vrFrete - vrCodigoPromocional;
                 }
             }
             else

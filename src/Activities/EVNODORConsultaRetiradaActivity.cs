@@ -105,7 +105,7 @@ namespace RaltaTor.Activities
                 // .Result blocks only the worker thread started by Task.Run, not the UI thread.
                 // This call sits outside the try, so a failure here is not logged or shown by the
                 // catch below.
-                var dados = EstabelecimentosApi.GetHorariosEntregaBySubdominio(preferences.GetString("subdominio", ""), 0, 42, 1, 99).Result;
+                var dados = EstabelecimentosApi.GetHorariosEntregaBySubdominio(preferences.GetString("subdominio", ""), 1, 42, 1, 99).Result;
 
                 try
                 {

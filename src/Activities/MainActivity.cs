@@ -36,6 +36,8 @@ namespace RaltaTor.Activities
 
         private Usuario usuario;
         public BottomBar bottomBar;
+        // The rating prompt is app-wide: the newest MainActivity's handler replaces the one before.
+        private static EventHandler<UserSuggestionEventArgs> avaliacaoNegativa;
 
         // Restores the user from the saved bundle before OnStart reads it, so a process recreated
         // by the system keeps the logged-in user.
@@ -96,14 +98,16 @@ namespace RaltaTor.Activities
             if (preferences.GetBoolean("avaliarApp", false))
             {
                 // A negative rating is sent as a contact message using the current user's email
-                // and the store subdomain saved by the splash screen; if no user is logged in,
-                // GetUsuario may return null and the email lookup would fail.
-                AuditApp.Android.AndroidInterceptAudit.Instance.UserResponded += (object sender, UserSuggestionEventArgs e) =>
+                // (none when no user is logged in) and the store subdomain saved by the splash
+                // screen.
+                AuditApp.Android.AndroidInterceptAudit.Instance.UserResponded -= avaliacaoNegativa;
+                avaliacaoNegativa = (object sender, UserSuggestionEventArgs e) =>
                 {
                     UsuariosApp ua = new UsuariosApp(LoginHelper);
                     LoginHelper lh = new LoginHelper(this);
-                    ua.EnviarContato(lh.GetUsuario().email, "Avaliação negativa", e.UserResponse, preferences.GetString("subdominio", ""));
+                    ua.EnviarContato(lh.GetUsuario()?.email, "Avaliação negativa", e.UserResponse, preferences.GetString("subdominio", ""));
                 };
+                AuditApp.Android.AndroidInterceptAudit.Instance.UserResponded += avaliacaoNegativa;
 
                 // Zero uses and zero time mean the prompt can show on the first run; "remind
                 // later" waits a full day.

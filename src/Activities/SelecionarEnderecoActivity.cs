@@ -414,7 +414,7 @@ namespace RaltaTor.Activities
                 progressDialog.Show();
 
                 // The edit screen returns the edited address under "selecionarEndereco" only when
-                // the main one was edited; it is kept in the field so later reloads preselect it.
+                // the main one was edited; this one reload preselects it.
                 if (editandoPrincipal)
                 {
                     selecionarEndereco = JsonConvert.DeserializeObject<Endereco>(data.GetStringExtra("selecionarEndereco"));
@@ -422,6 +422,7 @@ namespace RaltaTor.Activities
                 }
                 this.usuario = LoginHelper.GetUsuario();
                 asyncGetEnderecos(selecionarEndereco);
+                selecionarEndereco = null;
             }
             else if (requestCode == 2)
             {

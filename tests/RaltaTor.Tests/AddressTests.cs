@@ -46,7 +46,7 @@ public class AddressTests(Backend backend)
     }
 
     [Fact]
-    public void TheMainAddressEditedStaysMain()
+    public void TheMainAddressEditedStaysMainUntilAnotherIsMadeMain()
     {
         var phone = MeusEnderecos();
         phone.Item("listaEnderecos", 0);
@@ -58,6 +58,15 @@ public class AddressTests(Backend backend)
 
         Assert.Contains("Rua Tiradentes, 15A, fundos - Centro", Rows(phone)[0]);
         Assert.Contains("Selecionado", Rows(phone)[0]);
+
+        // Only that reload preselects it: another made main stays main after a later edit.
+        phone.Item("listaEnderecos", 1);
+        phone.Click("btn_principal");
+        phone.Item("listaEnderecos", 0);
+        phone.Click("btn_editar");
+        phone.Click("btnSalvar");
+        Assert.Contains("Selecionado", Rows(phone)[1]);
+        Assert.DoesNotContain("Selecionado", Rows(phone)[0]);
     }
 
     [Fact]
@@ -181,7 +190,9 @@ public class AddressTests(Backend backend)
         phone.Click("btnLayoutConsultaRetirada");
 
         string tela = phone.Screen();
-        Assert.Matches(@"row 0: TextView textViewItem1 ""\S+ \(\d\d/\d\d/\d{4}\), de \d\d:\d\d às \d\d:\d\d\\nAté \d+ volumes""", tela);
+        Assert.Matches(@"row 0: TextView textViewItem1 ""\S+ \(\d\d/\d\d/\d{4}\), de (10:00 às 20:00|09:00 às 12:00)""", tela);
+        Assert.Contains("de 10:00 às 20:00", tela);
+        Assert.DoesNotContain("volumes", tela);
     }
 
     [Fact]

@@ -38,9 +38,11 @@ public sealed class Backend : IDisposable
     }
 
     /// <summary>A fresh phone at the home, logged in by email from the Conta tab (the seeded users' password is senha123).</summary>
-    public static AndroidHost.Phone LoggedIn(string email = "maria@exemplo.com.br")
+    public static AndroidHost.Phone LoggedIn(string email = "maria@exemplo.com.br") => LogIn(Home(), email);
+
+    /// <summary>Logs in by email from the Conta tab of the home showing.</summary>
+    public static AndroidHost.Phone LogIn(AndroidHost.Phone phone, string email)
     {
-        var phone = Home();
         phone.Tab(4);
         phone.Item("listaMenu", 0);
         phone.Click("btnEntrarEmail");

@@ -121,6 +121,34 @@ public class ListsContactTests(Backend backend)
         Assert.Equal("lucia@exemplo.com.br", (string)backend.Data.Seed["contatos"].Last["email"]);
     }
 
+    [Fact]
+    public void TheRatingPromptSendsOneSuggestionFromTheUsersEmail()
+    {
+        var phone = Backend.Phone();
+        Directory.CreateDirectory(Path.Combine(Phone.DataFolder, "shared_prefs"));
+        File.WriteAllText(Path.Combine(Phone.DataFolder, "shared_prefs", "br.com.raltator_preferences.xml"), "<map><boolean name=\"avaliarApp\" value=\"true\" /></map>");
+        phone.Start();
+        phone.Click("myButton1");
+        Assert.Contains("Avalie nosso aplicativo", phone.Screen());
+        phone.Back();
+        Backend.LogIn(phone, "lucia@exemplo.com.br");
+        // A second home, from the product screen, asks again.
+        phone.Tab(0);
+        phone.Click("infoBusca");
+        phone.Type("edtBusca", "arroz");
+        phone.Done("edtBusca");
+        phone.Item("listaProdutos", 0);
+        phone.Click("produtoHome");
+        phone.Dialog("Pode melhorar");
+        phone.Dialog("Confirmar");
+        Assert.Contains("toast: Por favor, informe uma sugestão", phone.Screen());
+        phone.Type("audit_suggestion", "Mais frutas na promoção");
+        phone.Dialog("Confirmar");
+
+        var enviada = Assert.Single(backend.Data.Seed["contatos"], c => (string)c["mensagem"] == "Mais frutas na promoção");
+        Assert.Equal(("lucia@exemplo.com.br", "Avaliação negativa"), ((string)enviada["email"], (string)enviada["assunto"]));
+    }
+
     /// <summary>Rafael's list made from his order 901 (as on the order's screen), opened.</summary>
     internal static Phone ListaDoPedido(string nome)
     {

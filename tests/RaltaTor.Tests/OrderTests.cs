@@ -56,6 +56,15 @@ public class OrderTests
         // The emptied cart still switches to pickup.
         phone.Item("rg_modo_entrega", 1);
         Ve(phone, "Retirar no local - Click and Collect", "vr_total \"R$ 0,00\"");
+
+        // A login the server no longer knows (as after its restart): the cart asks to log in again.
+        phone.Dialog("OK");
+        phone.Back();
+        Comprar(phone, "café torrado");
+        backend.Data.AccessTokens.Clear();
+        backend.Data.RefreshTokens.Clear();
+        phone.Click("btnCarrinho");
+        Ve(phone, "vr_frete \"Entre ou Cadastre-se\"", "finalizar_pedido_btn \"Entrar ou Cadastrar-se\"", "edtCodPromocional hint \"Digite aqui\" (disabled)");
     }
 
     [Fact]
@@ -82,6 +91,15 @@ public class OrderTests
         Ve(phone, "\"Qtd: 12\"", "vr_frete \"R$ 0,00\"");
         phone.Click("iv_carrinho_item_menos", 1);
         Ve(phone, "vr_frete \"R$ 5,90\"");
+        // A fee code takes off only a fee that is charged.
+        Codigo(phone, "FRETEGRATIS");
+        phone.Click("btnUsar");
+        Ve(phone, "vr_desconto \"- R$ 5,90\"", "vr_total \"R$ 58,49\"");
+        phone.Click("iv_carrinho_item_mais", 1);
+        Ve(phone, "vr_frete \"R$ 0,00\"", "vr_desconto \"- R$ 0,00\"", "vr_total \"R$ 62,18\"");
+        phone.Click("lblRemoverDesconto");
+        Codigo(phone, "FRETEGRATIS");
+        Ve(phone, "já não possui taxa de entrega a ser cobrada");
     }
 
     [Fact]
@@ -204,7 +222,11 @@ public class OrderTests
         Ve(phone, "\"Código de 100,00% OFF na Taxa de Entrega\"");
         phone.Click("btnUsar");
         Ve(phone, "vr_desconto \"- R$ 5,90\"", "vr_total \"R$ 53,70\"", "\"SUBTOTAL MÍNIMO: R$ 100,00\"");
-        phone.Click("lblRemoverDesconto");
+        // A voucher chosen drops the code, its value and its minimum.
+        phone.Click("lblCupom");
+        Cupom(phone, "Usar Cupom 000801 de R$ 10,00 de desconto");
+        Ve(phone, "vr_desconto \"- R$ 10,00\"", "vr_total \"R$ 49,60\"", "\"Escolher um horário de entrega\"", "lblRemoverDesconto \"Remover\"");
+        Assert.DoesNotContain("FRETEGRATIS", phone.Screen());
         Codigo(phone, "BARRA10");
         phone.Click("btnUsar");
         Ve(phone, "vr_desconto \"- R$ 10,00\"", "vr_total \"R$ 49,60\"");

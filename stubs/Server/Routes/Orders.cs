@@ -89,7 +89,6 @@ namespace Server
                         return Retorno("fora-de-horario");
 
                     // An exemption's quantity reached: no fee.
-                    double taxaOriginal = (double)taxa;
                     if ((data.DaLoja("isencoes", subdominio) ?? new JArray()).Any(e => itens.Any(i => (int)i["id_produto"] == (int)e["id_produto"] && (double)i["qtde"] >= (double)e["qtde_minima"])))
                         taxa = 0;
 
@@ -122,7 +121,7 @@ namespace Server
                         if (regras == null || subtotal < ((double?)regras["vr_minimo_pedido"] ?? 0)) return Retorno("codigo-invalido");
                         int tipo_desconto = (int)regras["tipo_desconto"];
                         double valor = (double)regras["valor_desconto"];
-                        desconto = tipo_desconto == 2 ? taxaOriginal * valor / 100
+                        desconto = tipo_desconto == 2 ? (double)taxa * valor / 100
                             : Math.Min(tipo_desconto == 1 ? total * valor / 100 : valor, (double?)regras["vr_max_desconto"] ?? double.MaxValue);
                     }
                     desconto = Math.Round(Math.Min(desconto, total), 2);
