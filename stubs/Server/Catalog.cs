@@ -1,6 +1,6 @@
 // The store side of the backend's data, read from the seed: each product's price, original price and stock
 // per store ("lojas": {subdominio: [preco_venda, preco_original, estoque_atual]}), sections and subsections,
-// CEPs, bairros with each store's fee, delivery slots, opening hours and payment types.
+// CEPs, bairros with each store's fee, delivery slots, opening hours, payment types and special periods.
 using System.Globalization;
 using System.Text;
 using Newtonsoft.Json.Linq;
@@ -32,6 +32,7 @@ namespace Server
         public static IEnumerable<(JObject Seed, JObject Produto)> Produtos(this Data data, string subdominio)
         {
             string loja = subdominio?.ToLowerInvariant() ?? "";
+            JToken periodo = data.DaLoja("periodos_especiais", loja);
             foreach (JObject p in data.Lista("produtos"))
             {
                 if (p["lojas"][loja] is not JArray precos) continue;
@@ -43,11 +44,16 @@ namespace Server
                     ["id_grupo"] = p["id_grupo"], ["dgrupo"] = data.Subgrupo((int)p["id_grupo"])["dsubgrupo"], ["descricao"] = "",
                     ["permite_adicionais"] = "N", ["permite_particoes"] = "N", ["nome_foto"] = id + ".jpg",
                     ["fracionada"] = (int?)p["fracionada"] ?? 0, ["limite_por_pedido"] = p["limite_por_pedido"], ["dt_final_promocao"] = null,
-                    ["dfid"] = loja + "-" + id, ["periodo_especial"] = 0, ["sommelier"] = p["sommelier"],
+                    ["dfid"] = loja + "-" + id, ["periodo_especial"] = periodo != null && periodo["produtos"].Any(i => (int)i == id) ? 1 : 0, ["sommelier"] = p["sommelier"],
                     ["opcoes"] = new JArray((p["opcoes"] ?? new JArray()).Select(o => new JObject { ["id_produto"] = id, ["dopcao"] = o }))
                 });
             }
         }
+
+        /// <summary>The store's special period (Models.EVNODORPeriodoEspecial), null when it has none.</summary>
+        public static JObject PeriodoEspecial(this Data data, string subdominio) =>
+            data.DaLoja("periodos_especiais", subdominio) is JObject p
+                ? new JObject { ["id_periodo"] = p["id_periodo"], ["dperiodo"] = p["dperiodo"], ["banner_url"] = p["banner_url"] } : null;
 
         public static JObject Produto(this Data data, string subdominio, int id_produto) =>
             data.Produtos(subdominio).FirstOrDefault(x => (int)x.Seed["id_produto"] == id_produto).Produto;

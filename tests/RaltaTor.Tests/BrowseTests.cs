@@ -224,6 +224,30 @@ public class BrowseTests(Backend backend)
         Shows(phone, "== EVNODORBuscaActivity", "toast: Produto adicionado ao carrinho!");
     }
 
+    [Fact]
+    public void TheStoresSpecialPeriodShowsItsBannerOnItsProductsOnly()
+    {
+        var phone = Backend.Home();
+        Assert.Equal(new[] { "Sabão em Pó 1,6kg" }, ComBanner(phone));
+        phone.Item("listaPromocoes", 5);
+        Shows(phone, "produtoTitulo \"Sabão em Pó 1,6kg\"", "recyclerProduto <https://uploads.example/evnodor_periodos_especiais/semana_da_limpeza.jpg>");
+        phone.Back();
+        phone.Item("listaSecoes", 6);
+        Assert.Equal(new[] { "Amaciante de Roupas 2L", "Sabão em Pó 1,6kg" }, ComBanner(phone));
+        Assert.Equal(4, Produtos(phone).Length);
+        phone.Back();
+        phone.Click("infoBusca");
+        phone.Type("edtBusca", "sab");
+        phone.Done("edtBusca");
+        Assert.Equal(new[] { "Sabão em Pó 1,6kg", "Sabonete em Barra 85g" }, Produtos(phone));
+        Assert.Equal(new[] { "Sabão em Pó 1,6kg" }, ComBanner(phone));
+
+        phone.Start();
+        phone.Click("myButton2");
+        Shows(phone, "Sabão em Pó 1,6kg");
+        Assert.DoesNotContain("semana_da_limpeza", phone.Screen());
+    }
+
     static void Shows(Phone phone, params string[] texts)
     {
         string screen = phone.Screen();
@@ -235,6 +259,11 @@ public class BrowseTests(Backend backend)
     /// <summary>The products the screen lists, in order.</summary>
     static string[] Produtos(Phone phone) =>
         Regex.Matches(phone.Screen(), "TextView product \"(.*)\"").Select(m => m.Groups[1].Value).ToArray();
+
+    /// <summary>The products whose card shows the special period's banner, in order.</summary>
+    static string[] ComBanner(Phone phone) =>
+        Regex.Matches(phone.Screen(), "imgPeriodoEspecial <https://uploads.example/evnodor_periodos_especiais/semana_da_limpeza.jpg>\n(?:.*imgClubeMais.*\n)?.*TextView product \"(.*)\"")
+            .Select(m => m.Groups[1].Value).ToArray();
 
     static void Ordenar(Phone phone, int ordem)
     {

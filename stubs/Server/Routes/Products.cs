@@ -21,7 +21,7 @@ namespace Server
             // Clicks on search results by dfid: the most clicked come first among the "recomendados".
             var cliques = new ConcurrentDictionary<string, int>();
 
-            IResult Pagina(IEnumerable<(JObject Seed, JObject Produto)> produtos, string ordenacao, int offset)
+            IResult Pagina(string subdominio, IEnumerable<(JObject Seed, JObject Produto)> produtos, string ordenacao, int offset)
             {
                 var lista = produtos.Select(x => x.Produto);
                 lista = ordenacao switch
@@ -33,7 +33,7 @@ namespace Server
                     _ => lista.OrderByDescending(p => cliques.GetValueOrDefault((string)p["dfid"]))
                 };
                 var todos = lista.ToList();
-                return Ok(new { produtos = todos.Skip(Math.Max(offset, 0)).Take(TamanhoPagina), total = todos.Count, periodo_especial = (object)null });
+                return Ok(new { produtos = todos.Skip(Math.Max(offset, 0)).Take(TamanhoPagina), total = todos.Count, periodo_especial = data.PeriodoEspecial(subdominio) });
             }
 
             static bool Em(JToken ids, int id) => ids != null && ids.Any(i => (int)i == id);
@@ -73,15 +73,15 @@ namespace Server
             });
 
             app.MapGet("/v3/getProdutosPromocionaisEVNODOR/{subdominio}/{offset}", (string subdominio, int offset) =>
-                Pagina(data.Produtos(subdominio).Where(x => EmPromocao(x.Produto)), "promocoes", offset));
+                Pagina(subdominio, data.Produtos(subdominio).Where(x => EmPromocao(x.Produto)), "promocoes", offset));
 
             // The products of a section or subsection (id_grupo), narrowed to a subsection by the piece after offset when not 0.
             app.MapGet("/v3/getProdutosByCategoria/{subdominio}/{id_grupo}/{offset}/{id_subgrupo}/{ordenacao}", (string subdominio, int id_grupo, int offset, int id_subgrupo, string ordenacao) =>
-                Pagina(data.Produtos(subdominio).Where(x => (data.Secao(x.Seed) == id_grupo || (int)x.Seed["id_grupo"] == id_grupo)
+                Pagina(subdominio, data.Produtos(subdominio).Where(x => (data.Secao(x.Seed) == id_grupo || (int)x.Seed["id_grupo"] == id_grupo)
                     && (id_subgrupo == 0 || (int)x.Seed["id_grupo"] == id_subgrupo)), ordenacao, offset));
 
             app.MapGet("/v3/getProdutosByColecao/{subdominio}/{id_colecao}/{ordem}/{offset}", (string subdominio, int id_colecao, int ordem, int offset) =>
-                Pagina(data.Produtos(subdominio).Where(x => Em(x.Seed["colecoes"], id_colecao)), Ordens.ElementAtOrDefault(ordem), offset));
+                Pagina(subdominio, data.Produtos(subdominio).Where(x => Em(x.Seed["colecoes"], id_colecao)), Ordens.ElementAtOrDefault(ordem), offset));
 
             // Each word of the term in the product's name or subsection; a filter given as 0 filters nothing.
             app.MapPost("/v3/searchProdutos", async (HttpRequest request) =>
@@ -96,7 +96,7 @@ namespace Server
                     && (grupo == 0 || (int)x.Seed["id_grupo"] == grupo)
                     && ((int?)b["somentePromocoes"] != 1 || EmPromocao(x.Produto))
                     && ((int?)b["somentePeriodoEspecial"] != 1 || (int)x.Produto["periodo_especial"] == 1));
-                return Pagina(produtos, (string)b["ordenacao"], (int?)b["offset"] ?? 0);
+                return Pagina((string)b["subdominio"], produtos, (string)b["ordenacao"], (int?)b["offset"] ?? 0);
             });
 
             app.MapPost("/v2/searchRegisterClick", async (HttpRequest request) =>
