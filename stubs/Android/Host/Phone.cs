@@ -160,6 +160,9 @@ namespace AndroidHost
             IEnumerable<View> roots = VisibleDialogs.Reverse().Select(d => (View)d.content);
             if (outside == null && Top != null) roots = roots.Append(Top.content);
             var found = roots.SelectMany(r => r.Descendants()).Where(v => v.Id == value && v.IsShown).Skip(index).FirstOrDefault();
+            // A dialog or sheet is modal, as on the phone: the views under the one on top take no tap or typing.
+            var dialog = VisibleDialogs.LastOrDefault();
+            if (found != null && dialog != null && found.RootView != dialog.content) throw new HostException(id + " is under the dialog " + ScreenPrinter.Quote(dialog.Name));
             return found ?? throw new HostException("no " + id + " is showing");
         }
 

@@ -130,6 +130,9 @@ namespace Android.App
         /// <summary>What the screen shows of this dialog, above its views.</summary>
         internal virtual IEnumerable<string> Lines() => Title == null ? Enumerable.Empty<string>() : new[] { Title };
 
+        /// <summary>Its title or message, else the first text of its views: what names it in the host's errors.</summary>
+        internal string Name => Lines().FirstOrDefault() ?? content.Descendants().OfType<TextView>().FirstOrDefault(t => t.IsShown && t.Text != "")?.Text ?? "";
+
         /// <summary>Taps the button (or list entry) with that text; false when there is none.</summary>
         internal virtual bool Tap(string text)
         {
