@@ -5,6 +5,9 @@ using AndroidHost;
 
 string dataFolder = Environment.GetEnvironmentVariable("RALTATOR_DATA")
     ?? Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? ".", ".raltator");
+// The app writes to standard output too, at times without ending its line: each screen starts on a line of its own.
+var output = new LineWriter(Console.Out);
+Console.SetOut(output);
 var phone = new Phone(typeof(RaltaTor.Resource).Assembly, dataFolder);
 
 Console.WriteLine("RaltaTor on the host phone (data in " + Phone.DataFolder + "). Commands: start, screen, type, done, click, item, scroll, dialog, back, tab, push, notification, quit.");
@@ -77,7 +80,28 @@ while ((line = Console.ReadLine()) != null)
     {
         Console.WriteLine("error: " + e.Message);
     }
+    if (!output.AtLineStart) Console.WriteLine();
     Console.Write(phone.Screen());
 }
 
 static string Need(string value) => value ?? throw new HostException("the command needs more words (see README.md)");
+
+/// <summary>Standard output that knows whether the last thing written ended its line.</summary>
+sealed class LineWriter(TextWriter output) : TextWriter
+{
+    public bool AtLineStart { get; private set; } = true;
+
+    public override System.Text.Encoding Encoding => output.Encoding;
+
+    public override void Write(char value)
+    {
+        output.Write(value);
+        AtLineStart = value == '\n';
+    }
+
+    public override void Write(string value)
+    {
+        output.Write(value);
+        if (!string.IsNullOrEmpty(value)) AtLineStart = value.EndsWith('\n');
+    }
+}
