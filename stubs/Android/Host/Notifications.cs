@@ -41,7 +41,8 @@ namespace AndroidHost
         public void Tab(int n) => Command(() =>
         {
             var bar = outside == null ? Top?.content.Descendants().OfType<BottomBar>().FirstOrDefault(b => b.IsShown) : null;
-            (bar ?? throw new HostException("no bottom bar is showing")).TapTab(n);
+            Modal(bar ?? throw new HostException("no bottom bar is showing"), "the bottom bar");
+            bar.TapTab(n);
         });
 
         /// <summary>The app's service that takes FCM's messages (its intent filter names the messaging event).</summary>

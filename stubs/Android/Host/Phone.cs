@@ -160,10 +160,15 @@ namespace AndroidHost
             IEnumerable<View> roots = VisibleDialogs.Reverse().Select(d => (View)d.content);
             if (outside == null && Top != null) roots = roots.Append(Top.content);
             var found = roots.SelectMany(r => r.Descendants()).Where(v => v.Id == value && v.IsShown).Skip(index).FirstOrDefault();
-            // A dialog or sheet is modal, as on the phone: the views under the one on top take no tap or typing.
-            var dialog = VisibleDialogs.LastOrDefault();
-            if (found != null && dialog != null && found.RootView != dialog.content) throw new HostException(id + " is under the dialog " + ScreenPrinter.Quote(dialog.Name));
+            if (found != null) Modal(found, id);
             return found ?? throw new HostException("no " + id + " is showing");
+        }
+
+        /// <summary>A dialog or sheet is modal, as on the phone: the views under the one on top take no tap or typing.</summary>
+        void Modal(View view, string id)
+        {
+            var dialog = VisibleDialogs.LastOrDefault();
+            if (dialog != null && view.RootView != dialog.content) throw new HostException(id + " is under the dialog " + ScreenPrinter.Quote(dialog.Name));
         }
 
         internal static void Tap(View view)
