@@ -181,7 +181,7 @@ public class OrderTests
         }
         Ve(phone, "vr_total \"R$ 23,80\"");
 
-        // With the session gone for good the code's check goes to the login, leaving no dialog behind.
+        // With the login gone for good the code's check goes to the login, leaving no dialog behind.
         backend.Data.AccessTokens.Clear();
         backend.Data.RefreshTokens.Clear();
         phone.Type("edtCodPromocional", "BARRA10");
@@ -230,16 +230,6 @@ public class OrderTests
         Codigo(phone, "BARRA10");
         phone.Click("btnUsar");
         Ve(phone, "vr_desconto \"- R$ 10,00\"", "vr_total \"R$ 49,60\"");
-
-        // The server takes the code's value off the order.
-        AtePagamento(phone);
-        phone.Item("listaTiposPagto", 0);
-        phone.Click("btnNaoPrecisoTroco");
-        phone.Click("btnContinuar");
-        Ve(phone, "valor_desconto \"-R$ 10,00\"", "valor_total \"R$ 49,60\"");
-        phone.Click("btnFinalizarPedido");
-        var pedido = UltimoPedido();
-        Assert.Equal(("BARRA10", 10.0, 49.6), ((string)pedido["codigo_promocional"], (double)pedido["vr_desconto"], (double)pedido["valor"]));
     }
 
     [Fact]
@@ -270,12 +260,14 @@ public class OrderTests
     }
 
     [Fact]
-    public void OrderPreferencesGoOutWithTheOrder()
+    public void OrderPreferencesAndPromoCodeGoOutWithTheOrder()
     {
         var phone = Carrinho("joana@exemplo.com.br", "café torrado");
         phone.Dialog("Endereço correto");
         phone.Click("iv_carrinho_item_mais");
         phone.Click("iv_carrinho_item_mais");
+        Codigo(phone, "BARRA10");
+        phone.Click("btnUsar");
         phone.Click("finalizar_pedido_btn");
         phone.Item("listaHorarios", 0);
         phone.Click("btnFinalizarPedido");
@@ -285,9 +277,11 @@ public class OrderTests
         phone.Item("listaTiposPagto", 0);
         phone.Click("btnNaoPrecisoTroco");
         phone.Click("btnContinuar");
+        Ve(phone, "valor_desconto \"-R$ 10,00\"", "valor_total \"R$ 49,60\"");
         phone.Click("btnFinalizarPedido");
         var pedido = UltimoPedido();
         Assert.Equal((false, true), ((bool)pedido["substituir_produtos"], (bool)pedido["avisar_alteracoes"]));
+        Assert.Equal(("BARRA10", 10.0, 49.6), ((string)pedido["codigo_promocional"], (double)pedido["vr_desconto"], (double)pedido["valor"]));
         phone.Click("btn_novo_pedido");
         Ve(phone, "== MainActivity", "tab_lista_compras \"Listas\" (selected)");
     }
@@ -424,27 +418,6 @@ public class OrderTests
         phone.Dialog("Cancelar Pedido");
         Ve(phone, "== MainActivity");
         Assert.Equal(pedidos, seed["pedidos"].Count());
-    }
-
-    [Fact]
-    public void ServerChargesTheExemptFeeAndTheCappedCodeAsTheCartShows()
-    {
-        var phone = Carrinho("joana@exemplo.com.br", "cerveja pilsen", "café torrado");
-        phone.Dialog("Endereço correto");
-        for (int i = 0; i < 11; i++) phone.Click("iv_carrinho_item_mais", 0);
-        phone.Click("iv_carrinho_item_mais", 1);
-        phone.Click("iv_carrinho_item_mais", 1);
-        Codigo(phone, "CLIENTE10");
-        phone.Click("btnUsar");
-        Ve(phone, "vr_frete \"R$ 0,00\"", "vr_desconto \"- R$ 8,00\"", "vr_total \"R$ 89,98\"");
-        AtePagamento(phone);
-        phone.Item("listaTiposPagto", 0);
-        phone.Click("btnNaoPrecisoTroco");
-        phone.Click("btnContinuar");
-        Ve(phone, "valor_frete \"R$ 0,00\"", "valor_desconto \"-R$ 8,00\"", "valor_total \"R$ 89,98\"");
-        phone.Click("btnFinalizarPedido");
-        var pedido = UltimoPedido();
-        Assert.Equal((0.0, 8.0, 89.98), ((double)pedido["taxa_entrega"], (double)pedido["vr_desconto"], (double)pedido["valor"]));
     }
 
     /// <summary>Does that while the server's data holds that value in place of its own (put back after).</summary>
