@@ -1,8 +1,7 @@
 // The app's users: sign-in and its tokens, the account's data and its deletion. Passwords are kept
-// hashed (PBKDF2); mails (a new password, a deletion code) are written to the log instead of sent.
+// as the app sends them; mails (a new password, a deletion code) are written to the log instead of sent.
 using System.Globalization;
 using System.Security.Cryptography;
-using System.Text;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
@@ -19,7 +18,7 @@ namespace Server
             Anonymous(app, data, "/v2/tryLoginEmail", body =>
             {
                 JObject usuario = PorEmail(data, (string)body["email"]);
-                if (usuario == null || !SenhaConfere(usuario, (string)body["senha"])) return Retorno("unauthorized");
+                if (usuario == null || (string)usuario["senha"] != (string)body["senha"]) return Retorno("unauthorized");
                 return Entrada(data, usuario);
             });
 
@@ -37,7 +36,7 @@ namespace Server
             {
                 if (CpfCnpjEmUso(data, body, null)) return Retorno("cpf-cnpj-exists");
                 if (PorEmail(data, (string)body["email"]) != null) return Retorno("email-exists");
-                JObject usuario = NovoUsuario(data, (string)body["email"], Hash((string)body["senha"]));
+                JObject usuario = NovoUsuario(data, (string)body["email"], (string)body["senha"]);
                 SetTipoPessoa(usuario, body);
                 return Completar(data, usuario, body);
             });
@@ -67,7 +66,7 @@ namespace Server
                 JObject usuario = PorEmail(data, (string)body["email"]);
                 if (usuario == null) return Retorno("invalid-email");
                 string senha = Convert.ToHexString(RandomNumberGenerator.GetBytes(4)).ToLowerInvariant();
-                usuario["senha"] = Hash(senha);
+                usuario["senha"] = senha;
                 Mail(usuario, "Sua senha foi redefinida. Nova senha: " + senha);
                 return Ok();
             });
@@ -98,7 +97,7 @@ namespace Server
                 foreach (string campo in new[] { "email", "nome", "ddd", "celular" })
                     usuario[campo] = body[campo];
                 SetTipoPessoa(usuario, body);
-                if (!string.IsNullOrEmpty(novaSenha)) usuario["senha"] = Hash(novaSenha);
+                if (!string.IsNullOrEmpty(novaSenha)) usuario["senha"] = novaSenha;
                 var (access_token, refresh_token) = NovosTokens(data, usuario);
                 return Ok(new { access_token, refresh_token });
             });
@@ -216,20 +215,6 @@ namespace Server
         }
 
         static string NovoToken() => Convert.ToHexString(RandomNumberGenerator.GetBytes(20)).ToLowerInvariant();
-
-        /// <summary>"salt:hash" in base 64: PBKDF2-SHA256 of the password with a random salt.</summary>
-        static string Hash(string senha, byte[] sal = null)
-        {
-            sal ??= RandomNumberGenerator.GetBytes(16);
-            return Convert.ToBase64String(sal) + ":" + Convert.ToBase64String(Rfc2898DeriveBytes.Pbkdf2(senha, sal, 10000, HashAlgorithmName.SHA256, 32));
-        }
-
-        static bool SenhaConfere(JObject usuario, string senha)
-        {
-            string guardada = (string)usuario["senha"];
-            return guardada != null && senha != null
-                && CryptographicOperations.FixedTimeEquals(Encoding.ASCII.GetBytes(Hash(senha, Convert.FromBase64String(guardada.Split(':')[0]))), Encoding.ASCII.GetBytes(guardada));
-        }
 
         static void Mail(JObject usuario, string texto) => Console.WriteLine("[e-mail para " + usuario["email"] + "] " + texto);
 
