@@ -36,7 +36,7 @@ namespace Server
                 JObject b = await Body(request);
                 lock (data.Gate)
                 {
-                    JObject usuario = Users.PorToken(data, request, (string)b["email_usuario"]);
+                    JObject usuario = Users.PorToken(data, request);
                     if (usuario == null) return Results.Unauthorized();
                     string subdominio = (string)b["subdominio"];
                     double? taxa = data.Taxa(subdominio, (int?)(b["endereco"] as JObject)?["id_bairro"] ?? 0);
@@ -56,7 +56,7 @@ namespace Server
                 JObject b = await Body(request);
                 lock (data.Gate)
                 {
-                    JObject usuario = Users.PorToken(data, request, (string)b["email_usuario"]);
+                    JObject usuario = Users.PorToken(data, request);
                     if (usuario == null) return Results.Unauthorized();
                     string subdominio = (string)b["subdominio"];
                     JObject loja = data.Store(subdominio ?? "");

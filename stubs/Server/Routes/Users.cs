@@ -55,7 +55,7 @@ namespace Server
             {
                 string refresh = (string)body["refresh_token"] ?? "";
                 JObject usuario = data.RefreshTokens.TryGetValue(refresh, out Token token) && token.Expira > DateTime.UtcNow ? PorId(data, token.IdUsuario) : null;
-                if (usuario == null || !Igual(usuario["email"], (string)body["email_usuario"])) return Retorno("unauthorized");
+                if (usuario == null) return Retorno("unauthorized");
                 data.RefreshTokens.Remove(refresh);
                 var (access_token, refresh_token) = NovosTokens(data, usuario);
                 return Ok(new { access_token, refresh_token });
@@ -131,26 +131,24 @@ namespace Server
                 lock (data.Gate) return answer(body);
             });
 
-        /// <summary>A user's call: a Bearer access token that is known and not expired, for the body's
-        /// email_usuario; otherwise HTTP 401.</summary>
+        /// <summary>A user's call: a Bearer access token that is known and not expired; otherwise HTTP 401.</summary>
         static void User(WebApplication app, Data data, string path, Func<JObject, JObject, IResult> answer) =>
             app.MapPost(path, async (HttpRequest request) =>
             {
                 JObject body = await Body(request);
                 lock (data.Gate)
                 {
-                    JObject usuario = PorToken(data, request, (string)body["email_usuario"]);
+                    JObject usuario = PorToken(data, request);
                     return usuario == null ? Results.Unauthorized() : answer(usuario, body);
                 }
             });
 
-        /// <summary>The user of a known, unexpired Bearer access token, when it is the body's email_usuario's.</summary>
-        internal static JObject PorToken(Data data, HttpRequest request, string email)
+        /// <summary>The user of a known, unexpired Bearer access token, else null.</summary>
+        internal static JObject PorToken(Data data, HttpRequest request)
         {
             string auth = request.Headers.Authorization;
-            JObject usuario = auth != null && auth.StartsWith("Bearer ") && data.AccessTokens.TryGetValue(auth.Substring(7), out Token token)
+            return auth != null && auth.StartsWith("Bearer ") && data.AccessTokens.TryGetValue(auth.Substring(7), out Token token)
                 && token.Expira > DateTime.UtcNow ? PorId(data, token.IdUsuario) : null;
-            return usuario != null && Igual(usuario["email"], email) ? usuario : null;
         }
 
         /// <summary>The sign-in reply: new tokens, whether name and mobile are known, the name shown (the company's
