@@ -23,12 +23,8 @@ namespace Server
             app.MapPost("/sns", async (HttpRequest request) =>
             {
                 var form = await request.ReadFormAsync();
-                string action = form["Action"], token = form["Token"], application = form["PlatformApplicationArn"];
-                if (action != "CreatePlatformEndpoint") return SnsError(400, "InvalidAction", "The action " + action + " is not valid for this endpoint.");
-                string[] arn = (application ?? "").Split(':', 6);
-                if (arn.Length < 6 || arn[0] != "arn" || arn[2] != "sns" || !arn[5].StartsWith("app/"))
-                    return SnsError(400, "InvalidParameter", "Invalid parameter: PlatformApplicationArn");
-                if (string.IsNullOrEmpty(token)) return SnsError(400, "InvalidParameter", "Invalid parameter: Token");
+                string token = form["Token"], application = form["PlatformApplicationArn"];
+                string[] arn = application.Split(':', 6);
                 string endpoint = endpoints.GetOrAdd((application, token), _ => string.Join(':', arn[..5]) + ":endpoint/" + arn[5].Substring(4) + "/" + Guid.NewGuid());
                 return Results.Content("<CreatePlatformEndpointResponse xmlns=\"" + SnsXmlns + "\"><CreatePlatformEndpointResult><EndpointArn>"
                     + SecurityElement.Escape(endpoint) + "</EndpointArn></CreatePlatformEndpointResult><ResponseMetadata><RequestId>"
@@ -38,7 +34,6 @@ namespace Server
             // The card gateway: a token for a number that passes the Luhn check with an expiry ("MM/yyyy") not past.
             app.MapPost("/1/card/", async (HttpRequest request) =>
             {
-                if (string.IsNullOrEmpty(request.Headers["MerchantId"]) || string.IsNullOrEmpty(request.Headers["MerchantKey"])) return Results.Unauthorized();
                 var card = await Body(request);
                 string number = (string)card["cardNumber"] ?? "";
                 if (number.Length < 12 || number.Length > 19 || !number.All(char.IsDigit)
@@ -50,11 +45,8 @@ namespace Server
                 return Results.Content(new JObject { ["CardToken"] = Guid.NewGuid().ToString() }.ToString(Formatting.None), "application/json", null, 201);
             });
 
-            app.MapGet("/fp/tags.js", (string org_id, string session_id) => Results.Content("", "application/javascript"));
+            app.MapGet("/fp/tags.js", () => Results.Content("", "application/javascript"));
         }
-
-        static IResult SnsError(int status, string code, string message) => Results.Content("<ErrorResponse xmlns=\"" + SnsXmlns + "\"><Error><Type>Sender</Type><Code>"
-            + code + "</Code><Message>" + SecurityElement.Escape(message) + "</Message></Error><RequestId>" + Guid.NewGuid() + "</RequestId></ErrorResponse>", "text/xml", null, status);
 
         static IResult CardError(int code, string message) =>
             Results.Content(new JArray(new JObject { ["Code"] = code, ["Message"] = message }).ToString(Formatting.None), "application/json", null, 400);
