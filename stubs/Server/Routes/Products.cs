@@ -75,27 +75,22 @@ namespace Server
             app.MapGet("/v3/getProdutosPromocionaisEVNODOR/{subdominio}/{offset}", (string subdominio, int offset) =>
                 Pagina(subdominio, data.Produtos(subdominio).Where(x => EmPromocao(x.Produto)), "promocoes", offset));
 
-            // The products of a section or subsection (id_grupo), narrowed to a subsection by the piece after offset when not 0.
-            app.MapGet("/v3/getProdutosByCategoria/{subdominio}/{id_grupo}/{offset}/{id_subgrupo}/{ordenacao}", (string subdominio, int id_grupo, int offset, int id_subgrupo, string ordenacao) =>
-                Pagina(subdominio, data.Produtos(subdominio).Where(x => (data.Secao(x.Seed) == id_grupo || (int)x.Seed["id_grupo"] == id_grupo)
-                    && (id_subgrupo == 0 || (int)x.Seed["id_grupo"] == id_subgrupo)), ordenacao, offset));
+            // The products of a section or subsection (id_grupo).
+            app.MapGet("/v3/getProdutosByCategoria/{subdominio}/{id_grupo}/{offset}/{id_subgrupo}/{ordenacao}", (string subdominio, int id_grupo, int offset, string ordenacao) =>
+                Pagina(subdominio, data.Produtos(subdominio).Where(x => data.Secao(x.Seed) == id_grupo || (int)x.Seed["id_grupo"] == id_grupo), ordenacao, offset));
 
             app.MapGet("/v3/getProdutosByColecao/{subdominio}/{id_colecao}/{ordem}/{offset}", (string subdominio, int id_colecao, int ordem, int offset) =>
                 Pagina(subdominio, data.Produtos(subdominio).Where(x => Em(x.Seed["colecoes"], id_colecao)), Ordens.ElementAtOrDefault(ordem), offset));
 
-            // Each word of the term in the product's name or subsection; a filter given as 0 filters nothing.
+            // Each word of the term in the product's name or subsection, within the collection when id_colecao is not 0.
             app.MapPost("/v3/searchProdutos", async (HttpRequest request) =>
             {
                 JObject b = await Body(request);
                 string[] palavras = Chave((string)b["termo"] ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                int colecao = (int?)b["id_colecao"] ?? 0, secao = (int?)b["id_secao"] ?? 0, grupo = (int?)b["id_grupo"] ?? 0;
+                int colecao = (int?)b["id_colecao"] ?? 0;
                 var produtos = data.Produtos((string)b["subdominio"]).Where(x =>
                     palavras.All(Chave(x.Produto["dprodweb"] + " " + x.Produto["dgrupo"]).Contains)
-                    && (colecao == 0 || Em(x.Seed["colecoes"], colecao))
-                    && (secao == 0 || data.Secao(x.Seed) == secao)
-                    && (grupo == 0 || (int)x.Seed["id_grupo"] == grupo)
-                    && ((int?)b["somentePromocoes"] != 1 || EmPromocao(x.Produto))
-                    && ((int?)b["somentePeriodoEspecial"] != 1 || (int)x.Produto["periodo_especial"] == 1));
+                    && (colecao == 0 || Em(x.Seed["colecoes"], colecao)));
                 return Pagina((string)b["subdominio"], produtos, (string)b["ordenacao"], (int?)b["offset"] ?? 0);
             });
 

@@ -9,13 +9,10 @@ namespace Server
     {
         public static void Map(WebApplication app, Data data)
         {
-            app.MapGet("/v2/getEstabelecimento/{subdominio}/{somenteTxPromocional}", (string subdominio, int somenteTxPromocional) =>
+            app.MapGet("/v2/getEstabelecimento/{subdominio}/{somenteTxPromocional}", (string subdominio) =>
             {
-                JObject store = data.Store(subdominio);
-                if (store == null) return Retorno("estabelecimento-inexistente");
-                var estabelecimento = (JObject)store.DeepClone();
-                // Only the promotional delivery fee is asked for: the store without its banners.
-                if (somenteTxPromocional == 1) estabelecimento.Remove("capas");
+                JObject estabelecimento = data.Store(subdominio);
+                if (estabelecimento == null) return Retorno("estabelecimento-inexistente");
                 return Ok(new { estabelecimento });
             });
 
