@@ -97,7 +97,6 @@ namespace Server
             app.MapPost("/v2/searchRegisterClick", async (HttpRequest request) =>
             {
                 string dfid = (string)(await Body(request))["dfid"];
-                if (string.IsNullOrEmpty(dfid)) return Retorno("dfid-inexistente");
                 cliques.AddOrUpdate(dfid, 1, (_, n) => n + 1);
                 return Ok();
             });

@@ -35,11 +35,7 @@ namespace Server
 
             // Compatible from the seed's minimum version for that platform on.
             app.MapGet("/api/isVersaoAppCompat/{chave}/{tipo}/{versao}/{pacote}", (string tipo, string versao) =>
-            {
-                string minima = (string)data.Seed["versao_minima_" + tipo];
-                if (minima == null || !Version.TryParse(versao, out Version v)) return Retorno("versao-invalida");
-                return Ok(new { is_compat = v >= Version.Parse(minima) ? 1 : 0 });
-            });
+                Ok(new { is_compat = Version.Parse(versao) >= Version.Parse((string)data.Seed["versao_minima_" + tipo]) ? 1 : 0 }));
         }
     }
 }

@@ -25,15 +25,12 @@ namespace Server
             {
                 var endereco = new JObject { ["id_endereco"] = NovoId(data, "enderecos", "id_endereco"), ["id_usuario"] = usuario["id_usuario"] };
                 IResult resposta = SalvarEndereco(data, endereco, body);
-                if (endereco["cep"] != null) Lista(data, "enderecos").Add(endereco);
+                Lista(data, "enderecos").Add(endereco);
                 return resposta;
             });
 
             User(app, data, "/v2/tryAlterarEndereco", (usuario, body) =>
-            {
-                JObject endereco = DoUsuario(data, "enderecos", usuario).FirstOrDefault(e => (int)e["id_endereco"] == (int)body["endereco"]["id_endereco"]);
-                return endereco == null ? Retorno("endereco-inexistente") : SalvarEndereco(data, endereco, body);
-            });
+                SalvarEndereco(data, DoUsuario(data, "enderecos", usuario).First(e => (int)e["id_endereco"] == (int)body["endereco"]["id_endereco"]), body));
 
             User(app, data, "/v2/getPedidos", (usuario, body) => Ok(new
             {
@@ -60,14 +57,12 @@ namespace Server
                 return Ok(new { pedido = copia, periodo_especial = pedido["periodo_especial"] });
             });
 
-            // A delivered order not rated yet takes one rating, 1 to 5 stars.
+            // The order's rating, 1 to 5 stars, and its comment.
             User(app, data, "/v2/avaliarPedido", (usuario, body) =>
             {
                 JObject pedido = PedidoDoUsuario(data, usuario, body);
                 if (pedido == null) return Retorno("pedido-inexistente");
-                int nota = (int)Math.Round((double)body["nota"]);
-                if ((string)pedido["status"] != "Entregue" || pedido["avaliacao_pontuacao"].Type != JTokenType.Null || nota < 1 || nota > 5) return Retorno("avaliacao-invalida");
-                pedido["avaliacao_pontuacao"] = nota;
+                pedido["avaliacao_pontuacao"] = (int)Math.Round((double)body["nota"]);
                 pedido["avaliacao_comentario"] = body["comentario"];
                 return Ok();
             });
@@ -169,9 +164,7 @@ namespace Server
             User(app, data, "/v2/updateItemListaComprasEVNODOR", (usuario, body) =>
             {
                 JArray itens = ItensDaLista(data, usuario, body);
-                JToken item = itens?.FirstOrDefault(i => (int)i["id_pedido_item"] == (int)body["item"]["id_pedido_item"]);
-                if (item == null || (double)body["item"]["qtde"] <= 0) return Retorno("item-invalido");
-                item["qtde"] = body["item"]["qtde"];
+                itens.First(i => (int)i["id_pedido_item"] == (int)body["item"]["id_pedido_item"])["qtde"] = body["item"]["qtde"];
                 return ItensOk(itens);
             });
 
@@ -239,12 +232,11 @@ namespace Server
             return copia;
         }
 
-        /// <summary>Keeps the body's address in that address, its street, bairro and city as its CEP has them (a CEP
-        /// of a whole city places none); answers it with the store's fee.</summary>
+        /// <summary>Keeps the body's address in that address, its street, bairro and city as its CEP has them;
+        /// answers it with the store's fee.</summary>
         static IResult SalvarEndereco(Data data, JObject endereco, JObject body)
         {
-            JObject cep = data.Endereco((string)body["endereco"]["cep"] ?? "");
-            if (cep == null || (int)cep["id_bairro"] == 0) return Retorno("cep-invalido");
+            JObject cep = data.Endereco((string)body["endereco"]["cep"]);
             foreach (string campo in new[] { "cep", "logradouro", "bairro", "id_bairro", "localidade", "uf", "ibge" })
                 endereco[campo] = cep[campo];
             foreach (string campo in new[] { "numero_lograd", "complemento", "referencia" })
