@@ -43,14 +43,10 @@ namespace AndroidX.Fragment.App
         internal int containerId;
 
         public FragmentActivity Activity { get; private set; }
-        public Context Context => Activity;
         public View View { get; private set; }
-        public Bundle Arguments { get; set; }
-        public string Tag { get; internal set; }
         public bool RetainInstance { get; set; }
         public bool HasOptionsMenu { get; set; }
         public bool IsAdded => manager != null && manager.added.Contains(this);
-        public Android.Content.Res.Resources Resources => Activity.Resources;
 
         public virtual void OnCreate(Bundle savedInstanceState) { }
         public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
@@ -64,7 +60,6 @@ namespace AndroidX.Fragment.App
         public virtual void OnDestroy() { }
         public virtual void OnActivityResult(int requestCode, int resultCode, Intent data) { }
 
-        public string GetString(int resId) => Activity.GetString(resId);
         public void StartActivity(Intent intent) => Attached.StartActivity(intent);
 
         /// <summary>The result comes back to this fragment's OnActivityResult.</summary>
@@ -134,7 +129,6 @@ namespace AndroidX.Fragment.App
         public int BackStackEntryCount => backStack.Count;
 
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
-        public Fragment FindFragmentByTag(string tag) => added.LastOrDefault(f => f.Tag == tag);
 
         /// <summary>The state the activity lets its fragments reach.</summary>
         int Target => activity.state switch
@@ -151,12 +145,11 @@ namespace AndroidX.Fragment.App
             foreach (var f in added.ToList()) f.MoveTo(Target);
         }
 
-        void Add(Fragment f, int containerId, string tag)
+        void Add(Fragment f, int containerId)
         {
             if (added.Contains(f)) throw new InvalidOperationException("Fragment already added: " + f.GetType().Name);
             f.manager = this;
             f.containerId = containerId;
-            if (tag != null) f.Tag = tag;
             added.Add(f);
             f.MoveTo(Target);
         }
@@ -179,7 +172,7 @@ namespace AndroidX.Fragment.App
                     op.removed.AddRange(gone.Where(added.Contains));
                     foreach (var f in gone) Remove(f, tx.backStack);
                 }
-                if (op.kind != 'x') Add(op.fragment, op.container, op.tag);
+                if (op.kind != 'x') Add(op.fragment, op.container);
             }
             if (tx.backStack) backStack.Add(tx);
         }
@@ -192,7 +185,7 @@ namespace AndroidX.Fragment.App
             foreach (var op in tx.ops.AsEnumerable().Reverse())
             {
                 if (op.kind != 'x') Remove(op.fragment, false);
-                foreach (var f in op.removed) Add(f, f.containerId, null);
+                foreach (var f in op.removed) Add(f, f.containerId);
             }
             return true;
         }
@@ -205,7 +198,6 @@ namespace AndroidX.Fragment.App
             public char kind;
             public int container;
             public Fragment fragment;
-            public string tag;
             public readonly List<Fragment> removed = new List<Fragment>();
         }
 
@@ -216,16 +208,15 @@ namespace AndroidX.Fragment.App
 
         internal FragmentTransaction(FragmentManager manager) { this.manager = manager; }
 
-        FragmentTransaction Do(char kind, int container, Fragment fragment, string tag)
+        FragmentTransaction Do(char kind, int container, Fragment fragment)
         {
-            ops.Add(new Op { kind = kind, container = container, fragment = fragment, tag = tag });
+            ops.Add(new Op { kind = kind, container = container, fragment = fragment });
             return this;
         }
 
-        public FragmentTransaction Add(int containerViewId, Fragment fragment) => Do('a', containerViewId, fragment, null);
-        public FragmentTransaction Add(Fragment fragment, string tag) => Do('a', 0, fragment, tag);
-        public FragmentTransaction Replace(int containerViewId, Fragment fragment) => Do('r', containerViewId, fragment, null);
-        public FragmentTransaction Remove(Fragment fragment) => Do('x', fragment.containerId, fragment, null);
+        public FragmentTransaction Add(Fragment fragment, string tag) => Do('a', 0, fragment);
+        public FragmentTransaction Replace(int containerViewId, Fragment fragment) => Do('r', containerViewId, fragment);
+        public FragmentTransaction Remove(Fragment fragment) => Do('x', fragment.containerId, fragment);
 
         public FragmentTransaction AddToBackStack(string name)
         {
@@ -241,8 +232,6 @@ namespace AndroidX.Fragment.App
             UiThread.Post(() => manager.Execute(this));
             return backStack ? manager.BackStackEntryCount : -1;
         }
-
-        public int CommitAllowingStateLoss() => Commit();
     }
 
     /// <summary>A fragment shown in its own dialog, on top of the screen; back cancels it.</summary>

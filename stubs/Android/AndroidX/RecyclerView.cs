@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
-using Android.Util;
 using Android.Views;
 using AndroidHost;
 
@@ -25,15 +24,8 @@ namespace AndroidX.RecyclerView.Widget
             public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
             public abstract void OnBindViewHolder(ViewHolder holder, int position);
             public virtual int GetItemViewType(int position) => 0;
-            public virtual long GetItemId(int position) => NoPosition;
 
             public void NotifyDataSetChanged() => Changed?.Invoke();
-            public void NotifyItemChanged(int position) => Changed?.Invoke();
-            public void NotifyItemInserted(int position) => Changed?.Invoke();
-            public void NotifyItemRemoved(int position) => Changed?.Invoke();
-            public void NotifyItemRangeChanged(int positionStart, int itemCount) => Changed?.Invoke();
-            public void NotifyItemRangeInserted(int positionStart, int itemCount) => Changed?.Invoke();
-            public void NotifyItemRangeRemoved(int positionStart, int itemCount) => Changed?.Invoke();
         }
 
         public abstract class ViewHolder : Java.Lang.Object
@@ -99,7 +91,6 @@ namespace AndroidX.RecyclerView.Widget
         readonly List<OnScrollListener> scrollListeners = new List<OnScrollListener>();
 
         public RecyclerView(Context context) : base(context) { }
-        public RecyclerView(Context context, IAttributeSet attrs) : base(context) { }
 
         public event EventHandler<ScrollChangeEventArgs> ScrollChange;
 
@@ -186,8 +177,6 @@ namespace AndroidX.RecyclerView.Widget
             ScrollChange?.Invoke(this, new ScrollChangeEventArgs(this, 0, layout.first * Height, 0, old * Height));
             foreach (var s in scrollListeners.ToList()) s.OnScrollStateChanged(this, ScrollStateIdle);
         }
-
-        public bool CanScrollVertically(int direction) => layout != null && (direction > 0 ? layout.first + LayoutManager.Window < layout.ItemCount : layout.first > 0);
     }
 
     public class LinearLayoutManager : RecyclerView.LayoutManager
@@ -204,28 +193,16 @@ namespace AndroidX.RecyclerView.Widget
 
         public int Orientation { get; set; }
 
-        public int FindFirstVisibleItemPosition() => ItemCount == 0 ? RecyclerView.NoPosition : first;
         public int FindLastVisibleItemPosition() => ItemCount == 0 ? RecyclerView.NoPosition : first + ChildCount - 1;
     }
 
     public class GridLayoutManager : LinearLayoutManager
     {
-        public GridLayoutManager(Context context, int spanCount) : base(context)
-        {
-            SpanCount = spanCount;
-        }
-
-        public GridLayoutManager(Context context, int spanCount, int orientation, bool reverseLayout) : base(context, orientation, reverseLayout)
-        {
-            SpanCount = spanCount;
-        }
-
-        public int SpanCount { get; set; }
+        public GridLayoutManager(Context context, int spanCount) : base(context) { }
     }
 
     public class DividerItemDecoration : RecyclerView.ItemDecoration
     {
-        public const int Horizontal = 0;
         public const int Vertical = 1;
 
         public DividerItemDecoration(Context context, int orientation) { }

@@ -1,16 +1,13 @@
 // Stand-in for the AndroidX layout widgets: SwipeRefreshLayout (`scroll ID` pulls it: the app's Refresh
-// handler runs and its spinner shows while Refreshing), NestedScrollView and CardView (plain frames here).
+// handler runs and its spinner shows while Refreshing).
 using System;
 using Android.Content;
-using Android.Util;
-using Android.Widget;
 
 namespace AndroidX.SwipeRefreshLayout.Widget
 {
     public class SwipeRefreshLayout : Android.Views.ViewGroup
     {
         public SwipeRefreshLayout(Context context) : base(context) { }
-        public SwipeRefreshLayout(Context context, IAttributeSet attrs) : base(context) { }
 
         public event EventHandler Refresh;
 
@@ -27,23 +24,5 @@ namespace AndroidX.SwipeRefreshLayout.Widget
         }
 
         internal override string Describe() => Refreshing ? "(refreshing)" : null;
-    }
-}
-
-namespace AndroidX.Core.Widget
-{
-    public class NestedScrollView : FrameLayout
-    {
-        public NestedScrollView(Context context) : base(context) { }
-        public NestedScrollView(Context context, IAttributeSet attrs) : base(context) { }
-    }
-}
-
-namespace AndroidX.CardView.Widget
-{
-    public class CardView : FrameLayout
-    {
-        public CardView(Context context) : base(context) { }
-        public CardView(Context context, IAttributeSet attrs) : base(context) { }
     }
 }

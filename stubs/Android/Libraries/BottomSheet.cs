@@ -10,7 +10,6 @@ namespace Google.Android.Material.BottomSheet
     public class BottomSheetDialog : global::Android.App.Dialog
     {
         public BottomSheetDialog(Context context) : base(context) { }
-        public BottomSheetDialog(Context context, int theme) : base(context) { }
     }
 
     public class BottomSheetDialogFragment : AndroidX.Fragment.App.DialogFragment

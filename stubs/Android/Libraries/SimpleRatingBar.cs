@@ -2,7 +2,6 @@
 using System;
 using System.Globalization;
 using Android.Content;
-using Android.Util;
 using Android.Views;
 using AndroidHost;
 
@@ -19,7 +18,6 @@ namespace Com.Iarcuschin.Simpleratingbar
         }
 
         public SimpleRatingBar(Context context) : base(context) { }
-        public SimpleRatingBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public event EventHandler<RatingBarChangeEventArgs> RatingBarChange;
 
