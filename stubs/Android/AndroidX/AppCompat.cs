@@ -1,9 +1,8 @@
 // Stand-in for AndroidX AppCompat: AppCompatActivity with its support action bar (a Toolbar that shows
-// the title, the Up arrow as a view with id Home, and the options menu's items), and its AlertDialog.
+// the title and the Up arrow as a view with id Home), and its AlertDialog.
 using System;
 using System.Collections.Generic;
 using Android.Content;
-using Android.Util;
 using Android.Views;
 using Android.Widget;
 using AndroidHost;
@@ -15,14 +14,13 @@ namespace AndroidX.AppCompat.App
     {
         public ActionBar SupportActionBar { get; private set; }
 
-        /// <summary>The toolbar shows the activity's title unless its layout gives one, and the options menu.</summary>
+        /// <summary>The toolbar shows the activity's title unless its layout gives one.</summary>
         public void SetSupportActionBar(Toolbar toolbar)
         {
             SupportActionBar = toolbar == null ? null : new ActionBar(toolbar);
             if (toolbar == null) return;
             toolbar.Title ??= Title;
-            toolbar.navigation.Click += (s, e) => OnOptionsItemSelected(new Android.Views.MenuItem(Android.Resource.Id.Home, null));
-            UiThread.Post(() => toolbar.ShowMenu(this));
+            toolbar.navigation.Click += (s, e) => OnOptionsItemSelected(new Android.Views.MenuItem(Android.Resource.Id.Home));
         }
     }
 
@@ -51,38 +49,14 @@ namespace AndroidX.AppCompat.App
             readonly AlertDialog dialog;
 
             public Builder(Context context) { dialog = new AlertDialog(context); }
-            public Builder(Context context, int themeResId) : this(context) { }
-
-            public Context Context => dialog.Context;
 
             public Builder SetTitle(string title) { dialog.SetTitle(title); return this; }
-            public Builder SetTitle(int titleId) { dialog.SetTitle(titleId); return this; }
             public Builder SetMessage(string message) { dialog.SetMessage(message); return this; }
             public Builder SetMessage(Java.Lang.ICharSequence message) { dialog.SetMessage(message); return this; }
             public Builder SetCancelable(bool cancelable) { dialog.SetCancelable(cancelable); return this; }
-            public Builder SetIcon(int iconId) => this;
-            public Builder SetView(View view) { dialog.SetView(view); return this; }
-            public Builder SetView(int layoutResId) { dialog.SetView(LayoutInflater.From(Context).Inflate(layoutResId, null)); return this; }
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.SetButton(-1, text, handler); return this; }
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.SetButton(-2, text, handler); return this; }
             public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.SetButton(-3, text, handler); return this; }
-
-            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler)
-            {
-                dialog.items = items;
-                dialog.itemsHandler = handler;
-                return this;
-            }
-
-            public Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler)
-            {
-                dialog.items = items;
-                dialog.checkedItem = Math.Max(checkedItem, 0);
-                dialog.itemsHandler = handler;
-                return this;
-            }
-
-            public AlertDialog Create() => dialog;
 
             public AlertDialog Show()
             {
@@ -98,7 +72,6 @@ namespace AndroidX.AppCompat.Widget
     public class Toolbar : ViewGroup
     {
         internal readonly ImageButton navigation;
-        readonly List<View> itemViews = new List<View>();
 
         public Toolbar(Context context) : base(context)
         {
@@ -106,26 +79,7 @@ namespace AndroidX.AppCompat.Widget
             AddView(navigation);
         }
 
-        public Toolbar(Context context, IAttributeSet attrs) : this(context) { }
-
         public string Title { get; set; }
-
-        /// <summary>The options menu's visible items, each a view with the item's id that selects it.</summary>
-        internal void ShowMenu(Android.App.Activity activity)
-        {
-            foreach (var v in itemViews) RemoveView(v);
-            itemViews.Clear();
-            var menu = new Android.Views.Menu();
-            if (!activity.OnCreateOptionsMenu(menu)) return;
-            foreach (var item in menu.items)
-            {
-                if (!item.IsVisible) continue;
-                var view = new TextView(Context) { Id = item.ItemId, Text = item.Title ?? "" };
-                view.Click += (s, e) => activity.OnOptionsItemSelected(item);
-                itemViews.Add(view);
-                AddView(view);
-            }
-        }
 
         internal override void OnInflate(Dictionary<string, string> attributes)
         {

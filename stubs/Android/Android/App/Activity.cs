@@ -16,29 +16,24 @@ namespace Android.App
     {
         Canceled = 0,
         Ok = -1,
-        FirstUser = 1,
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ActivityAttribute : Attribute
     {
         public bool MainLauncher { get; set; }
-        public string Label { get; set; }
         public string Theme { get; set; }
         public string Icon { get; set; }
-        public string Name { get; set; }
         public bool NoHistory { get; set; }
         public bool Exported { get; set; }
         public ScreenOrientation ScreenOrientation { get; set; }
         public SoftInput WindowSoftInputMode { get; set; }
-        public LaunchMode LaunchMode { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ServiceAttribute : Attribute
     {
         public bool Exported { get; set; }
-        public string Name { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -64,12 +59,7 @@ namespace Android.App
         public virtual void OnCreate() { }
     }
 
-    public class ContextThemeWrapper : ContextWrapper
-    {
-        public virtual void SetTheme(int resid) { }
-    }
-
-    public class Activity : ContextThemeWrapper
+    public class Activity : ContextWrapper
     {
         internal enum State { Initialized, Created, Started, Resumed, Paused, Stopped, Destroyed }
 
@@ -96,19 +86,11 @@ namespace Android.App
         public bool IsFinishing { get; internal set; }
         public bool IsDestroyed => state == State.Destroyed;
         public View CurrentFocus => content.FindFocus();
-        public ComponentName CallingActivity => resultTo == null ? null : new ComponentName(resultTo, resultTo.GetType());
-        public ComponentName ComponentName => new ComponentName(this, GetType());
 
         public string Title
         {
             get => title ?? AppResources.Text(Manifest.Label);
             set => title = value;
-        }
-
-        public Java.Lang.ICharSequence TitleFormatted
-        {
-            get => new Java.Lang.String(Title);
-            set => title = value?.ToString();
         }
 
         protected virtual void OnCreate(Bundle savedInstanceState) => state = State.Created;
@@ -121,9 +103,7 @@ namespace Android.App
         protected virtual void OnPause() => state = State.Paused;
         protected virtual void OnStop() => state = State.Stopped;
         protected virtual void OnDestroy() => state = State.Destroyed;
-        protected virtual void OnNewIntent(Intent intent) { }
         protected virtual void OnSaveInstanceState(Bundle outState) { }
-        protected virtual void OnRestoreInstanceState(Bundle savedInstanceState) { }
         protected virtual void OnActivityResult(int requestCode, [Android.Runtime.GeneratedEnum] Result resultCode, Intent data) { }
 
         // The host drives the lifecycle through these.
@@ -139,7 +119,6 @@ namespace Android.App
         /// <summary>After each lifecycle step (FragmentActivity moves its fragments along).</summary>
         internal virtual void LifecycleChanged() { }
         internal void PerformSaveInstanceState(Bundle outState) => OnSaveInstanceState(outState);
-        internal void PerformNewIntent(Intent intent) => OnNewIntent(intent);
 
         /// <summary>A result for this activity: to itself, or (in FragmentActivity) to the fragment that asked.</summary>
         internal virtual void DispatchActivityResult(object requester, int requestCode, Result resultCode, Intent data) =>
@@ -147,8 +126,6 @@ namespace Android.App
 
         public virtual void OnBackPressed() => Finish();
 
-        public MenuInflater MenuInflater => new MenuInflater(this);
-        public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
 
         public virtual void SetContentView(int layoutResID)
@@ -171,8 +148,6 @@ namespace Android.App
 
         public virtual void StartActivityForResult(Intent intent, int requestCode) => Phone.Current.StartActivity(this, intent, requestCode, null);
 
-        public virtual void StartActivityForResult(Type activityType, int requestCode) => StartActivityForResult(new Intent(this, activityType), requestCode);
-
         public void SetResult(Result resultCode) => SetResult(resultCode, null);
 
         public void SetResult(Result resultCode, Intent data)
@@ -184,40 +159,11 @@ namespace Android.App
         public virtual void Finish() => Phone.Current.Finish(this);
 
         public void FinishAffinity() => Phone.Current.FinishAffinity();
-
-        public void FinishAndRemoveTask() => FinishAffinity();
-
-        public bool MoveTaskToBack(bool nonRoot)
-        {
-            Phone.Current.GoHome();
-            return true;
-        }
-
-        public void RunOnUiThread(Action action) => UiThread.Run(action);
-
-        public void RunOnUiThread(Java.Lang.IRunnable action) => UiThread.Run(action.Run);
-
-        public void OverridePendingTransition(int enterAnim, int exitAnim) { }
-
-        public bool RequestWindowFeature(WindowFeatures featureId) => true;
-
-        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [Android.Runtime.GeneratedEnum] Permission[] grantResults) { }
     }
 
     public class Service : ContextWrapper
     {
         public Application Application => Phone.Current.Application;
         public virtual void OnCreate() { }
-        public virtual void OnDestroy() { }
-        public void StopSelf() { }
-    }
-}
-
-namespace Android.Content.PM
-{
-    public enum Permission
-    {
-        Denied = -1,
-        Granted = 0,
     }
 }

@@ -10,16 +10,7 @@ using AndroidHost;
 
 namespace Android.Content
 {
-    public interface IDialogInterface : Android.Runtime.IJavaObject
-    {
-        void Cancel();
-        void Dismiss();
-    }
-
-    public interface IDialogInterfaceOnClickListener : Android.Runtime.IJavaObject
-    {
-        void OnClick(IDialogInterface dialog, int which);
-    }
+    public interface IDialogInterface : Android.Runtime.IJavaObject { }
 
     public interface IDialogInterfaceOnDismissListener : Android.Runtime.IJavaObject
     {
@@ -40,13 +31,6 @@ namespace Android.Content
 
 namespace Android.App
 {
-    public enum DialogButtonType
-    {
-        Positive = -1,
-        Negative = -2,
-        Neutral = -3,
-    }
-
     public class Dialog : Java.Lang.Object, IDialogInterface
     {
         internal readonly FrameLayout content;
@@ -59,8 +43,6 @@ namespace Android.App
             content = new FrameLayout(context);
         }
 
-        public Dialog(Context context, int themeResId) : this(context) { }
-
         public Context Context { get; }
         public Window Window { get; } = new Window();
         public bool IsShowing { get; private set; }
@@ -72,9 +54,7 @@ namespace Android.App
         public event EventHandler ShowEvent;
 
         public void SetTitle(string title) => Title = title;
-        public void SetTitle(int titleId) => Title = AppResources.String(titleId);
         public void SetCancelable(bool flag) => Cancelable = flag;
-        public void SetCanceledOnTouchOutside(bool cancel) { }
         public bool RequestWindowFeature(int featureId) => true;
         public void SetOnDismissListener(IDialogInterfaceOnDismissListener listener) => dismissListener = listener;
         public void SetOnCancelListener(IDialogInterfaceOnCancelListener listener) => cancelListener = listener;
@@ -96,16 +76,10 @@ namespace Android.App
         public virtual void Show()
         {
             if (IsShowing) return;
-            OnCreate();
             Phone.Current.ShowDialog(this);
             IsShowing = true;
             ShowEvent?.Invoke(this, EventArgs.Empty);
         }
-
-        /// <summary>Builds the dialog's views before its first show.</summary>
-        internal virtual void OnCreate() { }
-
-        public void Hide() => Dismiss();
 
         public virtual void Dismiss()
         {
@@ -156,24 +130,14 @@ namespace Android.App
         internal readonly Button[] buttons = new Button[3];
         internal string[] items;
         internal EventHandler<DialogClickEventArgs> itemsHandler;
-        internal int checkedItem = -1;
-        internal View customView;
 
         public AlertDialog(Context context) : base(context) { }
 
         public void SetMessage(string message) => this.message = message;
         public void SetMessage(Java.Lang.ICharSequence message) => this.message = message?.ToString();
-        public void SetView(View view) => customView = view;
 
         public void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler) =>
             buttons[-whichButton - 1] = new Button { Text = text, Handler = handler };
-
-        public Android.Widget.Button GetButton(int whichButton) => null;
-
-        internal override void OnCreate()
-        {
-            if (customView != null && customView.Parent == null) content.AddView(customView);
-        }
 
         internal override IEnumerable<string> Lines()
         {
@@ -181,7 +145,7 @@ namespace Android.App
             if (message != null) yield return message;
             if (items != null)
                 for (int i = 0; i < items.Length; i++)
-                    yield return (checkedItem < 0 ? "- " : i == checkedItem ? "(x) " : "( ) ") + items[i];
+                    yield return "- " + items[i];
             var texts = buttons.Where(b => b != null).Select(b => "[" + b.Text + "]").ToList();
             if (texts.Count > 0) yield return string.Join(" ", texts);
         }
@@ -192,9 +156,8 @@ namespace Android.App
                 for (int i = 0; i < items.Length; i++)
                     if (items[i] == text)
                     {
-                        if (checkedItem >= 0) checkedItem = i;
                         itemsHandler?.Invoke(this, new DialogClickEventArgs(i));
-                        if (checkedItem < 0) Dismiss();
+                        Dismiss();
                         return true;
                     }
             for (int i = 0; i < buttons.Length; i++)
@@ -212,35 +175,13 @@ namespace Android.App
             readonly AlertDialog dialog;
 
             public Builder(Context context) { dialog = new AlertDialog(context); }
-            public Builder(Context context, int themeResId) : this(context) { }
-
-            public Context Context => dialog.Context;
 
             public Builder SetTitle(string title) { dialog.SetTitle(title); return this; }
-            public Builder SetTitle(int titleId) { dialog.SetTitle(titleId); return this; }
             public Builder SetMessage(string message) { dialog.message = message; return this; }
-            public Builder SetMessage(int messageId) { dialog.message = AppResources.String(messageId); return this; }
             public Builder SetCancelable(bool cancelable) { dialog.SetCancelable(cancelable); return this; }
-            public Builder SetIcon(int iconId) => this;
-            public Builder SetView(View view) { dialog.customView = view; return this; }
-            public Builder SetView(int layoutResId) { dialog.customView = LayoutInflater.From(Context).Inflate(layoutResId, null); return this; }
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.SetButton(-1, text, handler); return this; }
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.SetButton(-2, text, handler); return this; }
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.SetButton(-3, text, handler); return this; }
             public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { dialog.items = items; dialog.itemsHandler = handler; return this; }
-
-            public Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler)
-            {
-                dialog.items = items;
-                dialog.checkedItem = Math.Max(checkedItem, 0);
-                dialog.itemsHandler = handler;
-                return this;
-            }
-
-            public Builder SetOnDismissListener(IDialogInterfaceOnDismissListener listener) { dialog.SetOnDismissListener(listener); return this; }
-            public Builder SetOnCancelListener(IDialogInterfaceOnCancelListener listener) { dialog.SetOnCancelListener(listener); return this; }
-
-            public AlertDialog Create() => dialog;
 
             public AlertDialog Show()
             {
@@ -253,34 +194,10 @@ namespace Android.App
     public class ProgressDialog : AlertDialog
     {
         public ProgressDialog(Context context) : base(context) { }
-        public ProgressDialog(Context context, int theme) : base(context) { }
 
         public bool Indeterminate { get; set; }
-        public int Max { get; set; } = 100;
-        public int Progress { get; set; }
-
-        public void SetProgressStyle(ProgressDialogStyle style) { }
         public void SetProgressNumberFormat(string format) { }
 
-        public static ProgressDialog Show(Context context, string title, string message) => Show(context, title, message, true, false);
-
-        public static ProgressDialog Show(Context context, string title, string message, bool indeterminate, bool cancelable)
-        {
-            var d = new ProgressDialog(context);
-            d.SetTitle(title);
-            d.SetMessage(message);
-            d.Indeterminate = indeterminate;
-            d.SetCancelable(cancelable);
-            d.Show();
-            return d;
-        }
-
         internal override IEnumerable<string> Lines() => base.Lines().Select(l => l == message ? "(wait) " + l : l);
-    }
-
-    public enum ProgressDialogStyle
-    {
-        Spinner = 0,
-        Horizontal = 1,
     }
 }

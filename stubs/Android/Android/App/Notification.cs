@@ -8,16 +8,13 @@ namespace Android.App
 {
     public enum NotificationImportance
     {
-        Low = 2,
         Default = 3,
-        High = 4,
     }
 
     [Flags]
     public enum PendingIntentFlags
     {
         OneShot = 0x40000000,
-        UpdateCurrent = 0x08000000,
         Immutable = 0x04000000,
         Mutable = 0x02000000,
     }

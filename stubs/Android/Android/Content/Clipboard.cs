@@ -3,19 +3,9 @@ namespace Android.Content
 {
     public class ClipData : Java.Lang.Object
     {
-        public class Item : Java.Lang.Object
-        {
-            public Item(string text) { Text = text; }
-            public string Text { get; }
-        }
+        ClipData() { }
 
-        readonly Item item;
-
-        ClipData(string text) { item = new Item(text); }
-
-        public Item GetItemAt(int index) => item;
-
-        public static ClipData NewPlainText(string label, string text) => new ClipData(text);
+        public static ClipData NewPlainText(string label, string text) => new ClipData();
     }
 
     public class ClipboardManager : Java.Lang.Object

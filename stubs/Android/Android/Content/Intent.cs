@@ -8,12 +8,9 @@ namespace Android.Content
     [Flags]
     public enum ActivityFlags
     {
-        NoHistory = 0x40000000,
         SingleTop = 0x20000000,
         NewTask = 0x10000000,
         ClearTop = 0x04000000,
-        ReorderToFront = 0x00020000,
-        NoAnimation = 0x00010000,
         ClearTask = 0x00008000,
     }
 
@@ -21,16 +18,11 @@ namespace Android.Content
     {
         public const string ActionMain = "android.intent.action.MAIN";
         public const string ActionView = "android.intent.action.VIEW";
-        public const string ActionSend = "android.intent.action.SEND";
-        public const string ActionDial = "android.intent.action.DIAL";
         public const string ActionChooser = "android.intent.action.CHOOSER";
         public const string CategoryHome = "android.intent.category.HOME";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
         public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
         public const string CategoryLauncher = "android.intent.category.LAUNCHER";
-        public const string ExtraText = "android.intent.extra.TEXT";
-        public const string ExtraSubject = "android.intent.extra.SUBJECT";
-        public const string ExtraEmail = "android.intent.extra.EMAIL";
         public const string ExtraIntent = "android.intent.extra.INTENT";
         public const string ExtraTitle = "android.intent.extra.TITLE";
 
@@ -57,7 +49,6 @@ namespace Android.Content
             Component = other.Component;
             Data = other.Data;
             Flags = other.Flags;
-            Type = other.Type;
             Categories.AddRange(other.Categories);
             if (other.extras != null) extras = new Bundle(other.extras);
         }
@@ -66,9 +57,7 @@ namespace Android.Content
         public ComponentName Component { get; set; }
         public Android.Net.Uri Data { get; set; }
         public ActivityFlags Flags { get; set; }
-        public string Type { get; set; }
         public System.Collections.Generic.List<string> Categories { get; } = new System.Collections.Generic.List<string>();
-        public Bundle Extras => extras;
 
         Bundle Bag => extras ??= new Bundle();
 
@@ -77,30 +66,19 @@ namespace Android.Content
         public Intent AddCategory(string category) { Categories.Add(category); return this; }
         public Intent SetAction(string action) { Action = action; return this; }
         public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
-        public Intent SetType(string type) { Type = type; return this; }
-        public Intent SetClass(Context context, Type type) { Component = new ComponentName(context, type); return this; }
         public Intent SetPackage(string package) => this;
 
         public Intent PutExtra(string name, string value) { Bag.PutString(name, value); return this; }
         public Intent PutExtra(string name, int value) { Bag.PutInt(name, value); return this; }
-        public Intent PutExtra(string name, long value) { Bag.PutLong(name, value); return this; }
         public Intent PutExtra(string name, bool value) { Bag.PutBoolean(name, value); return this; }
         public Intent PutExtra(string name, double value) { Bag.PutDouble(name, value); return this; }
-        public Intent PutExtra(string name, float value) { Bag.PutFloat(name, value); return this; }
-        public Intent PutExtra(string name, string[] value) { Bag.PutStringArray(name, value); return this; }
-        public Intent PutExtra(string name, Bundle value) { Bag.PutBundle(name, value); return this; }
         public Intent PutExtra(string name, IParcelable value) { Bag.PutParcelable(name, value); return this; }
-        public Intent PutExtras(Bundle bundle) { Bag.PutAll(bundle); return this; }
 
         public bool HasExtra(string name) => extras != null && extras.ContainsKey(name);
         public string GetStringExtra(string name) => extras?.GetString(name);
         public int GetIntExtra(string name, int defaultValue) => extras == null ? defaultValue : extras.GetInt(name, defaultValue);
-        public long GetLongExtra(string name, long defaultValue) => extras == null ? defaultValue : extras.GetLong(name, defaultValue);
         public bool GetBooleanExtra(string name, bool defaultValue) => extras == null ? defaultValue : extras.GetBoolean(name, defaultValue);
         public double GetDoubleExtra(string name, double defaultValue) => extras == null ? defaultValue : extras.GetDouble(name, defaultValue);
-        public float GetFloatExtra(string name, float defaultValue) => extras == null ? defaultValue : extras.GetFloat(name, defaultValue);
-        public string[] GetStringArrayExtra(string name) => extras?.GetStringArray(name);
-        public Bundle GetBundleExtra(string name) => extras?.GetBundle(name);
         public Java.Lang.Object GetParcelableExtra(string name) => extras?.GetParcelable(name) as Java.Lang.Object;
         public void RemoveExtra(string name) => extras?.Remove(name);
 

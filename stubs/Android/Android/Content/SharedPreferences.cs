@@ -13,8 +13,6 @@ namespace Android.Content
 {
     public interface ISharedPreferences : Android.Runtime.IJavaObject
     {
-        bool Contains(string key);
-        IDictionary<string, object> All { get; }
         string GetString(string key, string defValue);
         int GetInt(string key, int defValue);
         long GetLong(string key, long defValue);
@@ -31,9 +29,7 @@ namespace Android.Content
         ISharedPreferencesEditor PutFloat(string key, float value);
         ISharedPreferencesEditor PutBoolean(string key, bool value);
         ISharedPreferencesEditor Remove(string key);
-        ISharedPreferencesEditor Clear();
         bool Commit();
-        void Apply();
     }
 
     sealed class SharedPreferences : Java.Lang.Object, ISharedPreferences
@@ -72,10 +68,6 @@ namespace Android.Content
                 return prefs;
             }
         }
-
-        public bool Contains(string key) { lock (values) return values.ContainsKey(key); }
-
-        public IDictionary<string, object> All { get { lock (values) return new Dictionary<string, object>(values); } }
 
         T Read<T>(string key, T defValue)
         {
@@ -116,7 +108,6 @@ namespace Android.Content
         {
             readonly SharedPreferences prefs;
             readonly Dictionary<string, object> changes = new Dictionary<string, object>();
-            bool clear;
 
             public Editor(SharedPreferences prefs) { this.prefs = prefs; }
 
@@ -128,13 +119,11 @@ namespace Android.Content
             public ISharedPreferencesEditor PutFloat(string key, float value) => Put(key, value);
             public ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, value);
             public ISharedPreferencesEditor Remove(string key) => Put(key, null);
-            public ISharedPreferencesEditor Clear() { clear = true; return this; }
 
             public bool Commit()
             {
                 lock (prefs.values)
                 {
-                    if (clear) prefs.values.Clear();
                     foreach (var kv in changes)
                     {
                         if (kv.Value == null) prefs.values.Remove(kv.Key);
@@ -144,8 +133,6 @@ namespace Android.Content
                 prefs.Save();
                 return true;
             }
-
-            public void Apply() => Commit();
         }
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for android.graphics, android.util's attribute set and android.view.KeyEvent: colours and
-// drawables are kept as values; nothing is drawn on this host.
+// Stand-in for android.graphics and android.util's Log and TypedValue: colours are kept as values;
+// nothing is drawn on this host.
 using System;
 using System.Globalization;
 
@@ -26,9 +26,6 @@ namespace Android.Graphics
         public static Color Black => new Color(unchecked((int)0xff000000));
         public static Color White => new Color(unchecked((int)0xffffffff));
         public static Color LightGray => new Color(unchecked((int)0xffd3d3d3));
-        public static Color Red => new Color(unchecked((int)0xffff0000));
-
-        public static implicit operator int(Color c) => c.ToArgb;
 
         public override string ToString() => "#" + ToArgb.ToString("x8");
     }
@@ -36,39 +33,18 @@ namespace Android.Graphics
     [Flags]
     public enum PaintFlags
     {
-        AntiAlias = 1,
-        UnderlineText = 8,
         StrikeThruText = 16,
-    }
-
-    public enum TypefaceStyle
-    {
-        Normal = 0,
-        Bold = 1,
-        Italic = 2,
-        BoldItalic = 3,
-    }
-
-    public class Typeface : Java.Lang.Object
-    {
-        public static readonly Typeface Default = new Typeface();
-        public static readonly Typeface DefaultBold = new Typeface();
     }
 
     public static class PorterDuff
     {
         public enum Mode
         {
-            Clear = 0,
-            SrcIn = 5,
-            SrcAtop = 9,
             Multiply = 13,
         }
     }
 
     public class ColorFilter : Java.Lang.Object { }
-
-    public class Bitmap : Java.Lang.Object { }
 }
 
 namespace Android.Graphics.Drawables
@@ -76,35 +52,27 @@ namespace Android.Graphics.Drawables
     public class Drawable : Java.Lang.Object
     {
         public void SetColorFilter(Color color, PorterDuff.Mode mode) { }
-        public void ClearColorFilter() { }
-        public int Alpha { get; set; } = 255;
     }
 
     public class ColorDrawable : Drawable
     {
         public ColorDrawable() { }
-        public ColorDrawable(Color color) { Color = color; }
-        public Color Color { get; set; }
+        public ColorDrawable(Color color) { }
     }
 }
 
 namespace Android.Util
 {
-    public interface IAttributeSet : Android.Runtime.IJavaObject { }
-
     public enum ComplexUnitType
     {
         Px = 0,
         Dip = 1,
-        Sp = 2,
     }
 
     /// <summary>android.util.Log: written to standard error.</summary>
     public static class Log
     {
         public static int Debug(string tag, string msg) => Write("D", tag, msg);
-        public static int Info(string tag, string msg) => Write("I", tag, msg);
-        public static int Warn(string tag, string msg) => Write("W", tag, msg);
         public static int Error(string tag, string msg) => Write("E", tag, msg);
 
         static int Write(string level, string tag, string msg)
@@ -118,33 +86,5 @@ namespace Android.Util
     {
         public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics) =>
             unit == ComplexUnitType.Px ? value : value * metrics.Density;
-    }
-}
-
-namespace Android.Views
-{
-    public class KeyEvent : Java.Lang.Object
-    {
-        public KeyEvent(KeyEventActions action, Keycode code)
-        {
-            Action = action;
-            KeyCode = code;
-        }
-
-        public KeyEventActions Action { get; }
-        public Keycode KeyCode { get; }
-    }
-
-    public enum KeyEventActions
-    {
-        Down = 0,
-        Up = 1,
-    }
-
-    public enum Keycode
-    {
-        Back = 4,
-        Enter = 66,
-        Del = 67,
     }
 }

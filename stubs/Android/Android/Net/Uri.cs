@@ -9,8 +9,6 @@ namespace Android.Net
 
         public static Uri Parse(string uriString) => new Uri(uriString);
 
-        public string Scheme => value.Contains(':') ? value.Substring(0, value.IndexOf(':')) : null;
-
         public override string ToString() => value;
     }
 }

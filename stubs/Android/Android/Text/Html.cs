@@ -36,8 +36,6 @@ namespace Android.Text
         public SpannedString(string text) { this.text = text; }
 
         public char CharAt(int index) => text[index];
-        public int Length() => text.Length;
-        public Java.Lang.ICharSequence SubSequenceFormatted(int start, int end) => new SpannedString(text.Substring(start, end - start));
         public override string ToString() => text;
         public IEnumerator<char> GetEnumerator() => text.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

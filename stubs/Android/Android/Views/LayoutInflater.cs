@@ -112,9 +112,7 @@ namespace Android.Views
             if (attributes.TryGetValue("visibility", out var visibility)) view.Visibility = Visibility(visibility);
             if (attributes.TryGetValue("enabled", out var enabled)) view.Enabled = enabled != "false";
             if (attributes.TryGetValue("clickable", out var clickable)) view.Clickable = clickable == "true";
-            if (attributes.TryGetValue("tag", out var tag)) view.Tag = AppResources.Text(tag);
             if (parent != null) view.LayoutParameters = parent.NewLayoutParams(Size(attributes, "layout_width"), Size(attributes, "layout_height"));
-            view.LayoutAttributes = attributes;
             view.OnInflate(attributes);
             if (view is ViewGroup group)
                 foreach (var child in element.Elements()) AddChild(group, child);

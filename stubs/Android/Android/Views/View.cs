@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
 using Android.Graphics;
-using Android.Util;
 using AndroidHost;
 
 namespace Android.Views
@@ -17,43 +16,15 @@ namespace Android.Views
         Gone = 8,
     }
 
-    [Flags]
-    public enum GravityFlags
-    {
-        NoGravity = 0,
-        Left = 3,
-        Right = 5,
-        Top = 48,
-        Bottom = 80,
-        CenterVertical = 16,
-        CenterHorizontal = 1,
-        Center = 17,
-        Start = 8388611,
-        End = 8388613,
-    }
-
     public interface IViewParent : Android.Runtime.IJavaObject { }
 
     public enum FocusSearchDirection
     {
         Forward = 2,
-        Up = 33,
-        Down = 130,
     }
 
     public class View : Java.Lang.Object
     {
-        public interface IOnClickListener : Android.Runtime.IJavaObject
-        {
-            void OnClick(View v);
-        }
-
-        public class LongClickEventArgs : EventArgs
-        {
-            public LongClickEventArgs(bool handled) { Handled = handled; }
-            public bool Handled { get; set; }
-        }
-
         public class FocusChangeEventArgs : EventArgs
         {
             public FocusChangeEventArgs(bool hasFocus) { HasFocus = hasFocus; }
@@ -65,35 +36,18 @@ namespace Android.Views
             Context = context;
         }
 
-        public View(Context context, IAttributeSet attrs) : this(context) { }
-
         public Context Context { get; }
         public int Id { get; set; } = -1;
         public virtual ViewStates Visibility { get; set; }
         public virtual bool Enabled { get; set; } = true;
         public bool Clickable { get; set; }
         public bool Focusable { get; set; }
-        public bool FocusableInTouchMode { get; set; }
         public bool Selected { get; set; }
-        public bool Activated { get; set; }
-        public Java.Lang.Object Tag { get; set; }
-        public string ContentDescription { get; set; }
-        public float Alpha { get; set; } = 1f;
-        public float Elevation { get; set; }
-        public float TranslationX { get; set; }
-        public float TranslationY { get; set; }
-        public int Width => 720;
         public int Height => 96;
-        public int MeasuredHeight => Height;
-        public int MeasuredWidth => Width;
         public Android.Graphics.Drawables.Drawable Background { get; set; }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
         public IViewParent Parent { get; internal set; }
-        public Android.Content.Res.Resources Resources => Context.Resources;
         public View RootView { get { View v = this; while (v.Parent is View p) v = p; return v; } }
-
-        /// <summary>The android: attributes of the layout element the view was inflated from.</summary>
-        internal Dictionary<string, string> LayoutAttributes { get; set; }
 
         /// <summary>Takes the layout attributes this kind of view relies on (text, hint, checked ...).</summary>
         internal virtual void OnInflate(Dictionary<string, string> attributes) { }
@@ -103,14 +57,9 @@ namespace Android.Views
         protected virtual void OnFinishInflate() { }
 
         public event EventHandler Click;
-        public event EventHandler<LongClickEventArgs> LongClick;
         public event EventHandler<FocusChangeEventArgs> FocusChange;
 
-        IOnClickListener clickListener;
-
-        public void SetOnClickListener(IOnClickListener listener) { clickListener = listener; Clickable = true; }
-
-        internal bool HasClickHandler => Click != null || clickListener != null;
+        internal bool HasClickHandler => Click != null;
 
         public bool HasOnClickListeners => HasClickHandler;
         public bool LongClickable { get; set; }
@@ -124,18 +73,8 @@ namespace Android.Views
         {
             if (!HasClickHandler) return false;
             Click?.Invoke(this, EventArgs.Empty);
-            clickListener?.OnClick(this);
             return true;
         }
-
-        public virtual bool PerformLongClick()
-        {
-            var args = new LongClickEventArgs(true);
-            LongClick?.Invoke(this, args);
-            return LongClick != null && args.Handled;
-        }
-
-        internal bool HasLongClickHandler => LongClick != null;
 
         // What a user's input does to this kind of view (the host's commands).
 
@@ -170,7 +109,6 @@ namespace Android.Views
         // Focus: one focused view per window (the root of the tree).
         View focused;
 
-        public bool IsFocused => RootView.focused == this;
         public bool HasFocus => RootView.focused is View f && (f == this || (this is ViewGroup g && g.Contains(f)));
 
         public bool RequestFocus()
@@ -207,8 +145,6 @@ namespace Android.Views
 
         public View FindViewById(int id) => FindViewTraversal(id);
 
-        public T FindViewWithTag<T>(Java.Lang.Object tag) where T : View => Descendants().OfType<T>().FirstOrDefault(v => Equals(v.Tag, tag));
-
         internal virtual View FindViewTraversal(int id) => Id == id ? this : null;
 
         /// <summary>This view and all the views under it, depth first.</summary>
@@ -220,24 +156,11 @@ namespace Android.Views
                     foreach (var d in child.Descendants()) yield return d;
         }
 
-        public bool Post(Action action) { UiThread.Post(action); return true; }
-        public bool Post(Java.Lang.IRunnable action) { UiThread.Post(action.Run); return true; }
-        public bool PostDelayed(Action action, long delayMillis) { UiThread.PostDelayed(action, delayMillis); return true; }
-
         // Look and layout: nothing is drawn on this host.
         public void SetBackgroundColor(Color color) { }
         public void SetBackgroundResource(int resid) { }
-        public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable d) => Background = d;
         public virtual void SetPadding(int left, int top, int right, int bottom) { }
-        public void SetMinimumHeight(int minHeight) { }
-        public void SetMinimumWidth(int minWidth) { }
-        public void Invalidate() { }
-        public void RequestLayout() { }
         public void StartAnimation(Android.Views.Animations.Animation animation) => animation?.RunOn(this);
-        public void ClearAnimation() { }
-        public void SetX(float x) { }
-        public void SetY(float y) { }
-        public void ScrollTo(int x, int y) { }
     }
 
     public class ViewGroup : View, IViewParent
@@ -245,7 +168,6 @@ namespace Android.Views
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int FillParent = -1;
             public const int WrapContent = -2;
 
             public LayoutParams(int width, int height)
@@ -261,20 +183,13 @@ namespace Android.Views
         public class MarginLayoutParams : LayoutParams
         {
             public MarginLayoutParams(int width, int height) : base(width, height) { }
-            public int LeftMargin { get; set; }
             public int TopMargin { get; set; }
             public int RightMargin { get; set; }
-            public int BottomMargin { get; set; }
-            public void SetMargins(int left, int top, int right, int bottom)
-            {
-                LeftMargin = left; TopMargin = top; RightMargin = right; BottomMargin = bottom;
-            }
         }
 
         readonly List<View> children = new List<View>();
 
         public ViewGroup(Context context) : base(context) { }
-        public ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         internal IReadOnlyList<View> Children => children;
 
@@ -294,14 +209,6 @@ namespace Android.Views
             if (index < 0 || index > children.Count) children.Add(child);
             else children.Insert(index, child);
         }
-
-        public void AddView(View child, LayoutParams layoutParams)
-        {
-            child.LayoutParameters = layoutParams;
-            AddView(child, -1);
-        }
-
-        public void AddView(View child, int width, int height) => AddView(child, new LayoutParams(width, height));
 
         /// <summary>The layout params this kind of group gives its children.</summary>
         internal virtual LayoutParams NewLayoutParams(int width, int height) => new MarginLayoutParams(width, height);

@@ -9,25 +9,17 @@ namespace Android.Views
     {
         KeepScreenOn = 0x80,
         Fullscreen = 0x400,
-        TranslucentStatus = 0x4000000,
         DrawsSystemBarBackgrounds = unchecked((int)0x80000000),
     }
 
     public enum WindowFeatures
     {
-        OptionsPanel = 0,
         NoTitle = 1,
-        ActionBar = 8,
     }
 
     [Flags]
     public enum SoftInput
     {
-        StateUnspecified = 0,
-        StateHidden = 2,
-        StateAlwaysHidden = 3,
-        StateVisible = 4,
-        AdjustResize = 16,
         AdjustPan = 32,
         AdjustNothing = 48,
     }
@@ -60,16 +52,8 @@ namespace Android.Views
 
     public class Window : Java.Lang.Object
     {
-        public WindowManagerFlags Flags { get; private set; }
-        public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
-        public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
-        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Flags = (Flags & ~mask) | (flags & mask);
+        public void AddFlags(WindowManagerFlags flags) { }
         public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable drawable) { }
-        public void SetBackgroundDrawableResource(int resid) { }
-        public void SetSoftInputMode(SoftInput mode) { }
-        public void SetStatusBarColor(Android.Graphics.Color color) { }
-        public void SetLayout(int width, int height) { }
-        public void SetGravity(GravityFlags gravity) { }
     }
 }
 
@@ -77,9 +61,6 @@ namespace Android.Views.Animations
 {
     public abstract class Animation : Java.Lang.Object
     {
-        public long Duration { get; set; }
-        public bool FillAfter { get; set; }
-
         public event EventHandler<AnimationEndEventArgs> AnimationEnd;
 
         public class AnimationEndEventArgs : EventArgs

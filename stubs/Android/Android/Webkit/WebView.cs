@@ -1,7 +1,6 @@
 // Stand-in for android.webkit.WebView and WebViewClient: no page is fetched or drawn here; the view keeps
 // the address it was given, the screen prints it, and the client hears that the page finished loading.
 using Android.Content;
-using Android.Util;
 using AndroidHost;
 
 namespace Android.Webkit
@@ -21,7 +20,6 @@ namespace Android.Webkit
         WebViewClient client;
 
         public WebView(Context context) : base(context) { }
-        public WebView(Context context, IAttributeSet attrs) : base(context) { }
 
         public WebSettings Settings { get; } = new WebSettings();
         public string Url { get; private set; }

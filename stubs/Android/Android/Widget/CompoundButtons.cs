@@ -1,10 +1,9 @@
-// Stand-in for android.widget's CompoundButton, CheckBox, RadioButton and RadioGroup: a tap
+// Stand-in for android.widget's CompoundButton, RadioButton and RadioGroup: a tap
 // toggles the button; a radio group keeps one button checked and tells its listeners the checked id.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
-using Android.Util;
 using Android.Views;
 using AndroidHost;
 
@@ -61,18 +60,9 @@ namespace Android.Widget
         internal override string Describe() => Mark + (Text != "" ? " " + ScreenPrinter.Quote(Text) : "");
     }
 
-    public class CheckBox : CompoundButton
-    {
-        public CheckBox(Context context) : base(context) { }
-        public CheckBox(Context context, IAttributeSet attrs) : base(context) { }
-
-        internal override string Mark => Checked ? "[x]" : "[ ]";
-    }
-
     public class RadioButton : CompoundButton
     {
         public RadioButton(Context context) : base(context) { }
-        public RadioButton(Context context, IAttributeSet attrs) : base(context) { }
 
         /// <summary>A tap checks a radio button; it never unchecks it.</summary>
         public override void Toggle()
@@ -95,7 +85,6 @@ namespace Android.Widget
         bool protect;
 
         public RadioGroup(Context context) : base(context) { Orientation = Orientation.Vertical; }
-        public RadioGroup(Context context, IAttributeSet attrs) : this(context) { }
 
         public int CheckedRadioButtonId { get; private set; } = -1;
 

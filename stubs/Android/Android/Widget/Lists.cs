@@ -1,10 +1,9 @@
-// Stand-in for android.widget's adapter views (ListView, GridView, Spinner, ExpandableListView) and their
+// Stand-in for android.widget's adapter views (ListView, Spinner, ExpandableListView) and their
 // adapters. A list asks its adapter for a view per item at its next layout pass and keeps them as its rows.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
-using Android.Util;
 using Android.Views;
 using AndroidHost;
 
@@ -215,15 +214,8 @@ namespace Android.Widget
     public class ListView : AbsListView
     {
         public ListView(Context context) : base(context) { }
-        public ListView(Context context, IAttributeSet attrs) : base(context) { }
 
         public int DividerHeight { get; set; }
-    }
-
-    public class GridView : AbsListView
-    {
-        public GridView(Context context) : base(context) { }
-        public GridView(Context context, IAttributeSet attrs) : base(context) { }
     }
 
     /// <summary>Shows its selected entry; `item ID N` picks entry N. The first entry is selected when the adapter is set.</summary>
@@ -232,7 +224,6 @@ namespace Android.Widget
         int shown = -1;
 
         public Spinner(Context context) : base(context) { }
-        public Spinner(Context context, IAttributeSet attrs) : base(context) { }
 
         public int SelectedItemPosition { get; private set; } = -1;
         public Java.Lang.Object SelectedItem => SelectedItemPosition < 0 ? null : Adapter.GetItem(SelectedItemPosition);
@@ -296,8 +287,6 @@ namespace Android.Widget
 
     public abstract class BaseExpandableListAdapter : Java.Lang.Object, IExpandableListAdapter
     {
-        internal event Action Changed;
-
         public abstract int GroupCount { get; }
         public abstract int GetChildrenCount(int groupPosition);
         public abstract Java.Lang.Object GetGroup(int groupPosition);
@@ -308,7 +297,6 @@ namespace Android.Widget
         public abstract View GetChildView(int groupPosition, int childPosition, bool isLastChild, View convertView, ViewGroup parent);
         public abstract bool IsChildSelectable(int groupPosition, int childPosition);
         public abstract bool HasStableIds { get; }
-        public void NotifyDataSetChanged() => Changed?.Invoke();
     }
 
     /// <summary>Groups and, under an expanded group, its children; a tap on a group opens or closes it.</summary>
@@ -319,12 +307,9 @@ namespace Android.Widget
         readonly List<(int group, int child)> rows = new List<(int, int)>();
 
         public ExpandableListView(Context context) : base(context) { }
-        public ExpandableListView(Context context, IAttributeSet attrs) : base(context) { }
 
         public void SetAdapter(IExpandableListAdapter adapter)
         {
-            if (groups is BaseExpandableListAdapter o) o.Changed -= RequestLayoutPass;
-            if (adapter is BaseExpandableListAdapter a) a.Changed += RequestLayoutPass;
             groups = adapter;
             expanded.Clear();
             RequestLayoutPass();

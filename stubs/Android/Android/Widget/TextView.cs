@@ -17,30 +17,20 @@ namespace Android.Widget
     {
         public class EditorActionEventArgs : EventArgs
         {
-            public EditorActionEventArgs(bool handled, ImeAction actionId, KeyEvent e)
+            public EditorActionEventArgs(bool handled, ImeAction actionId)
             {
                 Handled = handled;
                 ActionId = actionId;
-                Event = e;
             }
 
             public bool Handled { get; set; }
             public ImeAction ActionId { get; }
-            public KeyEvent Event { get; }
-        }
-
-        public enum BufferType
-        {
-            Normal = 0,
-            Spannable = 1,
-            Editable = 2,
         }
 
         string text = "";
         readonly List<ITextWatcher> watchers = new List<ITextWatcher>();
 
         public TextView(Context context) : base(context) { }
-        public TextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public event EventHandler<TextChangedEventArgs> BeforeTextChanged;
         public event EventHandler<TextChangedEventArgs> TextChanged;
@@ -64,31 +54,16 @@ namespace Android.Widget
         public InputTypes InputType { get; set; } = InputTypes.ClassText;
         public ImeAction ImeOptions { get; set; } = ImeAction.Unspecified;
         public PaintFlags PaintFlags { get; set; }
-        public GravityFlags Gravity { get; set; }
-        public Typeface Typeface { get; set; }
-        public string Error { get; set; }
         public int MaxLength { get; set; } = int.MaxValue;
-        public int SelectionStart { get; protected set; }
-        public int SelectionEnd { get; protected set; }
         public IEditable EditableText => new Editable(this);
         public int Length() => text.Length;
 
         public void SetText(string value) => Replace(0, text.Length, value ?? "");
-        public void SetText(int resid) => SetText(AppResources.String(resid));
-        public void SetText(Java.Lang.ICharSequence value, BufferType type) => SetText(value?.ToString());
-        public void SetText(string value, BufferType type) => SetText(value);
         public void Append(string value) => Replace(text.Length, text.Length, value ?? "");
 
         public void SetTextColor(Color color) { }
-        public void SetTextColor(int color) { }
         public void SetHintTextColor(Color color) { }
-        public void SetTypeface(Typeface tf, TypefaceStyle style) { Typeface = tf; }
         public void SetTextSize(ComplexUnitType unit, float size) => TextSize = size;
-        public void SetMaxLines(int maxLines) { }
-        public void SetLines(int lines) { }
-        public void SetSingleLine(bool singleLine) { }
-        public void SetCompoundDrawablesWithIntrinsicBounds(int left, int top, int right, int bottom) { }
-        public void SetError(string error, Android.Graphics.Drawables.Drawable icon) => Error = error;
         public void SetTextIsSelectable(bool selectable) { }
 
         public void AddTextChangedListener(ITextWatcher watcher) => watchers.Add(watcher);
@@ -102,8 +77,6 @@ namespace Android.Widget
             foreach (var w in watchers.ToArray()) w.BeforeTextChanged(current, start, before, value.Length);
             BeforeTextChanged?.Invoke(this, new TextChangedEventArgs(current, start, before, value.Length));
             text = text.Substring(0, start) + value + text.Substring(end);
-            int cursor = start + value.Length;
-            SelectionStart = SelectionEnd = Math.Min(cursor, text.Length);
             var changed = new Java.Lang.String(text);
             foreach (var w in watchers.ToArray()) w.OnTextChanged(changed, start, before, value.Length);
             TextChanged?.Invoke(this, new TextChangedEventArgs(changed, start, before, value.Length));
@@ -114,7 +87,7 @@ namespace Android.Widget
 
         public bool OnEditorAction(ImeAction actionCode)
         {
-            var args = new EditorActionEventArgs(false, actionCode, null);
+            var args = new EditorActionEventArgs(false, actionCode);
             EditorAction?.Invoke(this, args);
             return args.Handled;
         }
@@ -142,21 +115,16 @@ namespace Android.Widget
     public class EditText : TextView
     {
         public EditText(Context context) : base(context) { Focusable = true; }
-        public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { Focusable = true; }
 
         public void SetSelection(int index) => SetSelection(index, index);
 
         public void SetSelection(int start, int stop)
         {
             if (start < 0 || stop > Length()) throw new IndexOutOfRangeException("setSelection " + start + " out of range");
-            SelectionStart = start;
-            SelectionEnd = stop;
             OnSelectionChanged(start, stop);
         }
 
         protected virtual void OnSelectionChanged(int selStart, int selEnd) { }
-
-        public void SelectAll() => SetSelection(0, Length());
 
         internal override string Describe() => base.Describe() ?? "\"\"";
 
@@ -174,7 +142,6 @@ namespace Android.Widget
     public class Button : TextView
     {
         public Button(Context context) : base(context) { Clickable = true; Background = new Android.Graphics.Drawables.ColorDrawable(); }
-        public Button(Context context, IAttributeSet attrs) : this(context) { }
     }
 }
 
@@ -183,15 +150,9 @@ namespace Android.Text
     [Flags]
     public enum InputTypes
     {
-        Null = 0,
         ClassText = 1,
         ClassNumber = 2,
-        ClassPhone = 3,
-        ClassDatetime = 4,
-        NumberFlagDecimal = 8192,
-        TextVariationEmailAddress = 32,
         TextVariationPassword = 128,
-        TextFlagCapWords = 8192,
     }
 
     public interface ITextWatcher : Android.Runtime.IJavaObject
@@ -205,12 +166,7 @@ namespace Android.Text
 
     public interface IEditable : ISpanned
     {
-        IEditable Replace(int st, int en, Java.Lang.ICharSequence text);
-        IEditable Replace(int st, int en, string text);
-        IEditable Insert(int where, string text);
         IEditable Delete(int st, int en);
-        IEditable Append(string text);
-        void Clear();
     }
 
     /// <summary>The editable text of a TextView: its edits go through the view and reach its watchers.</summary>
@@ -220,15 +176,9 @@ namespace Android.Text
 
         public Editable(Android.Widget.TextView view) { this.view = view; }
 
-        public IEditable Replace(int st, int en, Java.Lang.ICharSequence text) => Replace(st, en, text?.ToString());
         public IEditable Replace(int st, int en, string text) { view.Replace(st, en, text ?? ""); return this; }
-        public IEditable Insert(int where, string text) => Replace(where, where, text);
         public IEditable Delete(int st, int en) => Replace(st, en, "");
-        public IEditable Append(string text) => Replace(Length(), Length(), text);
-        public void Clear() => Replace(0, Length(), "");
         public char CharAt(int index) => view.Text[index];
-        public int Length() => view.Text.Length;
-        public Java.Lang.ICharSequence SubSequenceFormatted(int start, int end) => new Java.Lang.String(view.Text.Substring(start, end - start));
         public override string ToString() => view.Text;
         public IEnumerator<char> GetEnumerator() => view.Text.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -262,12 +212,10 @@ namespace Android.Views.InputMethods
     public enum ImeAction
     {
         Unspecified = 0,
-        None = 1,
         Go = 2,
         Search = 3,
         Send = 4,
         Next = 5,
         Done = 6,
-        Previous = 7,
     }
 }

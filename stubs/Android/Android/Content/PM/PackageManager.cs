@@ -6,32 +6,17 @@ namespace Android.Content.PM
 {
     public enum ScreenOrientation
     {
-        Unspecified = -1,
-        Landscape = 0,
         Portrait = 1,
-    }
-
-    public enum LaunchMode
-    {
-        Multiple = 0,
-        SingleTop = 1,
-        SingleTask = 2,
-        SingleInstance = 3,
     }
 
     public class PackageInfo : Java.Lang.Object
     {
-        public string PackageName { get; set; }
         public string VersionName { get; set; }
-        public int VersionCode { get; set; }
-        public long LongVersionCode => VersionCode;
     }
 
     public class ApplicationInfo : Java.Lang.Object
     {
         internal static readonly ApplicationInfo Instance = new ApplicationInfo();
-
-        public string PackageName => Manifest.Package;
 
         public string LoadLabel(PackageManager pm) => AppResources.Text(Manifest.Label);
 
@@ -50,10 +35,8 @@ namespace Android.Content.PM
         public PackageInfo GetPackageInfo(string packageName, int flags)
         {
             if (packageName != Manifest.Package) throw new NameNotFoundException(packageName);
-            return new PackageInfo { PackageName = packageName, VersionName = Manifest.VersionName, VersionCode = Manifest.VersionCode };
+            return new PackageInfo { VersionName = Manifest.VersionName };
         }
-
-        public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => GetPackageInfo(packageName, (int)flags);
 
         /// <summary>The intent that starts the package's launcher activity, null when it has none.</summary>
         public Intent GetLaunchIntentForPackage(string packageName)
@@ -62,13 +45,6 @@ namespace Android.Content.PM
             if (launcher == null) return null;
             return new Intent(Android.App.Application.Context, launcher).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher).AddFlags(ActivityFlags.NewTask);
         }
-    }
-
-    [System.Flags]
-    public enum PackageInfoFlags
-    {
-        Activities = 1,
-        MetaData = 128,
     }
 }
 
@@ -86,10 +62,6 @@ namespace Android.Content.Res
         }
 
         public DisplayMetrics DisplayMetrics { get; } = new DisplayMetrics();
-
-        public string GetString(int id) => AppResources.String(id);
-
-        public string[] GetStringArray(int id) => AppResources.StringArray(id);
     }
 }
 
