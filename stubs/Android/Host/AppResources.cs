@@ -132,13 +132,6 @@ namespace AndroidHost
             return Unescape(el.Value);
         }
 
-        public static string[] StringArray(int id)
-        {
-            var el = Value(id);
-            if (el == null) throw new Android.Content.Res.Resources.NotFoundException("Array resource ID #0x" + id.ToString("x"));
-            return el.Elements("item").Select(i => Text(i.Value)).ToArray();
-        }
-
         /// <summary>Layout or values text: a literal, or a reference to a string resource.</summary>
         public static string Text(string value)
         {

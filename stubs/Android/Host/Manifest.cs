@@ -25,7 +25,6 @@ namespace AndroidHost
 
         public static string Package => (string)Root.Attribute("package") ?? "app";
         public static string VersionName => (string)Root.Attribute(android + "versionName") ?? "1.0";
-        public static int VersionCode => int.TryParse((string)Root.Attribute(android + "versionCode"), out int v) ? v : 1;
         public static string Label => (string)Root.Element("application")?.Attribute(android + "label") ?? Package;
         public static string Icon => (string)Root.Element("application")?.Attribute(android + "icon");
     }

@@ -107,7 +107,7 @@ namespace AndroidHost
         /// <summary>Taps a view (the n-th visible one with that id); a tap on a part of a row or button reaches it.</summary>
         public void Click(string id, int index = 0) => Command(() => Tap(Find(id, index)));
 
-        /// <summary>Taps row n of a list, spinner, grid or recycler view.</summary>
+        /// <summary>Taps row n of a list, spinner or recycler view.</summary>
         public void Item(string id, int row) => Command(() => Find(id).TapItem(row));
 
         /// <summary>Brings a list to its end.</summary>
@@ -277,8 +277,6 @@ namespace AndroidHost
             });
         }
 
-        internal void GoHome() => UiThread.Post(() => LeaveApp("the phone's home screen"));
-
         void LeaveApp(string where)
         {
             var top = Top;
@@ -335,17 +333,6 @@ namespace AndroidHost
         internal void RemoveDialog(Dialog dialog) => dialogs.RemoveAll(d => d.dialog == dialog);
 
         internal void ShowToast(string text) => toasts.Add(text);
-
-        internal ComponentName StartService(Intent intent)
-        {
-            Type type = intent.Component?.Type;
-            if (type == null) return null;
-            UiThread.Post(() => RunService(type));
-            return intent.Component;
-        }
-
-        /// <summary>The running instance of a service of the app (null when it isn't started).</summary>
-        internal Service RunningService(Type type) => services.TryGetValue(type, out var s) ? s : null;
 
         internal Java.Lang.Object SystemService(Context context, string name) => name switch
         {
