@@ -8,7 +8,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Android.Util;
-using Java.Interop;
 using Android.Net;
 using System.Threading;
 using System.Net.Http;

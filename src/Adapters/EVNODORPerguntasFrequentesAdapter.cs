@@ -5,7 +5,6 @@ using Android.Graphics.Drawables;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using AndroidX.Core.Content;
 using RaltaTor.Models;
 using System;
 using System.Collections.Generic;

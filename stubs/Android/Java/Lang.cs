@@ -1,4 +1,4 @@
-// Stand-in for the Java base types that Mono.Android binds (Java.Lang, Java.Interop).
+// Stand-in for the Java base types that Mono.Android binds (Java.Lang).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -38,10 +38,4 @@ namespace Java.Lang
         public IEnumerator<char> GetEnumerator() => value.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
-}
-
-namespace Java.Interop
-{
-    /// <summary>Marks a method exported to Java. The app imports this namespace but exports nothing.</summary>
-    public sealed class ExportAttribute : Attribute { }
 }
