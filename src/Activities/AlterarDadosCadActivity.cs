@@ -412,8 +412,9 @@ namespace RaltaTor.Activities
 
                     // Takes the first two characters of the individual's name or of the company
                     // name. Validation guarantees at least 5 characters only for the name field,
-                    // and the company name is only checked to be non-blank.
-                    var picture_name = tipoPessoa == "F" ? edtNome.Text.Substring(0, 2).ToLower() : edtRazaoSocial.Text.Substring(0, 2).ToLower();
+                    // and the company name is only checked to be non-blank, so a one-letter
+                    // company name gives that letter.
+                    var picture_name = tipoPessoa == "F" ? edtNome.Text.Substring(0, 2).ToLower() : edtRazaoSocial.Text.Substring(0, Math.Min(2, edtRazaoSocial.Text.Length)).ToLower();
 
                     // The server issues new tokens on success, and they replace the old ones
                     // before the user is saved.

@@ -171,10 +171,9 @@ namespace RaltaTor.Activities
                         }
                         else
                         {
-                            // Substring(0, 2) throws when the name has fewer than two characters,
-                            // and the catch below then shows the connection alert. For a name such
-                            // as "Ana" the initials are "an".
-                            string initials = response.nome.Substring(0, 2).ToLower();
+                            // For a name such as "Ana" the initials are "an"; a one-letter name
+                            // (a company's name can be) gives that letter.
+                            string initials = response.nome.Substring(0, Math.Min(2, response.nome.Length)).ToLower();
                             usuario = new Usuario()
                             {
                                 accessToken = response.access_token,

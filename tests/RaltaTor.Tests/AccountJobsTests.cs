@@ -197,6 +197,19 @@ public class AccountJobsTests(Backend backend)
         again.Type("edtSenha", "nova1");
         again.Click("btnLogin");
         Assert.Contains("\"Sair\"", again.Screen());
+
+        // A one-letter company name is saved and logs in.
+        again.Item("listaMenu", 4);
+        again.Type("edtRazaoSocial", "L");
+        again.Click("btnConfirmar");
+        Assert.StartsWith("== MainActivity", again.Screen());
+        again.Item("listaMenu", 7);
+        again.Item("listaMenu", 0);
+        again.Click("btnEntrarEmail");
+        again.Type("edtEmail", novo);
+        again.Type("edtSenha", "nova1");
+        again.Click("btnLogin");
+        Assert.Contains("\"Sair\"", again.Screen());
     }
 
     [Fact]
