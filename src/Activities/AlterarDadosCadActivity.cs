@@ -441,13 +441,15 @@ namespace RaltaTor.Activities
                 }
                 else
                 {
+                    progressDialog.Dismiss();
+
                     AlertDialog.Builder builder = new AlertDialog.Builder(this);
                     builder.SetTitle("Falha na conexão");
                     builder.SetCancelable(false);
                     builder.SetMessage("Não foi possível obter dados. Por favor, verifique sua conexão com a Internet e tente novamente. Se persistir, entre em contato.");
                     builder.SetPositiveButton("Tentar novamente", (s2, e2) => {
-                        // Retrying re-runs full validation through the button. The progress dialog
-                        // is not dismissed in this branch or in the catch below.
+                        // Retrying re-runs full validation through the button, which shows the
+                        // progress dialog again.
                         btnConfirmar.PerformClick();
                     });
                     builder.Show();
@@ -456,6 +458,7 @@ namespace RaltaTor.Activities
             catch (Exception ex)
             {
                 ExceptionTracking.logException("Activities.AlterarDadosCadActivity: BtnLoginClick", ex);
+                progressDialog.Dismiss();
                 AlertDialog.Builder builder = new AlertDialog.Builder(this);
                 builder.SetTitle("Falha na conexão");
                 builder.SetCancelable(false);

@@ -271,8 +271,8 @@ namespace RaltaTor.Activities
                         return;
                     }
 
-                    // On this path the progress dialog is never dismissed, and it stays up behind
-                    // the alert.
+                    progressDialog.Dismiss();
+
                     builder = new AlertDialog.Builder(this);
                     builder.SetTitle("Falha na Conexão");
                     builder.SetCancelable(false);
@@ -288,6 +288,7 @@ namespace RaltaTor.Activities
                 catch (Exception ex)
                 {
                     ExceptionTracking.logException("Activities.LoginEmailActivity: BtnLoginClick", ex);
+                    progressDialog.Dismiss();
                     AlertDialog.Builder builder = new AlertDialog.Builder(this);
                     builder.SetTitle("Falha na Conexão");
                     builder.SetCancelable(false);

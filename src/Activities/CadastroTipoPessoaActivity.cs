@@ -213,6 +213,8 @@ namespace RaltaTor.Activities
                         }
                         else
                         {
+                            progressDialog.Dismiss();
+
                             // Erro de conexão com API.
                             AlertDialog.Builder alertMsgFalhaConexao = new AlertDialog.Builder(this);
                             alertMsgFalhaConexao.SetTitle("Falha na Conexão");
@@ -232,6 +234,7 @@ namespace RaltaTor.Activities
                         // The catch reports parse failures on the reply and then offers the same
                         // retry as the unknown-reply branch.
                         ExceptionTracking.logException("Activities.CadastroTipoPessoaActivity: BtnCadastrarClick", ex);
+                        progressDialog.Dismiss();
                         // Erro de conexão com API.
                         AlertDialog.Builder alertMsgFalhaConexao = new AlertDialog.Builder(this);
                         alertMsgFalhaConexao.SetTitle("Falha na Conexão");

@@ -204,6 +204,8 @@ namespace RaltaTor.Activities
                     }
                     else
                     {
+                        progressDialog.Dismiss();
+
                         AlertDialog.Builder alert = new AlertDialog.Builder(this);
                         alert.SetTitle("Falha na conexão");
                         alert.SetCancelable(false);
@@ -218,6 +220,8 @@ namespace RaltaTor.Activities
                 }
                 catch (Exception ex)
                 {
+                    progressDialog.Dismiss();
+
                     RaltaTor.Helpers.ExceptionTracking.logException("Activities.LoginEmailActivity: BtnLoginClick", ex);
 
                     AlertDialog.Builder alert = new AlertDialog.Builder(this);

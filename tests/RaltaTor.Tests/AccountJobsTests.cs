@@ -46,6 +46,11 @@ public class AccountJobsTests(Backend backend)
         phone.Type("edtSenha", "abc");
         Aviso(phone, "btnLogin", "Informe uma senha válida.");
         phone.Type("edtSenha", "senha12");
+        // Without a connection the failure shows without the progress dialog; a retry asks again.
+        backend.Offline(() => phone.Click("btnLogin"));
+        Assert.DoesNotContain("(wait)", phone.Screen());
+        phone.Dialog("Tentar novamente");
+        phone.Dialog("OK");
         Aviso(phone, "btnLogin", "Email e/ou senha inválidos.");
         phone.Type("edtSenha", "senha123");
         phone.Done("edtSenha");
@@ -105,6 +110,10 @@ public class AccountJobsTests(Backend backend)
         phone.Type("edtConfirmarSenha", "senha12");
         Aviso(phone, "btnCadastrar", "A confirmação de senha e a senha devem ser iguais.");
         phone.Type("edtConfirmarSenha", "senha123");
+        backend.Offline(() => phone.Click("btnCadastrar"));
+        Assert.DoesNotContain("(wait)", phone.Screen());
+        phone.Dialog("Tentar novamente");
+        phone.Dialog("OK");
         Aviso(phone, "btnCadastrar", "O CNPJ informado já está sendo utilizado no momento.");
         phone.Type("edtCPFCNPJ", cnpj);
         Aviso(phone, "btnCadastrar", "O email informado já está sendo utilizado no momento.");
@@ -143,6 +152,10 @@ public class AccountJobsTests(Backend backend)
         Assert.Contains("\"11.222.333/0001-81\"", phone.Screen());
         phone.Item("cadastro_tipopessoa_rg_tipopessoa", 0);
         phone.Type("cadastro_tipopessoa_edt_cpfcnpj", "52998224725");
+        backend.Offline(() => phone.Click("cadastro_tipopessoa_btn_cadastrar"));
+        Assert.DoesNotContain("(wait)", phone.Screen());
+        phone.Dialog("Tentar novamente");
+        phone.Dialog("OK");
         Aviso(phone, "cadastro_tipopessoa_btn_cadastrar", "O CPF informado já está sendo utilizado no momento.");
         phone.Type("cadastro_tipopessoa_edt_cpfcnpj", Documento(11));
         phone.Click("cadastro_tipopessoa_btn_cadastrar");
@@ -198,10 +211,12 @@ public class AccountJobsTests(Backend backend)
         again.Click("btnLogin");
         Assert.Contains("\"Sair\"", again.Screen());
 
-        // A one-letter company name is saved and logs in.
+        // A one-letter company name is saved (after a failure shown without the progress dialog) and logs in.
         again.Item("listaMenu", 4);
         again.Type("edtRazaoSocial", "L");
-        again.Click("btnConfirmar");
+        backend.Offline(() => again.Click("btnConfirmar"));
+        Assert.DoesNotContain("(wait)", again.Screen());
+        again.Dialog("Tentar novamente");
         Assert.StartsWith("== MainActivity", again.Screen());
         again.Item("listaMenu", 7);
         again.Item("listaMenu", 0);

@@ -52,6 +52,17 @@ public sealed class Backend : IDisposable
         return phone;
     }
 
+    /// <summary>Runs the step with the app's calls going to a port where nothing answers, as without a connection.</summary>
+    public void Offline(Action step)
+    {
+        var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        port.Start();
+        ApiHelper.apiHost = "http://" + port.LocalEndpoint;
+        port.Stop();
+        try { step(); }
+        finally { ApiHelper.apiHost = Url; }
+    }
+
     public void Dispose() => server.StopAsync().GetAwaiter().GetResult();
 }
 
