@@ -181,9 +181,9 @@ namespace RaltaTor.Activities
                     return;
                 } // edtSenha
 
-                // The comparison is made on trimmed values, but the untrimmed password is what
-                // gets sent and forwarded.
-                if (edtSenha.Text.Trim() != edtConfirmarSenha.Text.Trim())
+                // The comparison is made on the untrimmed values, as the password is sent and
+                // forwarded.
+                if (edtSenha.Text != edtConfirmarSenha.Text)
                 {
                     AlertDialog.Builder builder = new AlertDialog.Builder(this);
                     builder.SetTitle("Atenção!");

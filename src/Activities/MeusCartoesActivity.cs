@@ -332,6 +332,10 @@ namespace RaltaTor.Activities
                             {
                                 asyncRemoverCartao(id_cartao);
                             });
+                            dialog.SetNegativeButton("Cancelar", delegate
+                            {
+                                AndroidUtils.dismissProgressDialog(progressDialog);
+                            });
                             dialog.Show();
                         }
                         else
@@ -356,6 +360,10 @@ namespace RaltaTor.Activities
                         dialog.SetPositiveButton("Tentar novamente", delegate
                         {
                             asyncRemoverCartao(id_cartao);
+                        });
+                        dialog.SetNegativeButton("Cancelar", delegate
+                        {
+                            AndroidUtils.dismissProgressDialog(progressDialog);
                         });
                         dialog.Show();
                     }, null);
@@ -383,6 +391,7 @@ namespace RaltaTor.Activities
             {
                 InputMethodManager imm = (InputMethodManager)GetSystemService(InputMethodService);
                 imm.HideSoftInputFromWindow(edtCPF.WindowToken, 0);
+                dialog.Dismiss();
                 Finish();
             };
             btnConfirmCPF.Click += delegate

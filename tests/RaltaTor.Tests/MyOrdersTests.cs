@@ -115,6 +115,10 @@ public class MyOrdersTests(Backend backend)
         Scan(phone, "4111 1111 1111 1111", "CARLA DIAS");
         Assert.Contains("card_linha_cartao_bandeira_descr \"Visa\"\n      TextView card_linha_cartao_numero \"**** 1111\"", phone.Screen());
         phone.Item("listaCartoes", 1);
+        backend.Offline(() => phone.Click("btn_excluir"));
+        phone.Dialog("Cancelar");
+        Assert.DoesNotContain("== dialog", phone.Screen());
+        phone.Item("listaCartoes", 1);
         phone.Click("btn_excluir");
         Assert.DoesNotContain("**** 1111", phone.Screen());
 
