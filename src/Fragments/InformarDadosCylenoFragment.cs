@@ -91,7 +91,7 @@ namespace RaltaTor.Fragments
                     builder.Show();
                     return;
                 }
-                else if (edtRgCartao.Text.Length < 3)
+                else if (edtRgCartao.Text.Length < 5)
                 {
                     var builder = new AlertDialog.Builder(Activity);
                     builder.SetTitle("Atenção");
