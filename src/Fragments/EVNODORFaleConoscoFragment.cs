@@ -191,6 +191,7 @@ namespace RaltaTor.Fragments
                 //preencher itens expandablelist
                 Application.SynchronizationContext.Post(_ =>
                 {
+                    if (Activity == null) return;
                     var anonymousObj = new {
                                     retorno = "",
                                     perguntas = new List<EVNODORPerguntaFrequente>(),
@@ -238,6 +239,7 @@ namespace RaltaTor.Fragments
                 bool msgEnviada = UsuariosApp.EnviarContato(emailUsuario, tipo, msg, preferences.GetString("subdominio", "")).Result;
                 Application.SynchronizationContext.Post(_ =>
                 {
+                    if (Activity == null) return;
                     // Dismissed before either outcome dialog, so the progress dialog never stays
                     // behind a result.
                     progressDialog.Dismiss();

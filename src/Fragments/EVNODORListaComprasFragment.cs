@@ -118,7 +118,7 @@ namespace RaltaTor.Fragments
         public async Task asyncGetListasCompra()
         {
             // The network call and parsing run off the UI thread; every view change is posted back
-            // to the main thread.
+            // to the main thread, and dropped when the fragment has left its activity meanwhile.
             await Task.Run(() =>
             {
                 var ws = new UsuariosApp(loginHelper);
@@ -132,6 +132,7 @@ namespace RaltaTor.Fragments
                     var data = JsonConvert.DeserializeAnonymousType(response, definition);
                     Application.SynchronizationContext.Post(_ =>
                     {
+                        if (Activity == null) return;
                         // An expired session clears the stored user and opens login; the result is
                         // handled in OnActivityResult.
                         if (data.retorno == "unauthorized")
@@ -193,6 +194,7 @@ namespace RaltaTor.Fragments
                     ExceptionTracking.logException("Fragments.EVNODORListaComprasFragment: asyncGetListasCompra", e);
                     Application.SynchronizationContext.Post(_ =>
                     {
+                        if (Activity == null) return;
                         Android.App.AlertDialog.Builder dialog = new Android.App.AlertDialog.Builder(this.Activity);
                         dialog.SetTitle("Falha na conexão");
                         dialog.SetCancelable(false);
@@ -224,6 +226,7 @@ namespace RaltaTor.Fragments
                     var data = JsonConvert.DeserializeAnonymousType(response, definition);
                     Application.SynchronizationContext.Post(_ =>
                     {
+                        if (Activity == null) return;
                         if (data.retorno == "unauthorized")
                         {
                             loginHelper.ClearUsuario(Activity.Application);
@@ -259,6 +262,7 @@ namespace RaltaTor.Fragments
                     ExceptionTracking.logException("Fragments.EVNODORListaComprasFragment: asyncCadastrarLista", e);
                     Application.SynchronizationContext.Post(_ =>
                     {
+                        if (Activity == null) return;
                         Android.App.AlertDialog.Builder dialog = new Android.App.AlertDialog.Builder(this.Activity);
                         dialog.SetTitle("Falha na conexão");
                         dialog.SetCancelable(false);

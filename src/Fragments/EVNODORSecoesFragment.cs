@@ -130,6 +130,7 @@ namespace RaltaTor.Fragments
                     {
                         Application.SynchronizationContext.Post(_ =>
                         {
+                            if (Activity == null) return;
                             AndroidX.AppCompat.App.AlertDialog.Builder dialog = new AndroidX.AppCompat.App.AlertDialog.Builder(Activity);
                             dialog.SetTitle("Falha na Conexão");
                             dialog.SetCancelable(false);
@@ -143,6 +144,7 @@ namespace RaltaTor.Fragments
                     } else {
                         Application.SynchronizationContext.Post(_ =>
                         {
+                            if (Activity == null) return;
                             loader.Visibility = ViewStates.Gone;
 
                             mAdapter = new EVNODORSecoesAdapter(Activity, preferences.GetString("subdominio", ""), data.categorias);
@@ -170,6 +172,7 @@ namespace RaltaTor.Fragments
                     ExceptionTracking.logException("Fragments.EVNODORSecoesFragment: asyncLoadCategorias", e);
                     Application.SynchronizationContext.Post(_ =>
                     {
+                        if (Activity == null) return;
                         AndroidX.AppCompat.App.AlertDialog.Builder dialog = new AndroidX.AppCompat.App.AlertDialog.Builder(Activity);
                         dialog.SetTitle("Falha na Conexão");
                         dialog.SetCancelable(false);
