@@ -3,8 +3,8 @@ using Newtonsoft.Json;
 namespace RaltaTor.Models
 {
     /// <summary>
-    /// Address fields default to "" so that Equals and PrintEnderecoCompleto do not meet null in
-    /// them; cep has no default.
+    /// Address fields default to "" so that PrintEnderecoCompleto does not meet null in them; cep
+    /// has no default.
     /// </summary>
     public class Endereco
     {
@@ -47,17 +47,17 @@ namespace RaltaTor.Models
                 return false;
             }
 
-            // Compares the address fields but not ibge, erro, vr_taxa_entrega or id_endereco. It
-            // throws if cep on this object is null.
-            return cep.Equals(model.cep) &&
-                logradouro.Equals(model.logradouro) &&
-                complemento.Equals(model.complemento) &&
-                referencia.Equals(model.referencia) &&
-                bairro.Equals(model.bairro) &&
-                cidade.Equals(model.cidade) &&
-                uf.Equals(model.uf) &&
+            // Compares the address fields but not ibge, erro, vr_taxa_entrega or id_endereco. A
+            // field that is null (no cep, or null in the data) equals only null.
+            return string.Equals(cep, model.cep) &&
+                string.Equals(logradouro, model.logradouro) &&
+                string.Equals(complemento, model.complemento) &&
+                string.Equals(referencia, model.referencia) &&
+                string.Equals(bairro, model.bairro) &&
+                string.Equals(cidade, model.cidade) &&
+                string.Equals(uf, model.uf) &&
                 id_bairro.Equals(model.id_bairro) &&
-                numero_lograd.Equals(model.numero_lograd);
+                string.Equals(numero_lograd, model.numero_lograd);
         }
 
         public override int GetHashCode()

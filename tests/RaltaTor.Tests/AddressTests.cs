@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using AndroidHost;
+using Newtonsoft.Json.Linq;
 using RaltaTor.Helpers;
 
 namespace RaltaTor.Tests;
@@ -21,7 +22,12 @@ public class AddressTests(Backend backend)
     [Fact]
     public void ANewAddressIsAddedByItsCepAndShowsThisStoresFee()
     {
-        var phone = MeusEnderecos();
+        // The backend keeps Oficinas Velhas without a CEP: it is listed like the others.
+        var oficinas = ((JArray)backend.Data.Seed["enderecos"]).Children<JObject>().Single(e => (int)e["id_endereco"] == 92);
+        oficinas["cep"] = null;
+        Phone phone;
+        try { phone = MeusEnderecos(); }
+        finally { oficinas["cep"] = "27125-120"; }
         Assert.Contains("Selecionado", Rows(phone)[0]);
         Assert.Contains("\"R$ 7,90\"", Rows(phone)[1]);
 
