@@ -185,7 +185,7 @@ namespace RaltaTor.Api
                         {
                             bool tentaNovamente = LoginHelper.TryRefreshToken();
                             if (tentaNovamente)
-                                return GetEstabelecimentosProgramaFidelidade(id_cidade, usuario).Result;
+                                return await GetEstabelecimentosProgramaFidelidade(id_cidade, usuario);
                             else
                                 return "{retorno: \"unauthorized\"}";
                         }
@@ -228,7 +228,7 @@ namespace RaltaTor.Api
                         {
                             bool tentaNovamente = LoginHelper.TryRefreshToken();
                             if (tentaNovamente)
-                                return GetProgramaFidelidadeEstab(subdominio, usuario).Result;
+                                return await GetProgramaFidelidadeEstab(subdominio, usuario);
                             else
                                 return "{retorno: \"unauthorized\"}";
                         }
@@ -268,7 +268,7 @@ namespace RaltaTor.Api
                         {
                             bool tentaNovamente = LoginHelper.TryRefreshToken();
                             if (tentaNovamente)
-                                return GetUsuarioFrete(subdominio, usuario).Result;
+                                return await GetUsuarioFrete(subdominio, usuario);
                             else
                                 return "{retorno: \"unauthorized\"}";
                         }
@@ -426,7 +426,7 @@ namespace RaltaTor.Api
                             // again with the same arguments, including uniqid. The first post was
                             // answered with 401.
                             if (tentaNovamente)
-                                return TryFinalizarPedido(subdominio, usuario, itens, partes, adicionais, opcoesEVNODOR, tipo_pagto, id_bandeira_cartao, vr_a_pagar, cielo_creditcard_id, cielo_cvv, uniqid, dbandeira_cartao, push_notification_token, id_voucher, versao_app, modo_entrega, codigo_promocional, id_cidade, horario_entrega, onesignal_app_id, onesignal_device_id, substituir_produtos, avisar_alteracoes, uni_num_cartao, uni_cpf_cartao, uni_rg_cartao).Result;
+                                return await TryFinalizarPedido(subdominio, usuario, itens, partes, adicionais, opcoesEVNODOR, tipo_pagto, id_bandeira_cartao, vr_a_pagar, cielo_creditcard_id, cielo_cvv, uniqid, dbandeira_cartao, push_notification_token, id_voucher, versao_app, modo_entrega, codigo_promocional, id_cidade, horario_entrega, onesignal_app_id, onesignal_device_id, substituir_produtos, avisar_alteracoes, uni_num_cartao, uni_cpf_cartao, uni_rg_cartao);
                             else
                                 return "{retorno: \"unauthorized\"}";
                         }
