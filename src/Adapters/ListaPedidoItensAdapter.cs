@@ -80,9 +80,9 @@ namespace RaltaTor.Adapters
                 foreach (TblPedidoItensPartes parte in itensPartes)
                 {
                     html += "<br/>+ Parte: " + parte.dprodweb;
-                    // Each part resets the base to the greater of that part's price and the item
-                    // price. Only the last part counts, and it is not cumulative across parts.
-                    valorFinal = (parte.preco_venda > item.preco_venda) ? parte.preco_venda : item.preco_venda;
+                    // The base is the greatest of the item price and the parts' prices. It is not
+                    // cumulative across parts.
+                    valorFinal = (parte.preco_venda > valorFinal) ? parte.preco_venda : valorFinal;
                 }
                 foreach (TblPedidoItensAdicionais adicional in itensAdicionais)
                 {
