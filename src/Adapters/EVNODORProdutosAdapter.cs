@@ -96,13 +96,14 @@ namespace RaltaTor.Adapters
                 
                 myitemsVh.product.Text = mListaPromocoes[position].product;
 
-                // Zero or negative stock shows "Indisponível" in red and hides the original price,
-                // whatever the discount.
+                // Zero or negative stock shows "Indisponível" in red and hides the original price
+                // and the clube image, whatever the discount.
                 if(mListaPromocoes[position].estoque_atual <= 0)
                 {
                     myitemsVh.price.SetTextColor(Color.ParseColor("#BA071E"));
                     myitemsVh.price.Text = "Indisponível";
                     myitemsVh.originalPrice.Visibility = ViewStates.Gone;
+                    myitemsVh.imgClubeMais.Visibility = ViewStates.Gone;
                 } 
                 else
                 {
