@@ -144,7 +144,7 @@ namespace RaltaTor.Adapters
             }
             else
             {
-                qtde = increment ? item.qtde + 0.1 : item.qtde - 0.1;
+                qtde = System.Math.Round(increment ? item.qtde + 0.1 : item.qtde - 0.1, 3);
                 if (qtde > 0)
                 {
                     vh.lblQtde.Text = "Peso: " + qtde.ToString("N3");
