@@ -62,9 +62,8 @@ namespace RaltaTor.Models
 
         public override int GetHashCode()
         {
-            // Equals is overridden but the hash code stays the base object hash, so two equal
-            // addresses can fall into different buckets of a hash set or dictionary.
-            return base.GetHashCode();
+            // The fields Equals compares, so equal addresses share a hash code.
+            return (cep, logradouro, complemento, referencia, bairro, cidade, uf, id_bairro, numero_lograd).GetHashCode();
         }
     }
 }
