@@ -124,9 +124,9 @@ namespace RaltaTor.Api
                         req.Content = new StringContent(json);
 
                         HttpResponseMessage response = await client.SendAsync(req);
-                        // By this point SendAsync has already read the body, so .Result returns
-                        // without waiting. The status code is not checked, so an error reply's
-                        // body is returned as if it were data.
+                        // An error status throws and ends in the catch below. By this point
+                        // SendAsync has already read the body, so .Result returns without waiting.
+                        response.EnsureSuccessStatusCode();
                         var result = response.Content.ReadAsStringAsync().Result;
 
                         return result;
@@ -161,6 +161,7 @@ namespace RaltaTor.Api
                         req.Content = new StringContent(json);
 
                         HttpResponseMessage response = await client.SendAsync(req);
+                        response.EnsureSuccessStatusCode();
                         var result = response.Content.ReadAsStringAsync().Result;
 
                         return result;
