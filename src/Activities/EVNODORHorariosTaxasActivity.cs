@@ -86,17 +86,17 @@ namespace RaltaTor.Activities
                 this.StartActivity(intent);
             };
 
+            btnLogin.Click += delegate
+            {
+                StartActivityForResult(new Intent(this, typeof(LoginActivity)), 1);
+            };
+
             // Without a user, only the login prompt is shown, and the addresses load only after
             // login returns in OnActivityResult.
             if (usuario == null)
             {
 
                 divUsuarioDeslogado.Visibility = ViewStates.Visible;
-
-                btnLogin.Click += delegate
-                {
-                    StartActivityForResult(new Intent(this, typeof(LoginActivity)), 1);
-                };
             }
             else
             {
@@ -130,10 +130,13 @@ namespace RaltaTor.Activities
                     Application.SynchronizationContext.Post(_ =>
                     {
                         // An unauthorized reply clears the stored user and opens login with
-                        // request code 1. The loader stays visible until a successful reload.
+                        // request code 1. The login prompt shows in place of the loader until a
+                        // successful login reloads.
                         if (response.retorno == "unauthorized")
                         {
                             LoginHelper.ClearUsuario(Application);
+                            loader.Visibility = ViewStates.Gone;
+                            divUsuarioDeslogado.Visibility = ViewStates.Visible;
                             StartActivityForResult(new Intent(this, typeof(LoginActivity)), 1);
                         }
                         else if (response.retorno != "ok")

@@ -132,6 +132,18 @@ public class AddressTests(Backend backend)
         string horarios = phone.Screen();
         Assert.Contains("lblTextVrTaxa \"R$ 5,90\"", horarios);
         Assert.Contains("de 18:00 às 19:00", horarios);
+
+        // A login the server no longer knows asks to log in again; given up, the screen offers it once more.
+        phone.Back();
+        phone.Back();
+        backend.Data.AccessTokens.Clear();
+        backend.Data.RefreshTokens.Clear();
+        phone.Click("btnLayoutHorarioEntrega");
+        Assert.StartsWith("== LoginActivity", phone.Screen());
+        phone.Back();
+        Assert.Contains("Entre para ver as taxas", phone.Screen());
+        phone.Click("btnLogin");
+        Assert.StartsWith("== LoginActivity", phone.Screen());
     }
 
     static Phone ConsultaCep()
