@@ -454,6 +454,8 @@ namespace RaltaTor.Activities
 
                     Android.App.Application.SynchronizationContext.Post(_ =>
                     {
+                        progressDialog.Dismiss();
+
                         // An "unauthorized" response closes the screen without a message and
                         // without setting a result.
                         if (response.retorno == "unauthorized")
@@ -472,6 +474,7 @@ namespace RaltaTor.Activities
                             {
                                 // Retrying repeats the whole API call with the same item and
                                 // option.
+                                progressDialog.Show();
                                 asyncSalvarItemLista(item, opcao);
                             });
                             alert.Show();
@@ -491,12 +494,14 @@ namespace RaltaTor.Activities
 
                     Android.App.Application.SynchronizationContext.Post(_ =>
                     {
+                        progressDialog.Dismiss();
                         var alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
                         alert.SetTitle("Falha na conexão");
                         alert.SetCancelable(false);
                         alert.SetMessage("Não foi possível obter dados. Por favor, verifique sua conexão com a Internet.");
                         alert.SetPositiveButton("Tentar novamente", (sender, e) =>
                         {
+                            progressDialog.Show();
                             asyncSalvarItemLista(item, opcao);
                         });
                         alert.Show();

@@ -1,6 +1,9 @@
+using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using AndroidHost;
 using Newtonsoft.Json.Linq;
+using RaltaTor.Helpers;
 
 namespace RaltaTor.Tests;
 
@@ -63,7 +66,16 @@ public class ListsContactTests(Backend backend)
         phone.Item("listaProdutos", 0);
         Assert.Contains("btnAddCarrinho \"Adicionar a lista - R$ 8,90\"", phone.Screen());
         phone.Item("opcoesRadioGroup", 1);
-        phone.Click("btnAddCarrinho");
+        // A failed add offers a retry, with no progress left under it.
+        var fechada = new TcpListener(IPAddress.Loopback, 0);
+        fechada.Start();
+        ApiHelper.apiHost = "http://" + fechada.LocalEndpoint;
+        fechada.Stop();
+        try { phone.Click("btnAddCarrinho"); }
+        finally { ApiHelper.apiHost = backend.Url; }
+        Assert.Contains("Falha na conexão", phone.Screen());
+        Assert.DoesNotContain("Adicionando produto à lista", phone.Screen());
+        phone.Dialog("Tentar novamente");
         screen = phone.Screen();
         Assert.StartsWith("== ListasCompraItensActivity", screen);
         Assert.Contains("toast: Produto adicionado à lista.", screen);
