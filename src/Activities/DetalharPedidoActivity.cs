@@ -323,6 +323,7 @@ namespace RaltaTor.Activities
                                                 ExceptionTracking.logException("Activities.DetalharPedidoActivity: btnAvaliacaoClick", ex);
                                                 Application.SynchronizationContext.Post(_2 =>
                                                 {
+                                                    progressDialog.Dismiss();
                                                     AlertDialog.Builder alert = new AlertDialog.Builder(this);
 
                                                     alert.SetTitle("Falha na Conexão");
