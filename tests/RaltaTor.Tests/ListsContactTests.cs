@@ -1,9 +1,6 @@
-using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using AndroidHost;
 using Newtonsoft.Json.Linq;
-using RaltaTor.Helpers;
 
 namespace RaltaTor.Tests;
 
@@ -67,12 +64,7 @@ public class ListsContactTests(Backend backend)
         Assert.Contains("btnAddCarrinho \"Adicionar a lista - R$ 8,90\"", phone.Screen());
         phone.Item("opcoesRadioGroup", 1);
         // A failed add offers a retry, with no progress left under it.
-        var fechada = new TcpListener(IPAddress.Loopback, 0);
-        fechada.Start();
-        ApiHelper.apiHost = "http://" + fechada.LocalEndpoint;
-        fechada.Stop();
-        try { phone.Click("btnAddCarrinho"); }
-        finally { ApiHelper.apiHost = backend.Url; }
+        backend.Offline(() => phone.Click("btnAddCarrinho"));
         Assert.Contains("Falha na conexão", phone.Screen());
         Assert.DoesNotContain("Adicionando produto à lista", phone.Screen());
         phone.Dialog("Tentar novamente");

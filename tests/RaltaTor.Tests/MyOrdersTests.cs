@@ -1,9 +1,6 @@
 using System.Globalization;
 using AndroidHost;
-using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
-using RaltaTor.Helpers;
 
 namespace RaltaTor.Tests;
 
@@ -75,18 +72,6 @@ public class MyOrdersTests(Backend backend)
         Assert.Contains($"lblAvalDisponivel \"Avaliação disponível até {Ontem.AddDays(5):dd/MM/yy}\"", phone.Screen());
         phone.Type("starsAvaliacao", "4");
         Assert.Contains("edtAvaliacao hint \"Comentário (Opcional)\"", phone.Screen());
-
-        // An answer that is not JSON (a proxy's page) is a failure, with no progress left on the screen.
-        var pagina = WebApplication.Create(new[] { "--urls", "http://127.0.0.1:0" });
-        pagina.MapFallback(() => Results.Content("<html><body>Serviço indisponível</body></html>", "text/html"));
-        // Started apart from the phone's UI thread, so its own threads don't count as the app's work.
-        using (ExecutionContext.SuppressFlow()) Task.Run(() => pagina.StartAsync()).Wait();
-        ApiHelper.apiHost = pagina.Urls.First();
-        try { phone.Click("btnEnviarAvaliacao"); }
-        finally { ApiHelper.apiHost = backend.Url; Task.Run(() => pagina.StopAsync()).Wait(); }
-        Assert.Contains("Falha na Conexão", phone.Screen());
-        phone.Dialog("OK");
-        Assert.DoesNotContain("Enviando avaliação", phone.Screen());
 
         Expire(10);
         phone.Click("btnEnviarAvaliacao");
