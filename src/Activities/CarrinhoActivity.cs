@@ -442,7 +442,7 @@ namespace RaltaTor.Activities
 
                                             AndroidX.AppCompat.App.AlertDialog.Builder alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
                                             alert.SetTitle("Sem entrega");
-                                            alert.SetMessage("Desculpe, não estamos realizando entregas para " + usuario.endereco.bairro + " - " + usuario.endereco.cidade + "/" + usuario.endereco.uf + ".");
+                                            alert.SetMessage(usuario.endereco == null ? "Desculpe, não estamos realizando entregas sem um endereço cadastrado." : "Desculpe, não estamos realizando entregas para " + usuario.endereco.bairro + " - " + usuario.endereco.cidade + "/" + usuario.endereco.uf + ".");
                                             alert.SetPositiveButton("Alterar endereço", (sender, e) =>
                                             {
                                                 var intent = new Intent(this, typeof(SelecionarEnderecoActivity));
@@ -1312,8 +1312,9 @@ namespace RaltaTor.Activities
                 {
                     var isencao = isencoes.Where(x => x.id_produto == item.id_produto).FirstOrDefault();
                     // One qualifying item is enough to zero the fee for the whole order. An
-                    // exemption whose qtde_minima is not reached leaves the fee unchanged.
-                    if (item.qtde >= isencao.qtde_minima)
+                    // exemption whose qtde_minima is not reached, or an address without delivery
+                    // (no fee), leaves the fee unchanged.
+                    if (item.qtde >= isencao.qtde_minima && _vrFreteOriginal != null)
                     {
                         _vrFrete = 0;
                         this.hasProdutoIsentoTaxa = true;
@@ -1341,9 +1342,11 @@ namespace RaltaTor.Activities
                 // is a fixed amount. Example: 10% on 80.00 items plus 7.00 fee gives 8.70.
                 vrVoucher = voucher.tipo_desconto == 1 ? total_pedido * (voucher.valor / 100) : voucher.valor;
 
-                // Assumes a fee has been loaded whenever a voucher is set; with _vrFrete null this
-                // cast throws.
-                lblFrete.Text = ((double)_vrFrete!).ToString("C2");
+                // With _vrFrete null (no delivery) the fee label keeps its text.
+                if (_vrFrete != null)
+                {
+                    lblFrete.Text = ((double)_vrFrete!).ToString("C2");
+                }
 
                 // The discount shown is capped at the order total. The leftover goes into
                 // vrRestanteVoucher, and the coupon dialog warns that this amount is lost.

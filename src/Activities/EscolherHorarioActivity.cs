@@ -103,12 +103,12 @@ namespace RaltaTor.Activities
             await Task.Run(() =>
             {
                 var Estabelecimentos = new Api.Estabelecimentos(LoginHelper);
-                // usuario.endereco is dereferenced here, so a null user or address throws and
-                // shows the Cod 01 retry alert. Missing volume and subtotal extras default to 99.
-                string resultJson = Estabelecimentos.GetHorariosEntregaBySubdominio(preferences.GetString("subdominio", ""), Intent.GetIntExtra("modo_entrega", 0), usuario.endereco.id_bairro, Intent.GetIntExtra("qtde_volumes", 99), Intent.GetDoubleExtra("vr_subtotal_itens", 99)).Result;
 
                 try
                 {
+                    // usuario.endereco is dereferenced here, so a null user or address throws and
+                    // shows the Cod 01 retry alert. Missing volume and subtotal extras default to 99.
+                    string resultJson = Estabelecimentos.GetHorariosEntregaBySubdominio(preferences.GetString("subdominio", ""), Intent.GetIntExtra("modo_entrega", 0), usuario.endereco.id_bairro, Intent.GetIntExtra("qtde_volumes", 99), Intent.GetDoubleExtra("vr_subtotal_itens", 99)).Result;
                     var response = JsonConvert.DeserializeAnonymousType(resultJson, new
                     {
                         retorno = "",

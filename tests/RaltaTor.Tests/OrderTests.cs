@@ -100,6 +100,23 @@ public class OrderTests
         phone.Click("lblRemoverDesconto");
         Codigo(phone, "FRETEGRATIS");
         Ve(phone, "já não possui taxa de entrega a ser cobrada");
+        phone.Dialog("OK");
+        // The store stops delivering to Centro: neither the waived fee nor a voucher lets the order go on.
+        Com(backend.Data.Seed.SelectToken("bairros[?(@.id_bairro == 42)].taxas"), new JObject(), () =>
+        {
+            phone.Item("rg_modo_entrega", 1);
+            phone.Dialog("OK");
+            phone.Item("rg_modo_entrega", 0);
+        });
+        phone.Dialog("Cancelar");
+        phone.Click("iv_carrinho_item_mais", 1);
+        Ve(phone, "\"Qtd: 13\"", "vr_frete \"Sem entrega\"");
+        Assert.Matches("finalizar_pedido_btn \".*\" \\(disabled\\)", phone.Screen());
+        phone.Click("lblCupom");
+        Cupom(phone, "Usar Cupom 000801 de R$ 10,00 de desconto");
+        Ve(phone, "lblCupom \"CUPOM 000801\"", "vr_frete \"Sem entrega\"");
+        Assert.Matches("finalizar_pedido_btn \".*\" \\(disabled\\)", phone.Screen());
+        Assert.DoesNotContain("app error", phone.Screen());
     }
 
     [Fact]
@@ -118,6 +135,18 @@ public class OrderTests
         phone.Dialog("Alterar endereço");
         phone.Item("listaEnderecos", 1);
         Ve(phone, "== CarrinhoActivity", "vr_frete \"R$ 5,90\"", "finalizar_pedido_btn \"SUBTOTAL MÍNIMO: R$ 50,00\"");
+
+        // Without any address the cart offers to add one; pickup slots cannot be asked for.
+        phone = Carrinho("bruno@exemplo.com.br", "café torrado");
+        Ve(phone, "Desculpe, não estamos realizando entregas sem um endereço cadastrado.");
+        phone.Dialog("Cancelar");
+        phone.Click("iv_carrinho_item_mais");
+        phone.Click("iv_carrinho_item_mais");
+        phone.Item("rg_modo_entrega", 1);
+        phone.Dialog("OK");
+        phone.Click("finalizar_pedido_btn");
+        Ve(phone, "== EscolherHorarioActivity", "Não foi possível obter dados (Cod 01)");
+        Assert.DoesNotContain("app error", phone.Screen());
 
         phone = Carrinho("carlos@exemplo.com.br", "café torrado");
         Ve(phone, "== BloqueioUsuarioActivity", "Não é possível fazer pedidos com esta conta");
