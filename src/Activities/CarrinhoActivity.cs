@@ -797,6 +797,7 @@ namespace RaltaTor.Activities
         {
             if (LoginHelper.GetUsuario() == null)
             {
+                progressDialog?.Dismiss();
                 Intent c = new Intent(this, typeof(LoginActivity));
                 StartActivityForResult(c, 4);
             }

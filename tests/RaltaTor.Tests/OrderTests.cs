@@ -219,6 +219,11 @@ public class OrderTests
         phone.Back();
         Ve(phone, "== CarrinhoActivity");
         Assert.DoesNotContain("== dialog", phone.Screen());
+        // Still logged out, the next check goes to the login as well.
+        phone.Click("btnCodPromocional");
+        Ve(phone, "== LoginActivity");
+        phone.Back();
+        Assert.DoesNotContain("== dialog", phone.Screen());
     }
 
     [Fact]
