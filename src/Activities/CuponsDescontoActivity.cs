@@ -120,15 +120,18 @@ namespace RaltaTor.Activities
                             getCupons = response.cupons;
 
                             // An empty list shows the "no results" panel instead of the header and
-                            // list; the loading panel is hidden either way.
+                            // list, and a list hides that panel; the loading panel is hidden either way.
                             if (getCupons.Count == 0)
                             {
                                 divLoading.Visibility = ViewStates.Gone;
+                                divTableHeader.Visibility = ViewStates.Gone;
                                 divSemResultados.Visibility = ViewStates.Visible;
+                                listaCupons.Adapter = new ListaCuponsUsuarioAdapter(this, getCupons.ToArray());
                             }
                             else
                             {
                                 divLoading.Visibility = ViewStates.Gone;
+                                divSemResultados.Visibility = ViewStates.Gone;
                                 divTableHeader.Visibility = ViewStates.Visible;
 
                                 listaCupons.Adapter = new ListaCuponsUsuarioAdapter(this, getCupons.ToArray());

@@ -176,6 +176,19 @@ public class MyOrdersTests(Backend backend)
         phone = Backend.LoggedIn(Bruno);
         phone.Item("listaMenu", 3);
         Assert.Contains("Você não possui cupons de desconto.", phone.Screen());
+        // A pull that finds a coupon shows just the list, and one that finds none again just says so.
+        var cupom = JObject.Parse("{id_voucher: 513, id_usuario: 11, tipo_desconto: 0, valor: 5, subdominio: null, dt_validade: '2099-01-01 00:00:00', id_pedido: null}");
+        lock (backend.Data.Gate)
+            ((JArray)backend.Data.Seed["cupons"]).Add(cupom);
+        phone.Scroll("refresher");
+        Assert.Contains("Cupom 000513", phone.Screen());
+        Assert.DoesNotContain("Você não possui cupons", phone.Screen());
+        lock (backend.Data.Gate)
+            cupom.Remove();
+        phone.Scroll("refresher");
+        Assert.Contains("Você não possui cupons de desconto.", phone.Screen());
+        Assert.DoesNotContain("Cupom 000513", phone.Screen());
+        Assert.DoesNotContain("Descrição", phone.Screen());
     }
 
     /// <summary>The user's login runs out: access and refresh tokens expired.</summary>
