@@ -306,7 +306,7 @@ namespace RaltaTor.Activities
                     {
                         if (!IsFinishing)
                         {
-                            if (response_.retorno != "ok")
+                            if (response_?.retorno != "ok")
                             {
                                 AndroidX.AppCompat.App.AlertDialog.Builder alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
                                 alert.SetTitle("Falha na Conexão");
@@ -399,14 +399,14 @@ namespace RaltaTor.Activities
                         {
                             if (!IsFinishing)
                             {
-                                if (response_.retorno == "unauthorized")
+                                if (response_?.retorno == "unauthorized")
                                 {
                                     LoginHelper.ClearUsuario(Application);
                                     usuario = null;
                                     lblFrete.Text = "Entre ou Cadastre-se";
                                     UpdateTotal();
                                 }
-                                else if (response_.retorno != "ok")
+                                else if (response_?.retorno != "ok")
                                 {
                                     AndroidX.AppCompat.App.AlertDialog.Builder alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
                                     alert.SetTitle("Falha na Conexão");
@@ -543,7 +543,7 @@ namespace RaltaTor.Activities
                     {
                         if (!IsFinishing)
                         {
-                            if (response_.retorno == "unauthorized")
+                            if (response_?.retorno == "unauthorized")
                             {
                                 LoginHelper.ClearUsuario(Application);
                                 lblFrete.Text = "Entre ou Cadastre-se";
@@ -551,7 +551,7 @@ namespace RaltaTor.Activities
                                 btnFinalizarPedido.Enabled = true;
                                 btnFinalizarPedido.SetTextColor(Color.ParseColor("#FFFFFF"));
                             }
-                            else if (response_.retorno != "ok")
+                            else if (response_?.retorno != "ok")
                             {
                                 lblFrete.Text = "Falha";
                                 AndroidX.AppCompat.App.AlertDialog.Builder alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
@@ -831,7 +831,7 @@ namespace RaltaTor.Activities
                         {
                             if (!IsFinishing)
                             {
-                                if (response_.retorno == "unauthorized")
+                                if (response_?.retorno == "unauthorized")
                                 {
                                     LoginHelper.ClearUsuario(Application);
                                     progressDialog?.Dismiss();
@@ -839,7 +839,7 @@ namespace RaltaTor.Activities
                                     // address-confirmation skip in OnActivityResult.
                                     StartActivityForResult(new Intent(this, typeof(LoginActivity)), 4);
                                 } 
-                                else if (response_.retorno == "codigo-inexistente")
+                                else if (response_?.retorno == "codigo-inexistente")
                                 {
                                     AndroidX.AppCompat.App.AlertDialog.Builder alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
                                     alert.SetTitle("Atenção");
@@ -856,7 +856,7 @@ namespace RaltaTor.Activities
                                         progressDialog.Dismiss();
                                     }
                                 }
-                                else if (response_.retorno == "codigo-invalido")
+                                else if (response_?.retorno == "codigo-invalido")
                                 {
                                     AndroidX.AppCompat.App.AlertDialog.Builder alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
                                     alert.SetTitle("Atenção");
@@ -869,7 +869,7 @@ namespace RaltaTor.Activities
                                     alert.Show();
                                     progressDialog!.Dismiss();
                                 }
-                                else if (response_.retorno == "cidade-invalida")
+                                else if (response_?.retorno == "cidade-invalida")
                                 {
                                     AndroidX.AppCompat.App.AlertDialog.Builder alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
                                     alert.SetTitle("Atenção");
@@ -882,7 +882,7 @@ namespace RaltaTor.Activities
                                     alert.Show();
                                     progressDialog!.Dismiss();
                                 }
-                                else if (response_.retorno == "estabelecimento-invalido")
+                                else if (response_?.retorno == "estabelecimento-invalido")
                                 {
                                     AndroidX.AppCompat.App.AlertDialog.Builder alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
                                     alert.SetTitle("Atenção");
@@ -895,7 +895,7 @@ namespace RaltaTor.Activities
                                     alert.Show();
                                     progressDialog!.Dismiss();
                                 }
-                                else if (response_.retorno == "codigo-ja-utilizado")
+                                else if (response_?.retorno == "codigo-ja-utilizado")
                                 {
                                     AndroidX.AppCompat.App.AlertDialog.Builder alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
                                     alert.SetTitle("Atenção");
@@ -908,7 +908,7 @@ namespace RaltaTor.Activities
                                     alert.Show();
                                     progressDialog!.Dismiss();
                                 }
-                                else if (response_.retorno == "apenas-primeiro-pedido")
+                                else if (response_?.retorno == "apenas-primeiro-pedido")
                                 {
                                     AndroidX.AppCompat.App.AlertDialog.Builder alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
                                     alert.SetTitle("Atenção");
@@ -921,7 +921,7 @@ namespace RaltaTor.Activities
                                     alert.Show();
                                     progressDialog!.Dismiss();
                                 }
-                                else if (response_.retorno != "ok")
+                                else if (response_?.retorno != "ok")
                                 {
                                     AndroidX.AppCompat.App.AlertDialog.Builder alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
                                     alert.SetTitle("Falha na Conexão");

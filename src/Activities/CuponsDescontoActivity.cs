@@ -95,14 +95,14 @@ namespace RaltaTor.Activities
                         // The spinner is stopped on every outcome, including unauthorized and
                         // failure, so a pull never leaves it spinning.
                         refresher.Refreshing = false;
-                        if (response.retorno == "unauthorized")
+                        if (response?.retorno == "unauthorized")
                         {
                             // The stored user is cleared before login opens, so a rejected session
                             // is not reused; request code 1 is handled in OnActivityResult.
                             LoginHelper.ClearUsuario(Application);
                             StartActivityForResult(new Intent(this, typeof(LoginActivity)), 1);
                         }
-                        else if (response.retorno != "ok")
+                        else if (response?.retorno != "ok")
                         {
                             var alert = new AlertDialog.Builder(this);
                             alert.SetTitle("Falha na Conexão");

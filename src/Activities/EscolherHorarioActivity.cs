@@ -122,14 +122,14 @@ namespace RaltaTor.Activities
                             // An expired session clears the stored user and opens login;
                             // OnActivityResult then either reloads the slots or closes this
                             // screen.
-                            if (response.retorno == "unauthorized")
+                            if (response?.retorno == "unauthorized")
                             {
                                 LoginHelper.ClearUsuario(Application);
                                 StartActivityForResult(new Intent(this, typeof(LoginActivity)), 1);
                                 
                                 return;
                             }
-                            else if (response.retorno != "ok")
+                            else if (response?.retorno != "ok")
                             {
                                 AlertDialog.Builder alert = new AlertDialog.Builder(this);
                                 alert.SetTitle("Falha na Conexão");

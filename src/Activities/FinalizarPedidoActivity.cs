@@ -277,7 +277,7 @@ namespace RaltaTor.Activities
                 try
                 {
                     var definition = new { retorno = "", id_pedido = 0 };                    
-                    var json = JsonConvert.DeserializeAnonymousType(response, definition);
+                    var json = JsonConvert.DeserializeAnonymousType(response, definition) ?? definition;
 
                     // Every outcome path first dismisses the progress dialog that the click
                     // handler showed.

@@ -121,7 +121,7 @@ namespace RaltaTor.Activities
                         enderecos = new System.Collections.Generic.List<Endereco>()
                     };
 
-                    var response = JsonConvert.DeserializeAnonymousType(json, jsonType);
+                    var response = JsonConvert.DeserializeAnonymousType(json, jsonType) ?? jsonType;
 
                     Application.SynchronizationContext.Post(delegate
                     {
@@ -320,7 +320,7 @@ namespace RaltaTor.Activities
                         enderecos = new System.Collections.Generic.List<Endereco>()
                     };
 
-                    var response = JsonConvert.DeserializeAnonymousType(json, jsonType);
+                    var response = JsonConvert.DeserializeAnonymousType(json, jsonType) ?? jsonType;
 
                     Application.SynchronizationContext.Post(delegate
                     {

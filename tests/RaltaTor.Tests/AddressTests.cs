@@ -107,6 +107,15 @@ public class AddressTests(Backend backend)
 
         Assert.Contains("Rua Felício Pereira", phone.Screen());
         Assert.DoesNotContain("Química", phone.Screen());
+
+        // An empty reply (here the server's for a path it does not know) is a failure to try again.
+        phone.Back();
+        ApiHelper.apiHost = backend.Url + "/vazio";
+        try { phone.Item("listaMenu", 1); }
+        finally { ApiHelper.apiHost = backend.Url; }
+        Assert.Contains("Falha na Conexão", phone.Screen());
+        phone.Dialog("Tentar novamente");
+        Assert.Contains("Rua Felício Pereira", phone.Screen());
     }
 
     [Fact]
