@@ -621,9 +621,9 @@ namespace RaltaTor.Activities
         {
             dialogCupons = new CustomDialog(this, "Cupons de Desconto", "Confirmar", "");
 
-            // Height is 60 dp per row including the "no coupon" row, capped at 300 dp from eight
+            // Height is 60 dp per row including the "no coupon" row, capped at 300 dp from five
             // rows on. Example: 3 coupons give 240 dp.
-            int registros = (usuarioCupons.Count + 1) < 8 ? (usuarioCupons.Count + 1) * 60 : 300;
+            int registros = (usuarioCupons.Count + 1) < 5 ? (usuarioCupons.Count + 1) * 60 : 300;
             var dp = new DipConverter(this);
             dialogCupons.divConteudo.LayoutParameters = new LinearLayout.LayoutParams(-1, dp.Get(registros));
 

@@ -389,6 +389,8 @@ namespace RaltaTor.Activities
                     // cancelable, and its retry posts the order again.
                     Android.App.Application.SynchronizationContext.Post(_ =>
                     {
+                        progressDialog.Dismiss();
+
                         AndroidX.AppCompat.App.AlertDialog.Builder builder = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
                         builder.SetTitle("Falha na Conexão");
                         builder.SetCancelable(false);

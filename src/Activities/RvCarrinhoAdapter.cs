@@ -78,9 +78,11 @@ namespace RaltaTor.Activities
                 var item = mItems[position - 1]; //-1 header
 
                 #region REGION IMAGEM  
+                RequestOptions requestOptions = new RequestOptions();
+                requestOptions = requestOptions.Transforms(new ITransformation[] { new CenterCrop(), new RoundedCorners(10) });
                 if (item.nome_foto != null)
                 {
-                    Glide.With(mContext).Load("https://uploads.example/products/evnodor-new-layout/thumb/" + item.nome_foto).Into(vh.imgProduto);
+                    Glide.With(mContext).Load("https://uploads.example/products/evnodor-new-layout/thumb/" + item.nome_foto).Apply(requestOptions).Into(vh.imgProduto);
 
                     vh.imgProduto.Visibility = ViewStates.Visible;
                 }
@@ -89,8 +91,6 @@ namespace RaltaTor.Activities
                     vh.imgProduto.SetImageResource(Android.Resource.Drawable.IcMenuGallery);
                     vh.imgProduto.Visibility = ViewStates.Visible;
                 }
-                RequestOptions requestOptions = new RequestOptions();
-                requestOptions = requestOptions.Transforms(new ITransformation[] { new CenterCrop(), new RoundedCorners(10) });
                 #endregion
                 
                 #region REGION TEXTOS
