@@ -306,7 +306,7 @@ namespace RaltaTor.Activities
                     {
                         if (!IsFinishing)
                         {
-                            if (response_.retorno != "ok")
+                            if (response_?.retorno != "ok")
                             {
                                 AndroidX.AppCompat.App.AlertDialog.Builder alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
                                 alert.SetTitle("Falha na Conexão");
@@ -399,14 +399,14 @@ namespace RaltaTor.Activities
                         {
                             if (!IsFinishing)
                             {
-                                if (response_.retorno == "unauthorized")
+                                if (response_?.retorno == "unauthorized")
                                 {
                                     LoginHelper.ClearUsuario(Application);
                                     usuario = null;
                                     lblFrete.Text = "Entre ou Cadastre-se";
                                     UpdateTotal();
                                 }
-                                else if (response_.retorno != "ok")
+                                else if (response_?.retorno != "ok")
                                 {
                                     AndroidX.AppCompat.App.AlertDialog.Builder alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
                                     alert.SetTitle("Falha na Conexão");
@@ -442,7 +442,7 @@ namespace RaltaTor.Activities
 
                                             AndroidX.AppCompat.App.AlertDialog.Builder alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
                                             alert.SetTitle("Sem entrega");
-                                            alert.SetMessage("Desculpe, não estamos realizando entregas para " + usuario.endereco.bairro + " - " + usuario.endereco.cidade + "/" + usuario.endereco.uf + ".");
+                                            alert.SetMessage(usuario.endereco == null ? "Desculpe, não estamos realizando entregas sem um endereço cadastrado." : "Desculpe, não estamos realizando entregas para " + usuario.endereco.bairro + " - " + usuario.endereco.cidade + "/" + usuario.endereco.uf + ".");
                                             alert.SetPositiveButton("Alterar endereço", (sender, e) =>
                                             {
                                                 var intent = new Intent(this, typeof(SelecionarEnderecoActivity));
@@ -543,7 +543,7 @@ namespace RaltaTor.Activities
                     {
                         if (!IsFinishing)
                         {
-                            if (response_.retorno == "unauthorized")
+                            if (response_?.retorno == "unauthorized")
                             {
                                 LoginHelper.ClearUsuario(Application);
                                 lblFrete.Text = "Entre ou Cadastre-se";
@@ -551,7 +551,7 @@ namespace RaltaTor.Activities
                                 btnFinalizarPedido.Enabled = true;
                                 btnFinalizarPedido.SetTextColor(Color.ParseColor("#FFFFFF"));
                             }
-                            else if (response_.retorno != "ok")
+                            else if (response_?.retorno != "ok")
                             {
                                 lblFrete.Text = "Falha";
                                 AndroidX.AppCompat.App.AlertDialog.Builder alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
@@ -621,9 +621,9 @@ namespace RaltaTor.Activities
         {
             dialogCupons = new CustomDialog(this, "Cupons de Desconto", "Confirmar", "");
 
-            // Height is 60 dp per row including the "no coupon" row, capped at 300 dp from eight
+            // Height is 60 dp per row including the "no coupon" row, capped at 300 dp from five
             // rows on. Example: 3 coupons give 240 dp.
-            int registros = (usuarioCupons.Count + 1) < 8 ? (usuarioCupons.Count + 1) * 60 : 300;
+            int registros = (usuarioCupons.Count + 1) < 5 ? (usuarioCupons.Count + 1) * 60 : 300;
             var dp = new DipConverter(this);
             dialogCupons.divConteudo.LayoutParameters = new LinearLayout.LayoutParams(-1, dp.Get(registros));
 
@@ -797,6 +797,7 @@ namespace RaltaTor.Activities
         {
             if (LoginHelper.GetUsuario() == null)
             {
+                progressDialog?.Dismiss();
                 Intent c = new Intent(this, typeof(LoginActivity));
                 StartActivityForResult(c, 4);
             }
@@ -830,7 +831,7 @@ namespace RaltaTor.Activities
                         {
                             if (!IsFinishing)
                             {
-                                if (response_.retorno == "unauthorized")
+                                if (response_?.retorno == "unauthorized")
                                 {
                                     LoginHelper.ClearUsuario(Application);
                                     progressDialog?.Dismiss();
@@ -838,7 +839,7 @@ namespace RaltaTor.Activities
                                     // address-confirmation skip in OnActivityResult.
                                     StartActivityForResult(new Intent(this, typeof(LoginActivity)), 4);
                                 } 
-                                else if (response_.retorno == "codigo-inexistente")
+                                else if (response_?.retorno == "codigo-inexistente")
                                 {
                                     AndroidX.AppCompat.App.AlertDialog.Builder alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
                                     alert.SetTitle("Atenção");
@@ -855,7 +856,7 @@ namespace RaltaTor.Activities
                                         progressDialog.Dismiss();
                                     }
                                 }
-                                else if (response_.retorno == "codigo-invalido")
+                                else if (response_?.retorno == "codigo-invalido")
                                 {
                                     AndroidX.AppCompat.App.AlertDialog.Builder alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
                                     alert.SetTitle("Atenção");
@@ -868,7 +869,7 @@ namespace RaltaTor.Activities
                                     alert.Show();
                                     progressDialog!.Dismiss();
                                 }
-                                else if (response_.retorno == "cidade-invalida")
+                                else if (response_?.retorno == "cidade-invalida")
                                 {
                                     AndroidX.AppCompat.App.AlertDialog.Builder alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
                                     alert.SetTitle("Atenção");
@@ -881,7 +882,7 @@ namespace RaltaTor.Activities
                                     alert.Show();
                                     progressDialog!.Dismiss();
                                 }
-                                else if (response_.retorno == "estabelecimento-invalido")
+                                else if (response_?.retorno == "estabelecimento-invalido")
                                 {
                                     AndroidX.AppCompat.App.AlertDialog.Builder alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
                                     alert.SetTitle("Atenção");
@@ -894,7 +895,7 @@ namespace RaltaTor.Activities
                                     alert.Show();
                                     progressDialog!.Dismiss();
                                 }
-                                else if (response_.retorno == "codigo-ja-utilizado")
+                                else if (response_?.retorno == "codigo-ja-utilizado")
                                 {
                                     AndroidX.AppCompat.App.AlertDialog.Builder alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
                                     alert.SetTitle("Atenção");
@@ -907,7 +908,7 @@ namespace RaltaTor.Activities
                                     alert.Show();
                                     progressDialog!.Dismiss();
                                 }
-                                else if (response_.retorno == "apenas-primeiro-pedido")
+                                else if (response_?.retorno == "apenas-primeiro-pedido")
                                 {
                                     AndroidX.AppCompat.App.AlertDialog.Builder alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
                                     alert.SetTitle("Atenção");
@@ -920,7 +921,7 @@ namespace RaltaTor.Activities
                                     alert.Show();
                                     progressDialog!.Dismiss();
                                 }
-                                else if (response_.retorno != "ok")
+                                else if (response_?.retorno != "ok")
                                 {
                                     AndroidX.AppCompat.App.AlertDialog.Builder alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
                                     alert.SetTitle("Falha na Conexão");
@@ -1312,8 +1313,9 @@ namespace RaltaTor.Activities
                 {
                     var isencao = isencoes.Where(x => x.id_produto == item.id_produto).FirstOrDefault();
                     // One qualifying item is enough to zero the fee for the whole order. An
-                    // exemption whose qtde_minima is not reached leaves the fee unchanged.
-                    if (item.qtde >= isencao.qtde_minima)
+                    // exemption whose qtde_minima is not reached, or an address without delivery
+                    // (no fee), leaves the fee unchanged.
+                    if (item.qtde >= isencao.qtde_minima && _vrFreteOriginal != null)
                     {
                         _vrFrete = 0;
                         this.hasProdutoIsentoTaxa = true;
@@ -1341,9 +1343,11 @@ namespace RaltaTor.Activities
                 // is a fixed amount. Example: 10% on 80.00 items plus 7.00 fee gives 8.70.
                 vrVoucher = voucher.tipo_desconto == 1 ? total_pedido * (voucher.valor / 100) : voucher.valor;
 
-                // Assumes a fee has been loaded whenever a voucher is set; with _vrFrete null this
-                // cast throws.
-                lblFrete.Text = ((double)_vrFrete!).ToString("C2");
+                // With _vrFrete null (no delivery) the fee label keeps its text.
+                if (_vrFrete != null)
+                {
+                    lblFrete.Text = ((double)_vrFrete!).ToString("C2");
+                }
 
                 // The discount shown is capped at the order total. The leftover goes into
                 // vrRestanteVoucher, and the coupon dialog warns that this amount is lost.

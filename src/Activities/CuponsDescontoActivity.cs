@@ -95,14 +95,14 @@ namespace RaltaTor.Activities
                         // The spinner is stopped on every outcome, including unauthorized and
                         // failure, so a pull never leaves it spinning.
                         refresher.Refreshing = false;
-                        if (response.retorno == "unauthorized")
+                        if (response?.retorno == "unauthorized")
                         {
                             // The stored user is cleared before login opens, so a rejected session
                             // is not reused; request code 1 is handled in OnActivityResult.
                             LoginHelper.ClearUsuario(Application);
                             StartActivityForResult(new Intent(this, typeof(LoginActivity)), 1);
                         }
-                        else if (response.retorno != "ok")
+                        else if (response?.retorno != "ok")
                         {
                             var alert = new AlertDialog.Builder(this);
                             alert.SetTitle("Falha na Conexão");
@@ -120,15 +120,18 @@ namespace RaltaTor.Activities
                             getCupons = response.cupons;
 
                             // An empty list shows the "no results" panel instead of the header and
-                            // list; the loading panel is hidden either way.
+                            // list, and a list hides that panel; the loading panel is hidden either way.
                             if (getCupons.Count == 0)
                             {
                                 divLoading.Visibility = ViewStates.Gone;
+                                divTableHeader.Visibility = ViewStates.Gone;
                                 divSemResultados.Visibility = ViewStates.Visible;
+                                listaCupons.Adapter = new ListaCuponsUsuarioAdapter(this, getCupons.ToArray());
                             }
                             else
                             {
                                 divLoading.Visibility = ViewStates.Gone;
+                                divSemResultados.Visibility = ViewStates.Gone;
                                 divTableHeader.Visibility = ViewStates.Visible;
 
                                 listaCupons.Adapter = new ListaCuponsUsuarioAdapter(this, getCupons.ToArray());

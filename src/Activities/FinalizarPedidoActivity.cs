@@ -277,7 +277,7 @@ namespace RaltaTor.Activities
                 try
                 {
                     var definition = new { retorno = "", id_pedido = 0 };                    
-                    var json = JsonConvert.DeserializeAnonymousType(response, definition);
+                    var json = JsonConvert.DeserializeAnonymousType(response, definition) ?? definition;
 
                     // Every outcome path first dismisses the progress dialog that the click
                     // handler showed.
@@ -389,6 +389,8 @@ namespace RaltaTor.Activities
                     // cancelable, and its retry posts the order again.
                     Android.App.Application.SynchronizationContext.Post(_ =>
                     {
+                        progressDialog.Dismiss();
+
                         AndroidX.AppCompat.App.AlertDialog.Builder builder = new AndroidX.AppCompat.App.AlertDialog.Builder(this);
                         builder.SetTitle("Falha na Conexão");
                         builder.SetCancelable(false);
