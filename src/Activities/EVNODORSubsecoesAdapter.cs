@@ -97,6 +97,8 @@ namespace RaltaTor.Activities
             }
             else
             {
+                Glide.With(mContext).Clear(vh.imgProduto);
+                vh.imgProduto.ClearColorFilter();
                 vh.imgProduto.SetImageResource(Android.Resource.Drawable.IcMenuGallery);
                 vh.imgProduto.Visibility = ViewStates.Visible;
             }

@@ -88,6 +88,7 @@ namespace RaltaTor.Activities
                 }
                 else
                 {
+                    Glide.With(mContext).Clear(vh.imgProduto);
                     vh.imgProduto.SetImageResource(Android.Resource.Drawable.IcMenuGallery);
                     vh.imgProduto.Visibility = ViewStates.Visible;
                 }

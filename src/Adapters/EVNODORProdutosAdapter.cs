@@ -169,7 +169,8 @@ namespace RaltaTor.Adapters
                 else
                 {
                     // A numeric Android resource id is used as the fallback image when the product
-                    // has no image.
+                    // has no image; a load still pending for the recycled holder is cancelled first.
+                    Glide.With(mContext).Clear(myitemsVh.imageView);
                     myitemsVh.imageView.SetImageResource(17301567);
                     myitemsVh.imageView.Visibility = ViewStates.Visible;
                 }

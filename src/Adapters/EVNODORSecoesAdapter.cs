@@ -92,6 +92,8 @@ namespace RaltaTor.Adapters
                 }
                 else
                 {
+                    Glide.With(mContext).Clear(vh.imgProduto);
+                    vh.imgProduto.ClearColorFilter();
                     vh.imgProduto.SetImageResource(17301567);
                     vh.imgProduto.Visibility = ViewStates.Visible;
                 }

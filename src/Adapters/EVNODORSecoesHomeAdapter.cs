@@ -52,14 +52,16 @@ namespace RaltaTor.Adapters
             if (mListaSecoes[position].nome_icone != null)
             {
                 Glide.With(mContext).Load("https://uploads.example/categories/icones_evnodor/" + mListaSecoes[position].nome_icone).Into(myHolder.imageView);
-                // Tints the loaded icon solid white. The fallback branch does not clear this
-                // filter, so a recycled holder keeps the white tint.
+                // Tints the loaded icon solid white. The fallback branch clears this filter and
+                // cancels a load still pending for a recycled holder.
                 myHolder.imageView.SetColorFilter(Color.Argb(255, 255, 255, 255));
                 myHolder.imageView.Visibility = ViewStates.Visible;
             }
             else
             {
                 // Numeric Android resource id used as the fallback icon when nome_icone is null.
+                Glide.With(mContext).Clear(myHolder.imageView);
+                myHolder.imageView.ClearColorFilter();
                 myHolder.imageView.SetImageResource(17301567);
                 myHolder.imageView.Visibility = ViewStates.Visible;
             }

@@ -14,6 +14,9 @@ namespace Com.Bumptech.Glide
     public sealed class RequestManager : Java.Lang.Object
     {
         public RequestBuilder Load(string model) => new RequestBuilder(model);
+
+        /// <summary>Cancels the view's load: it keeps no address.</summary>
+        public void Clear(ImageView view) => view.Source = null;
     }
 
     public sealed class RequestBuilder : Java.Lang.Object

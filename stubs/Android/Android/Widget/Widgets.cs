@@ -66,6 +66,7 @@ namespace Android.Widget
 
         public void SetImageResource(int resId) => Source = AppResources.Name(resId) ?? resId.ToString();
         public void SetColorFilter(Color color) { }
+        public void ClearColorFilter() { }
 
         internal override void OnInflate(Dictionary<string, string> attributes)
         {
