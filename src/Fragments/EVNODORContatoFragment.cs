@@ -34,7 +34,7 @@ namespace RaltaTor.Fragments
             // stores option shows the contact form.
             radioGroup.CheckedChange += (s, e) =>
             {
-                FragmentTransaction fragmentTx = Activity.SupportFragmentManager.BeginTransaction();
+                FragmentTransaction fragmentTx = ChildFragmentManager.BeginTransaction();
                 if (e.CheckedId == Resource.Id.radioLojas)
                     fragmentTx.Replace(Resource.Id.fragment_container2, new EVNODORNossasLojasFragment());
                 else
@@ -44,7 +44,7 @@ namespace RaltaTor.Fragments
 
             // The contact form is shown first each time the view is created, regardless of which
             // radio button is checked in the layout.
-            FragmentTransaction fragmentTx2 = Activity.SupportFragmentManager.BeginTransaction();
+            FragmentTransaction fragmentTx2 = ChildFragmentManager.BeginTransaction();
             fragmentTx2.Replace(Resource.Id.fragment_container2, new EVNODORFaleConoscoFragment());
             fragmentTx2.Commit();
 

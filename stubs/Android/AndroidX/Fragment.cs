@@ -41,12 +41,16 @@ namespace AndroidX.Fragment.App
         internal int state = -1;
         internal FragmentManager manager;
         internal int containerId;
+        FragmentManager children;
 
         public FragmentActivity Activity { get; private set; }
         public View View { get; private set; }
         public bool RetainInstance { get; set; }
         public bool HasOptionsMenu { get; set; }
         public bool IsAdded => manager != null && manager.added.Contains(this);
+
+        /// <summary>The fragments placed in this fragment's own views; they follow its lifecycle.</summary>
+        public FragmentManager ChildFragmentManager => children ??= new FragmentManager(manager.activity, this);
 
         public virtual void OnCreate(Bundle savedInstanceState) { }
         public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
@@ -70,6 +74,7 @@ namespace AndroidX.Fragment.App
         /// <summary>Brings the fragment to that state, one lifecycle step at a time.</summary>
         internal void MoveTo(int target)
         {
+            if (target < state) children?.MoveAll(target);
             while (state < target)
             {
                 state++;
@@ -94,11 +99,12 @@ namespace AndroidX.Fragment.App
                 }
                 state--;
             }
+            children?.MoveAll(state);
         }
 
         internal virtual void CreateView()
         {
-            var container = containerId == 0 ? null : Activity.FindViewById<ViewGroup>(containerId)
+            var container = containerId == 0 ? null : (manager.parent == null ? Activity.FindViewById<ViewGroup>(containerId) : manager.parent.View?.FindViewById<ViewGroup>(containerId))
                 ?? throw new ArgumentException("No view found for id 0x" + containerId.ToString("x") + " (" + AppResources.Name(containerId) + ") for fragment " + GetType().Name);
             View = OnCreateView(Activity.LayoutInflater, container, null);
             if (View != null)
@@ -121,17 +127,22 @@ namespace AndroidX.Fragment.App
     public class FragmentManager : Java.Lang.Object
     {
         internal readonly FragmentActivity activity;
+        internal readonly Fragment parent;
         internal readonly List<Fragment> added = new List<Fragment>();
         readonly List<FragmentTransaction> backStack = new List<FragmentTransaction>();
 
-        internal FragmentManager(FragmentActivity activity) { this.activity = activity; }
+        internal FragmentManager(FragmentActivity activity, Fragment parent = null)
+        {
+            this.activity = activity;
+            this.parent = parent;
+        }
 
         public int BackStackEntryCount => backStack.Count;
 
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
 
-        /// <summary>The state the activity lets its fragments reach.</summary>
-        int Target => activity.state switch
+        /// <summary>The state the activity (or the parent fragment) lets its fragments reach.</summary>
+        int Target => parent != null ? parent.state : activity.state switch
         {
             Activity.State.Created or Activity.State.Stopped => 1,
             Activity.State.Started or Activity.State.Paused => 2,
@@ -140,9 +151,11 @@ namespace AndroidX.Fragment.App
             _ => 0,
         };
 
-        internal void MoveAll()
+        internal void MoveAll() => MoveAll(Target);
+
+        internal void MoveAll(int target)
         {
-            foreach (var f in added.ToList()) f.MoveTo(Target);
+            foreach (var f in added.ToList()) f.MoveTo(target);
         }
 
         void Add(Fragment f, int containerId)
