@@ -126,12 +126,7 @@ public class AccountJobsTests(Backend backend)
         Completar(phone);
         Assert.Contains("\"Sair\"", phone.Screen());
 
-        phone.Item("listaMenu", 7);
-        phone.Item("listaMenu", 0);
-        phone.Click("btnEntrarEmail");
-        phone.Type("edtEmail", email);
-        phone.Type("edtSenha", "senha123");
-        phone.Click("btnLogin");
+        Reentrar(phone, email, "senha123");
         phone.Item("listaMenu", 4);
         Assert.Contains("edtRazaoSocial \"Mercadinho Lima\"", phone.Screen());
         Assert.Contains("edtCPFCNPJ \"" + Mascara(cnpj) + "\"", phone.Screen());
@@ -203,12 +198,7 @@ public class AccountJobsTests(Backend backend)
         foreach (string campo in new[] { "rbTipoPessoaJuridica (x)", "edtCPFCNPJ \"" + Mascara(cnpj), "edtRazaoSocial \"Lima Comércio ME\"", "edtNome \"Carlos Lima\"", "edtEmail \"" + novo })
             Assert.Contains(campo, tela);
         again.Back();
-        again.Item("listaMenu", 7);
-        again.Item("listaMenu", 0);
-        again.Click("btnEntrarEmail");
-        again.Type("edtEmail", novo);
-        again.Type("edtSenha", "nova1");
-        again.Click("btnLogin");
+        Reentrar(again, novo, "nova1");
         Assert.Contains("\"Sair\"", again.Screen());
 
         // A one-letter company name is saved (after a failure shown without the progress dialog) and logs in.
@@ -218,12 +208,7 @@ public class AccountJobsTests(Backend backend)
         Assert.DoesNotContain("(wait)", again.Screen());
         again.Dialog("Tentar novamente");
         Assert.StartsWith("== MainActivity", again.Screen());
-        again.Item("listaMenu", 7);
-        again.Item("listaMenu", 0);
-        again.Click("btnEntrarEmail");
-        again.Type("edtEmail", novo);
-        again.Type("edtSenha", "nova1");
-        again.Click("btnLogin");
+        Reentrar(again, novo, "nova1");
         Assert.Contains("\"Sair\"", again.Screen());
     }
 
@@ -339,6 +324,17 @@ public class AccountJobsTests(Backend backend)
     }
 
     // CompletarCadastroActivity's DDD and mobile, confirmed.
+    /// <summary>Logs out from the Conta tab and logs in again by email.</summary>
+    static void Reentrar(Phone phone, string email, string senha)
+    {
+        phone.Item("listaMenu", 7);
+        phone.Item("listaMenu", 0);
+        phone.Click("btnEntrarEmail");
+        phone.Type("edtEmail", email);
+        phone.Type("edtSenha", senha);
+        phone.Click("btnLogin");
+    }
+
     static void Completar(Phone phone)
     {
         phone.Type("edtDDD", "24");
