@@ -1,9 +1,6 @@
-using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using AndroidHost;
 using Newtonsoft.Json.Linq;
-using RaltaTor.Helpers;
 
 namespace RaltaTor.Tests;
 
@@ -242,13 +239,7 @@ public class AccountJobsTests(Backend backend)
         var phone = SignUp(email);
         phone.Item("listaMenu", 4);
         phone.Click("lblExcluirDados");
-        // A port where nothing answers, as without a connection.
-        var porta = new TcpListener(IPAddress.Loopback, 0);
-        porta.Start();
-        ApiHelper.apiHost = "http://127.0.0.1:" + ((IPEndPoint)porta.LocalEndpoint).Port;
-        porta.Stop();
-        try { phone.Dialog("Continuar"); }
-        finally { ApiHelper.apiHost = backend.Url; }
+        backend.Offline(() => phone.Dialog("Continuar"));
         phone.Dialog("Tentar novamente");
         string codigo = (string)Usuario(email)["codigo_remocao"];
         Assert.NotNull(codigo);

@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using AndroidHost;
 using Newtonsoft.Json.Linq;
 using RaltaTor.Helpers;
@@ -102,12 +100,7 @@ public class AddressTests(Backend backend)
         phone.Dialog("OK");
 
         phone.Item("listaEnderecos", 2);
-        var fechada = new TcpListener(IPAddress.Loopback, 0);
-        fechada.Start();
-        ApiHelper.apiHost = "http://" + fechada.LocalEndpoint;
-        fechada.Stop();
-        try { phone.Click("btn_excluir"); }
-        finally { ApiHelper.apiHost = backend.Url; }
+        backend.Offline(() => phone.Click("btn_excluir"));
         Assert.Contains("Falha na Conexão", phone.Screen());
         phone.Dialog("Tentar novamente");
 
