@@ -366,12 +366,10 @@ namespace RaltaTor.Activities
                 edtRazaoSocial.Text
                 );
 
-            var response = responseString;
-
             try
             {
                 var def = new { retorno = "", access_token = "", refresh_token = "" };
-                var re = JsonConvert.DeserializeAnonymousType(response, def);
+                var re = JsonConvert.DeserializeAnonymousType(responseString, def);
 
                 if (re.retorno == "cpf-cnpj-exists")
                 {
