@@ -262,8 +262,7 @@ namespace RaltaTor.Activities
 
                                             // The client created for the load is reused, and the
                                             // text is sent untrimmed, as typed.
-                                            var api = await apiUsuariosApp.AvaliarPedido(usuario, Intent.GetIntExtra("id_pedido", 0), Intent.GetStringExtra("subdominio"), starsAvaliacao.Rating, edtAvaliacao.Text);
-                                            var response3 = api;
+                                            var response3 = await apiUsuariosApp.AvaliarPedido(usuario, Intent.GetIntExtra("id_pedido", 0), Intent.GetStringExtra("subdominio"), starsAvaliacao.Rating, edtAvaliacao.Text);
 
                                             try
                                             {
