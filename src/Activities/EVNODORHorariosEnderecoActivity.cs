@@ -74,7 +74,7 @@ namespace RaltaTor.Activities
             lblEndereco.Text = endereco.PrintEnderecoCompleto();
             // vr_taxa_entrega must have a value; .Value throws on null. Formatted as currency
             // under pt-BR, e.g. 7.5 shows as "R$ 7,50".
-            lblVrTaxa.Text = ((double)endereco.vr_taxa_entrega.Value).ToString("C2");
+            lblVrTaxa.Text = endereco.vr_taxa_entrega.Value.ToString("C2");
 
             asyncGetHorariosEntrega();
 
