@@ -236,9 +236,9 @@ namespace RaltaTor.Activities
             {
                 Android.Content.PM.PackageInfo pInfo = this.PackageManager.GetPackageInfo(this.PackageName, 0);
                 String version = pInfo.VersionName;
-                // The flag passed to the API is 10 for the "hscval" subdomain and 1 for every
+                // The city id passed to the API is 10 for the "hscval" subdomain and 1 for every
                 // other value, including an empty one.
-                var https = preferences.GetString("subdominio", "") == "hscval" ? 10 : 1;
+                var id_cidade = preferences.GetString("subdominio", "") == "hscval" ? 10 : 1;
 
                 RaltaTor.Api.Estabelecimentos Api = new RaltaTor.Api.Estabelecimentos(LoginHelper);
                 var response = await Api.TryFinalizarPedido(
@@ -260,7 +260,7 @@ namespace RaltaTor.Activities
                     version,
                     modo_entrega,
                     Intent.GetStringExtra("codigo_promocional"),
-                    https,
+                    id_cidade,
                     this.horario_entrega,
                     null,
                     null,
