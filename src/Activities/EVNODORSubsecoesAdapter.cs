@@ -32,15 +32,15 @@ namespace RaltaTor.Activities
         protected LayoutInflater mInflater;
         public Activity mContext;
         public string mSubdominio;
-        public List<Subcategorias> mListaProdutos;
+        public List<Subcategorias> mListaSubsecoes;
         private static int VIEWTYPE_ITEM = 1;
         private static int VIEWTYPE_LOADER = 2;
 
-        public EVNODORSubsecoesAdapter(Activity context, string subdominio, List<Subcategorias> listaProdutos)
+        public EVNODORSubsecoesAdapter(Activity context, string subdominio, List<Subcategorias> listaSubsecoes)
         {
             mContext = context;
             mSubdominio = subdominio;
-            mListaProdutos = listaProdutos;
+            mListaSubsecoes = listaSubsecoes;
             mInflater = LayoutInflater.FromContext(context);
         }
 
@@ -83,14 +83,14 @@ namespace RaltaTor.Activities
 
             var vh = holder as EVNODORSecoesViewHolder;
 
-            vh.lblTitle.Text = mListaProdutos[position].dsubgrupo;
+            vh.lblTitle.Text = mListaSubsecoes[position].dsubgrupo;
             // Uses the singular "produto" only when the count is exactly 1, so 0 reads "0
             // produtos".
-            vh.lblDescricao.Text = mListaProdutos[position].qtde_produtos.ToString() + (mListaProdutos[position].qtde_produtos == 1 ? " produto" : " produtos");
+            vh.lblDescricao.Text = mListaSubsecoes[position].qtde_produtos.ToString() + (mListaSubsecoes[position].qtde_produtos == 1 ? " produto" : " produtos");
 
-            if (mListaProdutos[position].nome_icone != null)
+            if (mListaSubsecoes[position].nome_icone != null)
             {
-                Glide.With(mContext).Load("https://uploads.example/subcategories/icones_evnodor/" + mListaProdutos[position].nome_icone).Into(vh.imgProduto);
+                Glide.With(mContext).Load("https://uploads.example/subcategories/icones_evnodor/" + mListaSubsecoes[position].nome_icone).Into(vh.imgProduto);
                 // Icons from the server are tinted solid white.
                 vh.imgProduto.SetColorFilter(Color.Argb(255,255,255,255));
                 vh.imgProduto.Visibility = ViewStates.Visible;
@@ -110,13 +110,13 @@ namespace RaltaTor.Activities
             get
             {
                 // An empty or null list gives 0, so no lone loader row appears.
-                if (mListaProdutos == null)
+                if (mListaSubsecoes == null)
                     return 0;
                 else
-                    if (mListaProdutos.Count == 0)
+                    if (mListaSubsecoes.Count == 0)
                     return 0;
 
-                return mListaProdutos.Count + 1;
+                return mListaSubsecoes.Count + 1;
             }
         }
 
