@@ -59,7 +59,7 @@ namespace RaltaTor.Activities
             loader = FindViewById<ProgressBar>(Resource.Id.loader);
             listaPedidos = FindViewById<ListView>(Resource.Id.listaPedidos);
 
-            LinearLayout btnNovoEndereco = FindViewById<LinearLayout>(Resource.Id.fazerPedidoBtn);
+            LinearLayout btnFazerPedido = FindViewById<LinearLayout>(Resource.Id.fazerPedidoBtn);
 
             ImageView btnBack = FindViewById<ImageView>(Resource.Id.btnBack);
             btnBack.Click += delegate
@@ -67,7 +67,7 @@ namespace RaltaTor.Activities
                 OnBackPressed();
             };
 
-            btnNovoEndereco.Click += delegate
+            btnFazerPedido.Click += delegate
             {
                 Intent intent = new Intent(this, typeof(EVNODORBuscaActivity));
                 StartActivity(intent);
