@@ -975,7 +975,7 @@ namespace RaltaTor.Activities
                                         progressDialog!.Dismiss();
 
                                         Android.App.Dialog dialogRegrasCod = new Android.App.Dialog(this);
-                                        dialogRegrasCod.RequestWindowFeature(1);
+                                        dialogRegrasCod.RequestWindowFeature((int)WindowFeatures.NoTitle);
                                         dialogRegrasCod.SetContentView(Resource.Layout.dialog_regras_codigopromocional);
                                         var drawable = new ColorDrawable(Color.Transparent);
                                         dialogRegrasCod.Window.SetBackgroundDrawable(drawable);
