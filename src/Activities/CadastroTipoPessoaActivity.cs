@@ -192,17 +192,17 @@ namespace RaltaTor.Activities
                         {
                             progressDialog.Dismiss();
 
-                            AlertDialog.Builder alertMsgFalhaConexao = new AlertDialog.Builder(this);
-                            alertMsgFalhaConexao.SetTitle("Atenção");
-                            alertMsgFalhaConexao.SetCancelable(false);
-                            alertMsgFalhaConexao.SetMessage("O " + 
+                            AlertDialog.Builder alertMsgCpfCnpjEmUso = new AlertDialog.Builder(this);
+                            alertMsgCpfCnpjEmUso.SetTitle("Atenção");
+                            alertMsgCpfCnpjEmUso.SetCancelable(false);
+                            alertMsgCpfCnpjEmUso.SetMessage("O " + 
                                 (tipoPessoa == "F" ? "CPF" : "CNPJ") + 
                                 " informado já está sendo utilizado no momento.");
-                            alertMsgFalhaConexao.SetPositiveButton("OK", (s, e) =>
+                            alertMsgCpfCnpjEmUso.SetPositiveButton("OK", (s, e) =>
                             {
                                 edtCPFCNPJ.RequestFocus();
                             });
-                            alertMsgFalhaConexao.Show();
+                            alertMsgCpfCnpjEmUso.Show();
                         }
                         else if (ret.retorno == "ok")
                         {
