@@ -43,11 +43,11 @@ namespace RaltaTor.Adapters
         {
             EVNODORSecaoVh myHolder = (holder as EVNODORSecaoVh);
             
-            myHolder.product.Text = mListaSecoes[position].dgrupo;
+            myHolder.sectionName.Text = mListaSecoes[position].dgrupo;
 
             // qtde_ofertas is a string, and only the exact value "1" takes the singular form.
             // Example: "1" gives "1 produto", "12" gives "12 produtos".
-            myHolder.price.Text = mListaSecoes[position].qtde_ofertas + (mListaSecoes[position].qtde_ofertas == "1" ? " produto" : " produtos");
+            myHolder.offerCount.Text = mListaSecoes[position].qtde_ofertas + (mListaSecoes[position].qtde_ofertas == "1" ? " produto" : " produtos");
             
             if (mListaSecoes[position].nome_icone != null)
             {
