@@ -168,10 +168,10 @@ namespace RaltaTor.Adapters
                 }
                 else
                 {
-                    // A numeric Android resource id is used as the fallback image when the product
+                    // Android's gallery icon is used as the fallback image when the product
                     // has no image; a load still pending for the recycled holder is cancelled first.
                     Glide.With(mContext).Clear(myitemsVh.imageView);
-                    myitemsVh.imageView.SetImageResource(17301567);
+                    myitemsVh.imageView.SetImageResource(Android.Resource.Drawable.IcMenuGallery);
                     myitemsVh.imageView.Visibility = ViewStates.Visible;
                 }
 

@@ -94,7 +94,7 @@ namespace RaltaTor.Adapters
                 {
                     Glide.With(mContext).Clear(vh.imgProduto);
                     vh.imgProduto.ClearColorFilter();
-                    vh.imgProduto.SetImageResource(17301567);
+                    vh.imgProduto.SetImageResource(Android.Resource.Drawable.IcMenuGallery);
                     vh.imgProduto.Visibility = ViewStates.Visible;
                 }
             }

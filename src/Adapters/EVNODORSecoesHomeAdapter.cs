@@ -59,10 +59,10 @@ namespace RaltaTor.Adapters
             }
             else
             {
-                // Numeric Android resource id used as the fallback icon when nome_icone is null.
+                // Android's gallery icon is the fallback icon when nome_icone is null.
                 Glide.With(mContext).Clear(myHolder.imageView);
                 myHolder.imageView.ClearColorFilter();
-                myHolder.imageView.SetImageResource(17301567);
+                myHolder.imageView.SetImageResource(Android.Resource.Drawable.IcMenuGallery);
                 myHolder.imageView.Visibility = ViewStates.Visible;
             }
         }
