@@ -34,7 +34,7 @@ namespace RaltaTor.Adapters
             if(view == null) // no view to re-use, create new
                 view = new View(_context);
 
-            LayoutInflater inflater = (LayoutInflater)LayoutInflater.FromContext(_context);
+            LayoutInflater inflater = LayoutInflater.FromContext(_context);
             // A new row is inflated on every call, so the convertView passed in is never actually
             // reused.
             view = inflater.Inflate(Resource.Layout.listaConsultaHorariosEntrega, parent, false);

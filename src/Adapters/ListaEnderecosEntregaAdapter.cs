@@ -85,9 +85,9 @@ namespace RaltaTor.Adapters
             {
                 rowRoot.Clickable = true;
                 txtValorPrecoEntrega.SetTextColor(Color.ParseColor("#000000"));
-                // The fee is cast to double and formatted with the current culture's currency
+                // The fee is formatted with the current culture's currency
                 // format, for example 7.5 becomes "R$ 7,50" under pt-BR.
-                txtValorPrecoEntrega.Text = ((double)item.vr_taxa_entrega.Value).ToString("C2");
+                txtValorPrecoEntrega.Text = item.vr_taxa_entrega.Value.ToString("C2");
             }
             else
             {

@@ -37,7 +37,7 @@ namespace RaltaTor.Adapters
             if (view == null) // no view to re-use, create new
                 view = new View(_context);
 
-            LayoutInflater inflater = (LayoutInflater)LayoutInflater.FromContext(_context);
+            LayoutInflater inflater = LayoutInflater.FromContext(_context);
             view = inflater.Inflate(Resource.Layout.listaListasCompras, parent, false);
 
             LinearLayout llLista = view.FindViewById<LinearLayout>(Resource.Id.llLista);

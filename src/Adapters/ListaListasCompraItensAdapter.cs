@@ -56,7 +56,7 @@ namespace RaltaTor.Adapters
             if (view == null) // no view to re-use, create new
                 view = new View(_context);
 
-            LayoutInflater inflater = (LayoutInflater)LayoutInflater.FromContext(_context);
+            LayoutInflater inflater = LayoutInflater.FromContext(_context);
             view = inflater.Inflate(Resource.Layout.listaComprasItens, parent, false);
 
             // The holder captures the position at bind time and its buttons use it to index

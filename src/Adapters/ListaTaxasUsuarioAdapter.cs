@@ -41,7 +41,7 @@ namespace RaltaTor.Adapters
             if (view == null) // no view to re-use, create new
                 view = new View(_context);
 
-            LayoutInflater inflater = (LayoutInflater)LayoutInflater.FromContext(_context);
+            LayoutInflater inflater = LayoutInflater.FromContext(_context);
             view = inflater.Inflate(Resource.Layout.EVNODORListaTaxasUsuario, parent, false);
 
             // The context must be a EVNODORHorariosTaxasActivity. Any other context throws
