@@ -22,13 +22,13 @@ namespace RaltaTor.Adapters
         protected LayoutInflater mInflater;
         public View itemView;
         public Activity mContext;
-        public List<EVNODORCuponsModel> mListaColecoes;
+        public List<EVNODORCuponsModel> mListaCupons;
         public event EventHandler<int> ItemClick;
 
-        public EVNODORCupomAdapter(Activity context, List<EVNODORCuponsModel> listaColecoes)
+        public EVNODORCupomAdapter(Activity context, List<EVNODORCuponsModel> listaCupons)
         {
             mContext = context;
-            mListaColecoes = listaColecoes;
+            mListaCupons = listaCupons;
             mInflater = LayoutInflater.FromContext(context);
         }
 
@@ -46,17 +46,17 @@ namespace RaltaTor.Adapters
             var txtVoucher = holder.ItemView.FindViewById<TextView>(Resource.Id.txtVoucher);
             var txtValor = holder.ItemView.FindViewById<TextView>(Resource.Id.txtValor);
 
-            txtVoucher.Text = mListaColecoes[position].id_voucher;
+            txtVoucher.Text = mListaCupons[position].id_voucher;
             // The "R$ " prefix is added to valor as it stands, with no currency formatting
             // applied.
-            txtValor.Text = "R$ " + mListaColecoes[position].valor;
+            txtValor.Text = "R$ " + mListaCupons[position].valor;
         }
 
         public override int ItemCount
         {
             get
             {
-                return mListaColecoes.Count;
+                return mListaCupons.Count;
             }
         }
 
