@@ -47,7 +47,7 @@ namespace RaltaTor.Adapters
             LayoutInflater inflater = LayoutInflater.FromContext(_context);
             view = inflater.Inflate(Resource.Layout.linha_pedido_detalhe_item, parent, false);
 
-            ImageView imageViewPerfilMenu = view.FindViewById<ImageView>(Resource.Id.card_pedido_detalhe_item_imagem);
+            ImageView card_pedido_detalhe_item_imagem = view.FindViewById<ImageView>(Resource.Id.card_pedido_detalhe_item_imagem);
             TextView card_pedido_detalhe_item_nome = view.FindViewById<TextView>(Resource.Id.card_pedido_detalhe_item_nome);
             TextView card_pedido_detalhe_item_qtde = view.FindViewById<TextView>(Resource.Id.card_pedido_detalhe_item_qtde);
             TextView card_pedido_detalhe_item_obs = view.FindViewById<TextView>(Resource.Id.card_pedido_detalhe_item_obs);
@@ -58,13 +58,13 @@ namespace RaltaTor.Adapters
             // visible.
             if (item.nome_foto != null)
             {
-                Com.Bumptech.Glide.Glide.With(_context).Load("https://uploads.example/products/thumb/" + item.nome_foto).Into(imageViewPerfilMenu);
-                imageViewPerfilMenu.Visibility = ViewStates.Visible;
+                Com.Bumptech.Glide.Glide.With(_context).Load("https://uploads.example/products/thumb/" + item.nome_foto).Into(card_pedido_detalhe_item_imagem);
+                card_pedido_detalhe_item_imagem.Visibility = ViewStates.Visible;
             }
             else
             {
-                imageViewPerfilMenu.SetImageResource(Android.Resource.Drawable.IcMenuGallery);
-                imageViewPerfilMenu.Visibility = ViewStates.Visible;
+                card_pedido_detalhe_item_imagem.SetImageResource(Android.Resource.Drawable.IcMenuGallery);
+                card_pedido_detalhe_item_imagem.Visibility = ViewStates.Visible;
 
             }
             card_pedido_detalhe_item_nome.Text = item.dprodweb;
