@@ -46,7 +46,7 @@ namespace RaltaTor.Adapters
             view = inflater.Inflate(Resource.Layout.linha_pedido_detalhe_item, parent, false);
 
             LinearLayout rowRoot = view.FindViewById<LinearLayout>(Resource.Id.rowRoot);
-            TextView linhaCarrinhoValor = view.FindViewById<TextView>(Resource.Id.card_pedido_detalhe_item_nome);
+            TextView card_pedido_detalhe_item_nome = view.FindViewById<TextView>(Resource.Id.card_pedido_detalhe_item_nome);
             TextView card_pedido_detalhe_item_qtde = view.FindViewById<TextView>(Resource.Id.card_pedido_detalhe_item_qtde);
             TextView card_pedido_detalhe_item_obs = view.FindViewById<TextView>(Resource.Id.card_pedido_detalhe_item_obs);
             TextView card_pedido_detalhe_item_valor = view.FindViewById<TextView>(Resource.Id.card_pedido_detalhe_item_valor);
@@ -55,11 +55,11 @@ namespace RaltaTor.Adapters
             // Pizza", and fractional 0.5 gives "0.500x Pizza".
             if (item.fracionada == 0)
             {
-                linhaCarrinhoValor.Text = item.qtde == 1 ? item.dprodweb : item.qtde.ToString() + "x " + item.dprodweb;
+                card_pedido_detalhe_item_nome.Text = item.qtde == 1 ? item.dprodweb : item.qtde.ToString() + "x " + item.dprodweb;
             }
             else
             {
-                linhaCarrinhoValor.Text = item.qtde.ToString("N3") + "x " + item.dprodweb;
+                card_pedido_detalhe_item_nome.Text = item.qtde.ToString("N3") + "x " + item.dprodweb;
             }
 
             IList<TblPedidoItensPartes> itensPartes = _CarrinhoRep.GetItemPartes(item.id_pedido_item);
