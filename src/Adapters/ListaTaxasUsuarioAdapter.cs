@@ -52,7 +52,7 @@ namespace RaltaTor.Adapters
             TextView lblEndereco = view.FindViewById<TextView>(Resource.Id.lblEndereco);
             TextView lblTitulo = view.FindViewById<TextView>(Resource.Id.lblTitulo);
             TextView lblValor = view.FindViewById<TextView>(Resource.Id.lblValor);
-            TextView txtValor = view.FindViewById<TextView>(Resource.Id.imageView1);
+            TextView txtVerHorarios = view.FindViewById<TextView>(Resource.Id.imageView1);
             ImageView btnClose = view.FindViewById<ImageView>(Resource.Id.btnClose);
 
 
@@ -66,7 +66,7 @@ namespace RaltaTor.Adapters
                 lblValor.SetTextColor(Color.ParseColor("#FF0000"));
                 lblValor.Text = "Não entregamos";
 
-                txtValor.Visibility = ViewStates.Gone;
+                txtVerHorarios.Visibility = ViewStates.Gone;
                 btnClose.Visibility = ViewStates.Gone;
             }
             else
@@ -75,7 +75,7 @@ namespace RaltaTor.Adapters
                 // C2 formats with the current culture's currency and two decimals.
                 lblValor.Text = ((double)item.vr_taxa_entrega).ToString("C2");
 
-                txtValor.Visibility = ViewStates.Visible;
+                txtVerHorarios.Visibility = ViewStates.Visible;
                 btnClose.Visibility = ViewStates.Visible;
             }
 
