@@ -26,18 +26,18 @@ namespace RaltaTor.Adapters
 
         public Activity mContext;
         public string mSubdominio;
-        public List<Categorias> mListaProdutos;
+        public List<Categorias> mListaSecoes;
 
         public event System.EventHandler<int> ItemClick;
 
         public event System.EventHandler<int> ImgClick;
 
 
-        public EVNODORSecoesAdapter(Activity context, string subdominio, List<Categorias> listaProdutos)
+        public EVNODORSecoesAdapter(Activity context, string subdominio, List<Categorias> listaSecoes)
         {
             mContext = context;
             mSubdominio = subdominio;
-            mListaProdutos = listaProdutos;
+            mListaSecoes = listaSecoes;
             mInflater = LayoutInflater.FromContext(context);
         }
 
@@ -77,14 +77,14 @@ namespace RaltaTor.Adapters
 
                 EVNODORSecoesViewHolder vh = holder as EVNODORSecoesViewHolder;
 
-                vh.lblTitle.Text = mListaProdutos[position].dgrupo;
+                vh.lblTitle.Text = mListaSecoes[position].dgrupo;
                 // The count arrives as a string, so only the exact text "1" gets the singular
                 // "produto"; "0" and "01" read as plural.
-                vh.lblDescricao.Text = mListaProdutos[position].qtde_ofertas + (mListaProdutos[position].qtde_ofertas == "1" ? " produto" : " produtos");
+                vh.lblDescricao.Text = mListaSecoes[position].qtde_ofertas + (mListaSecoes[position].qtde_ofertas == "1" ? " produto" : " produtos");
 
-                if (mListaProdutos[position].nome_icone != null)
+                if (mListaSecoes[position].nome_icone != null)
                 {
-                    Glide.With(mContext).Load("https://raltator-uploads.example/categories/icones_evnodor/" + mListaProdutos[position].nome_icone).Into(vh.imgProduto);
+                    Glide.With(mContext).Load("https://raltator-uploads.example/categories/icones_evnodor/" + mListaSecoes[position].nome_icone).Into(vh.imgProduto);
 
                     // The white filter tints the downloaded icon to match the template.
                     vh.imgProduto.SetColorFilter(Color.Argb(255, 255, 255, 255));
@@ -108,9 +108,9 @@ namespace RaltaTor.Adapters
         {
             get
             {
-                if (mListaProdutos != null && mListaProdutos.Count != 0)
+                if (mListaSecoes != null && mListaSecoes.Count != 0)
                 {
-                    return mListaProdutos.Count + 1;
+                    return mListaSecoes.Count + 1;
                 }
                 else
                     return 0;
