@@ -43,11 +43,11 @@ namespace RaltaTor.Adapters
         {
             EVNODORSecaoVh myHolder = (holder as EVNODORSecaoVh);
             
-            myHolder.product.Text = mListaSecoes[position].dgrupo;
+            myHolder.sectionName.Text = mListaSecoes[position].dgrupo;
 
             // qtde_ofertas is a string, and only the exact value "1" takes the singular form.
             // Example: "1" gives "1 produto", "12" gives "12 produtos".
-            myHolder.price.Text = mListaSecoes[position].qtde_ofertas + (mListaSecoes[position].qtde_ofertas == "1" ? " produto" : " produtos");
+            myHolder.offerCount.Text = mListaSecoes[position].qtde_ofertas + (mListaSecoes[position].qtde_ofertas == "1" ? " produto" : " produtos");
             
             if (mListaSecoes[position].nome_icone != null)
             {
@@ -59,10 +59,10 @@ namespace RaltaTor.Adapters
             }
             else
             {
-                // Numeric Android resource id used as the fallback icon when nome_icone is null.
+                // Android's gallery icon is the fallback icon when nome_icone is null.
                 Glide.With(mContext).Clear(myHolder.imageView);
                 myHolder.imageView.ClearColorFilter();
-                myHolder.imageView.SetImageResource(17301567);
+                myHolder.imageView.SetImageResource(Android.Resource.Drawable.IcMenuGallery);
                 myHolder.imageView.Visibility = ViewStates.Visible;
             }
         }
