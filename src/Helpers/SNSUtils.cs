@@ -64,11 +64,9 @@ namespace RaltaTor.Helpers
                 PlatformApplicationArn = Application.Context.GetString(Resource.String.SNSPlatformApplicationArn)
             });
 
-            var createEndpointResponse = response;
-
             ISharedPreferences preferences = PreferenceManager.GetDefaultSharedPreferences(application);
             ISharedPreferencesEditor editor = preferences.Edit();
-            editor.PutString("push_notification_token", createEndpointResponse.EndpointArn);
+            editor.PutString("push_notification_token", response.EndpointArn);
             // Commit writes synchronously, so the ARN is on disk when this method's task
             // completes.
             editor.Commit();
