@@ -4,7 +4,7 @@ using Newtonsoft.Json.Linq;
 
 namespace RaltaTor.Tests;
 
-/// <summary>The account's jobs (#7) through the screens: city, login, password, sign-ups, profile, deletion, menu, about.</summary>
+/// <summary>The account's jobs through the screens: city, login, password, sign-ups, profile, deletion, menu, about.</summary>
 [Collection("app")]
 public class AccountJobsTests(Backend backend)
 {
