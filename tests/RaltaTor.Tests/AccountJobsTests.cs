@@ -314,7 +314,6 @@ public class AccountJobsTests(Backend backend)
         return phone;
     }
 
-    // CompletarCadastroActivity's DDD and mobile, confirmed.
     /// <summary>Logs out from the Conta tab and logs in again by email.</summary>
     static void Reentrar(Phone phone, string email, string senha)
     {
@@ -326,6 +325,7 @@ public class AccountJobsTests(Backend backend)
         phone.Click("btnLogin");
     }
 
+    // CompletarCadastroActivity's DDD and mobile, confirmed.
     static void Completar(Phone phone)
     {
         phone.Type("edtDDD", "24");

@@ -184,8 +184,6 @@ namespace Server
             });
         }
 
-        /// <summary>An address as the app reads it, with the store's delivery fee for its bairro (null where
-        /// the store does not deliver).</summary>
         /// <summary>Why a promo code can't be used by the user there (a retorno code), or null with its rules.</summary>
         internal static string CodigoPromocional(Data data, JObject usuario, string codigo, int id_cidade, string subdominio, out JObject c)
         {
@@ -224,6 +222,8 @@ namespace Server
             return id;
         }
 
+        /// <summary>An address as the app reads it, with the store's delivery fee for its bairro (null where
+        /// the store does not deliver).</summary>
         static JObject Endereco(Data data, JObject endereco, string subdominio)
         {
             var copia = (JObject)endereco.DeepClone();

@@ -19,7 +19,7 @@ namespace Android.Runtime
 
     /// <summary>
     /// Xamarin updates library resource ids here. On this host the ids are constants of the app's own
-    /// Resource class, read by reflection (AndroidHost.Resources), so there is nothing to update.
+    /// Resource class, read by reflection (AndroidHost.AppResources), so there is nothing to update.
     /// </summary>
     public static class ResourceIdManager
     {
