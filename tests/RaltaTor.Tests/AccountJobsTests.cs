@@ -4,7 +4,7 @@ using Newtonsoft.Json.Linq;
 
 namespace RaltaTor.Tests;
 
-/// <summary>The account's jobs (#7) through the screens: city, login, password, sign-ups, profile, deletion, menu, about.</summary>
+/// <summary>The account's jobs through the screens: city, login, password, sign-ups, profile, deletion, menu, about.</summary>
 [Collection("app")]
 public class AccountJobsTests(Backend backend)
 {
@@ -314,7 +314,6 @@ public class AccountJobsTests(Backend backend)
         return phone;
     }
 
-    // CompletarCadastroActivity's DDD and mobile, confirmed.
     /// <summary>Logs out from the Conta tab and logs in again by email.</summary>
     static void Reentrar(Phone phone, string email, string senha)
     {
@@ -326,6 +325,7 @@ public class AccountJobsTests(Backend backend)
         phone.Click("btnLogin");
     }
 
+    // CompletarCadastroActivity's DDD and mobile, confirmed.
     static void Completar(Phone phone)
     {
         phone.Type("edtDDD", "24");
